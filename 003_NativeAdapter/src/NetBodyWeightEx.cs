@@ -1,0 +1,69 @@
+using System;
+using System.Runtime.InteropServices;
+
+namespace NativeAdapter
+{
+    /// <summary>
+    /// <see cref="_BodyWeightEx" />
+    /// </summary>
+    public class NetBodyWeightEx : IDisposable
+    {
+
+        /// <summary>
+        /// Holds a pointer to native memory that this wrapper never frees. Release and Dispose are
+        /// empty, so the block's owner has to keep it alive while this object is used.
+        /// </summary>
+        unsafe private _BodyWeightEx* dataPtr;
+        public unsafe NetBodyWeightEx(_BodyWeightEx* pData)
+        {
+            dataPtr = pData;
+        }
+        public void Release()
+        {
+
+        }
+
+        unsafe void _Finalize()
+        {
+        }
+
+
+
+        unsafe void _Dispose()
+        {
+        }
+        public unsafe _BodyWeightEx* GetDataAddress()
+        {
+            return dataPtr;
+        }
+
+        public static int MaxWeightScaleRecordCount = 25;
+
+        /// <summary>
+        /// The person id is the first two bytes of the native block, so that field must stay at
+        /// offset zero. A null pointer faults on any access.
+        /// </summary>
+        public unsafe ushort personId
+        {
+             get
+            {
+                return ((ushort*)dataPtr)[0];
+            }
+            set
+            {
+                 ((ushort*)dataPtr)[0] =value ;
+            }
+        }
+
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        {
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+
+    }
+}
