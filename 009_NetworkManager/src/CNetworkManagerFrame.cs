@@ -1,5 +1,4 @@
 using DevExpress.XtraEditors;
-using DevExpress.XtraTreeList;
 using NetworkManager.Applications;
 using NetworkManager.Log;
 using NetworkManager.ServerAPI;
@@ -17,6 +16,7 @@ using System.Windows.Forms;
 using NetworkManager.Layout;
 using NetworkManager.Tiles;
 using NetworkManager.Properties;
+using NetworkManager.Pages;
 
 namespace NetworkManager
 {
@@ -272,7 +272,7 @@ namespace NetworkManager
                 }
             }
 
-            if (QUARALORInterface.Instance.HasInternetConnection && !Settings.HasRunInitialSpeedTest() && !m_bPromptedForSpeedTest)
+            if (QUARALORInterface.Instance.HasInternetConnection && !Utilities.Settings.HasRunInitialSpeedTest() && !m_bPromptedForSpeedTest)
             {
                 if (Visible && WindowState != FormWindowState.Minimized)
                 {
@@ -294,7 +294,7 @@ namespace NetworkManager
                         // Declining counts as having run the test, so the prompt never comes back
                         // on later starts. Accepting leaves the setting untouched and opens the
                         // network page instead.
-                        Settings.SetRunInitialSpeedTest(true);
+                        Utilities.Settings.SetRunInitialSpeedTest(true);
                         return;
                     }
                 }

@@ -6,6 +6,9 @@ namespace NetworkManager.ServerAPI
     public enum DeviceEventType
     {
         AcquiredDevice,
+        // The frame reads a new device as NewDevice and QUARALORInterface as FoundDevice.
+        NewDevice = AcquiredDevice,
+        FoundDevice = AcquiredDevice,
         LostDevice,
         Max
     }

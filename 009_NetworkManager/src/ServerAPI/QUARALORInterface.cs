@@ -159,7 +159,7 @@ namespace NetworkManager.ServerAPI
 			}
 		}
 
-		public void OnEvent( Handlers.DeviceEventType _eEvent, ulong _uDeviceId, DeviceType _eType, string _sName )
+		public void OnEvent( DeviceEventType _eEvent, ulong _uDeviceId, DeviceType _eType, string _sName )
 		{
 			DeviceEventArgs kArgs = new DeviceEventArgs( _eEvent, _uDeviceId, _eType, _sName );
 
@@ -469,7 +469,7 @@ namespace NetworkManager.ServerAPI
 		{
 			public string m_sName = null;
 			public UInt64 m_uDeviceId = 0;
-            public Handlers.DeviceType m_eType;
+            public DeviceType m_eType;
 			/// <summary>
 			/// Keys are DeviceData values, and each value is a DeviceStatData.
 			/// </summary>

@@ -328,7 +328,7 @@ namespace NetworkManager.ServerAPI
 		/// <param name="_eStat"></param>
 		public void SendRegisterDeviceStat(ulong _uDeviceId, DeviceData _eStat)
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_Register);
+			m_kOutput.Write((UInt32)OpCode.CMsg_RegisterDeviceStat);
 			// This placeholder Int32 sits between the opcode and the device id.
 			m_kOutput.Write((Int32)0);
 			m_kOutput.Write(_uDeviceId);
@@ -340,7 +340,7 @@ namespace NetworkManager.ServerAPI
 		/// </summary>
 		public void SendRegisterBwc()
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcRegister);
+			m_kOutput.Write((UInt32)OpCode.CMsg_RegisterBwcStats);
 		}
 
 		/// <summary>
@@ -348,7 +348,7 @@ namespace NetworkManager.ServerAPI
 		/// </summary>
 		public void SendUnRegisterBwc()
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcUnRegister);
+			m_kOutput.Write((UInt32)OpCode.CMsg_UnRegisterBwcStats);
 		}
 
 		/// <summary>
@@ -356,7 +356,7 @@ namespace NetworkManager.ServerAPI
 		/// </summary>
 		public void SendRegisterApps()
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcAppListReq);
+			m_kOutput.Write((UInt32)OpCode.CMsg_RegisterBwcApps);
 		}
 
 		/// <summary>
@@ -364,7 +364,7 @@ namespace NetworkManager.ServerAPI
 		/// </summary>
 		public void SendUnRegisterApps()
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcAppListStop);
+			m_kOutput.Write((UInt32)OpCode.CMsg_UnRegisterBwcApps);
 		}
 
 		/// <summary>
@@ -373,7 +373,7 @@ namespace NetworkManager.ServerAPI
 		/// <param name="_kApp"></param>
 		public void SendAppStats(BWC.App _kApp)
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcAppSetSpeed);
+			m_kOutput.Write((UInt32)OpCode.CMsg_BwcSetAppStats);
 
 			m_kOutput.Write(_kApp.m_sKey);
 			m_kOutput.Write(_kApp.m_iPriority);
@@ -399,7 +399,7 @@ namespace NetworkManager.ServerAPI
 		/// <param name="_kStats"></param>
 		public void SendGlobalStats(BWCGlobalStats _kStats)
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcSetGlobal);
+			m_kOutput.Write((UInt32)OpCode.CMsg_BwcSetGlobalStats);
 			m_kOutput.Write(_kStats.UpLimit);
 			m_kOutput.Write(_kStats.DownLimit);
 			m_kOutput.Write(_kStats.Enabled ? 1 : 0);
@@ -410,7 +410,7 @@ namespace NetworkManager.ServerAPI
 			// The local list is cleared before the request is sent, so it is emptied even if the
 			// write throws.
 			BWC.AppContainer.Instance.ClearApplications();
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcClearAppList);
+			m_kOutput.Write((UInt32)OpCode.CMsg_ResetAppData);
 		}
 		#endregion
 	} //class

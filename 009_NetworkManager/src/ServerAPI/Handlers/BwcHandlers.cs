@@ -10,15 +10,15 @@ namespace NetworkManager.ServerAPI.Handlers
 
 		void IMessageHandler.OnMessage( System.IO.BinaryReader _kReader, System.IO.BinaryWriter _kOutput )
 		{
-			// The three values are read in the service's order: current up, current down, then
-			// limit.
-			int iCurrentUp = _kReader.ReadInt32();
-			int iCurrentDown = _kReader.ReadInt32();
-			int iLimit = _kReader.ReadInt32();
+			// The three values are read in the service's order: upload limit, download limit, then
+			// the enabled flag, the order SendGlobalStats writes them in.
+			int iUpLimit = _kReader.ReadInt32();
+			int iDownLimit = _kReader.ReadInt32();
+			int iEnabled = _kReader.ReadInt32();
 
 			// This only stores the stats and marks them dirty; the event is raised on the next
 			// OnTick.
-			QUARALORInterface.Instance.OnBwcStats( new BWCGlobalStats( iCurrentUp, iCurrentDown, iLimit ) );
+			QUARALORInterface.Instance.OnBwcStats( new BWCGlobalStats( iUpLimit, iDownLimit, iEnabled ) );
 		}
 
 		#endregion
