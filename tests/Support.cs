@@ -70,7 +70,8 @@ namespace Tests
         public static T Field<T>(object _kTarget, string _sName)
         {
             Type kType = _kTarget as Type ?? _kTarget.GetType();
-            FieldInfo kField = kType.GetField(_sName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+            FieldInfo kField = null;
+            for (; kField == null; kType = kType.BaseType) kField = kType.GetField(_sName, BindingFlags.Instance | BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
             return (T)kField.GetValue(_kTarget is Type ? null : _kTarget);
         }
     }

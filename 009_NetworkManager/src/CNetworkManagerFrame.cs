@@ -504,6 +504,11 @@ namespace NetworkManager
                     item.Dispose();
                 }
 
+                foreach (object kDevice in m_kDeviceTiles.Keys)
+                {
+                    m_kTiles.Remove("Dev" + kDevice.ToString());
+                }
+
                 this.ResumeLayout(false);
 
                 m_kDeviceTiles.Clear();

@@ -170,7 +170,7 @@ namespace NetworkManager
             this.m_kDownloadSpeed.Properties.MaxLength = 7;
             this.m_kDownloadSpeed.Size = new System.Drawing.Size(88, 28);
             this.m_kDownloadSpeed.TabIndex = 11;
-            this.m_kDownloadSpeed.ToolTip = "Enter the Upload Limit value in Megabits";
+            this.m_kDownloadSpeed.ToolTip = "Enter the Download Limit value in Megabits";
             this.m_kDownloadSpeed.ToolTipIconType = DevExpress.Utils.ToolTipIconType.Hand;
             this.m_kDownloadSpeed.Modified += new System.EventHandler(this.OnDownloadChange);
             // 

@@ -31,7 +31,7 @@ namespace NetworkManager
             labelControl5        .Text       = Translator.TR("Megabits (Mbs)");
             m_kTestAp            .Text       = Translator.TR("Test Network Speed");
             labelControl4        .Text       = Translator.TR("Upload Speed:");
-            m_kDownloadSpeed     .ToolTip    = Translator.TR("Enter the Upload Limit value in Megabits");
+            m_kDownloadSpeed     .ToolTip    = Translator.TR("Enter the Download Limit value in Megabits");
             m_kUploadSpeed       .ToolTip    = Translator.TR("Enter the Upload Limit value in Megabits");
             labelControl3        .Text       = Translator.TR("Megabits (Mbs)");
             labelControl2        .Text       = Translator.TR("Download Speed:");
@@ -97,9 +97,11 @@ namespace NetworkManager
         private void OnInActivate(object sender, EventArgs _e)
         {
             _Layout kParent = this.Parent as _Layout;
-            // This unhooks the handler added in Initialize so repeated activations do not stack
-            // subscriptions.
+            // This unhooks the handlers added in Initialize so repeated activations do not stack
+            // subscriptions and a closed page is no longer updated.
             kParent.InActivate -= OnInActivate;
+            QUARALORInterface.Instance.BwcGlobalStatsChanged -= OnBwcChanged;
+            QUARALORInterface.Instance.AccessPointsChanged   -= OnAccessPointChange;
         }
 
         private void OnClosing(object sender, FormClosingEventArgs e)

@@ -63,7 +63,7 @@ namespace DevExpress.XtraLayout
             {
                 LayoutControlItem kControlItem = kItem as LayoutControlItem;
                 if (kControlItem?.Control == null) continue;
-                kControlItem.Control.Bounds = new Rectangle(Root.Location.X + kItem.Location.X + Padding, Root.Location.Y + kItem.Location.Y + Padding, kItem.Size.Width - 4, kItem.Size.Height - 8);
+                kControlItem.Control.Bounds = new Rectangle(Root.Location.X + kItem.Location.X + Padding, Root.Location.Y + kItem.Location.Y + Padding, kItem.Size.Width - 4, kItem.Size.Height - 2);
             }
         }
     }

@@ -62,13 +62,16 @@ namespace NetworkManager.CustomControls
             m_kBlocked.CheckedChanged += OnBlocked;
         }
 
-        /// <summary>Megabits per second, the unit the Network page shows, from bytes per second.</summary>
+        /// <summary>
+        /// Megabits per second from bytes per second, scaled by 0.93 as the Network page shows the
+        /// global limits, so that a limit that follows the global one shows the same number.
+        /// </summary>
         public static string ToMegabits(int _iBytesPerSecond)
         {
-            return (_iBytesPerSecond * 8 / 1000000d).ToString("F2", CultureInfo.CurrentCulture);
+            return (_iBytesPerSecond * 8 / 1000000d / 0.93d).ToString("F2", CultureInfo.CurrentCulture);
         }
 
-        /// <summary>Bytes per second from Megabits per second; -1 when the text is no positive number.</summary>
+        /// <summary>Bytes per second from Megabits per second, the inverse of ToMegabits; -1 when the text is no positive number.</summary>
         public static int FromMegabits(string _sText)
         {
             double d;
@@ -76,13 +79,13 @@ namespace NetworkManager.CustomControls
             {
                 return -1;
             }
-            return (int)(d * 1000000 / 8);
+            return (int)(d * 1000000 * 0.93d / 8);
         }
 
         public void RefreshValues()
         {
             m_bFilling = true;
-            m_kRates.Text = Translator.TR("Up") + " " + ToMegabits(m_kApp.CurrentUpload) + "  " + Translator.TR("Down") + " " + ToMegabits(m_kApp.CurrentDownload) + " Mbs";
+            m_kRates.Text = Translator.TR("Up") + " " + (m_kApp.CurrentUpload * 8 / 1000000d).ToString("F2", CultureInfo.CurrentCulture) + "  " + Translator.TR("Down") + " " + (m_kApp.CurrentDownload * 8 / 1000000d).ToString("F2", CultureInfo.CurrentCulture) + " Mbs";
             if (!m_kPriority.DroppedDown)
             {
                 m_kPriority.SelectedItem = m_kApp.Priority;

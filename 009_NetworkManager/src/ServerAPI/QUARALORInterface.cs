@@ -206,6 +206,12 @@ namespace NetworkManager.ServerAPI
 		{
 			m_bPipeConnected = false;
 
+			// The devices are announced again on the next connect; until then none is known.
+			lock( this )
+			{
+				m_kDevices.Clear();
+			}
+
             EventArgs kArgs = new EventArgs();
 
 			if( Disconnected != null )
