@@ -34,9 +34,8 @@ namespace CommApiInterop
 
         public bool IsServiceSupported(int uuId16)
         {
-            // Find returns 0 when nothing matches, so a query for 0 reports true even when 0 is
-            // absent from Services.
-            return Array.Find<int>(Services, (int id) => { return id == uuId16; }) == uuId16;
+            // Only a UUID that is listed in Services counts, 0 included.
+            return Array.IndexOf<int>(Services, uuId16) >= 0;
         }
     }
 }

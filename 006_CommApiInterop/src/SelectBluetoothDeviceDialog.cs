@@ -33,6 +33,7 @@ namespace CommApiInterop
             try
             {
                 bool iResult = Win32.BluetoothSelectDevices(ref bsdp);
+                iResult = iResult && bsdp.cNumDevices > 0;
                 if (iResult)
                 {
                     uint num = bsdp.cNumDevices;
@@ -48,8 +49,8 @@ namespace CommApiInterop
                         IntPtrAddr += offset;
                     }
 
-                    // Only the first selection is used; a true result is taken to mean at least
-                    // one device was returned.
+                    // Only the first selection is used; a true result with no device counts as
+                    // no choice.
                     Win32.BLUETOOTH_DEVICE_INFO info = infos[0];
                     int[] services = CommApi.BluetoothEnumerateInstalledServices(IntPtr.Zero, ref info);
 

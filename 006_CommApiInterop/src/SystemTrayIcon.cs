@@ -7,6 +7,24 @@ namespace CommApiInterop
         /// <summary>
         /// Maximum character counts of the info and title buffers, including the terminating null.
         /// </summary>
+        /// <summary>The NOTIFYICONDATA members a call sets (uFlags).</summary>
+        public enum TRAY_ICON_MASKS
+        {
+            NIF_MESSAGE = 0x01,
+            NIF_ICON = 0x02,
+            NIF_TIP = 0x04,
+            NIF_INFO = 0x10,
+        }
+
+        /// <summary>The balloon's icon (dwInfoFlags).</summary>
+        public enum NOTIFY_ICON_INFOTIP_FLAGS
+        {
+            NIIF_NONE = 0x00,
+            NIIF_INFO = 0x01,
+            NIIF_WARNING = 0x02,
+            NIIF_ERROR = 0x03,
+        }
+
         private static readonly int IconInfoSize = 178;
         private static readonly int IconTitleSize = 64;
 

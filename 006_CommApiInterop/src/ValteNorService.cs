@@ -1,6 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
-using CommApi;
+using static CommApiInterop.CommApi;
 
 namespace CommApiInterop
 {

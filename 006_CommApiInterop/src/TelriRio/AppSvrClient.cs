@@ -1,7 +1,7 @@
 using System;
 using System.Windows.Threading;
 using System.Runtime.InteropServices;
-using CommApi;
+using static CommApiInterop.CommApi;
 
 namespace CommApiInterop.TelriRio
 {
@@ -317,6 +317,10 @@ namespace CommApiInterop.TelriRio
                 SafeNativeMethods.AppSvr_RegisterDeviceUnavailableNotification(IntPtr.Zero, IntPtr.Zero);
                 SafeNativeMethods.AppSvr_RegisterDeviceEnabledNotification(IntPtr.Zero, IntPtr.Zero);
                 SafeNativeMethods.AppSvr_RegisterDeviceDisabledNotification(IntPtr.Zero, IntPtr.Zero);
+                SafeNativeMethods.AppSvr_RegisterRemoveDeviceNotification(IntPtr.Zero, IntPtr.Zero);
+                SafeNativeMethods.AppSvr_RegisterAddDeviceNotification(IntPtr.Zero, IntPtr.Zero);
+                SafeNativeMethods.AppSvr_RegisterRadioOnNotification(IntPtr.Zero, IntPtr.Zero);
+                SafeNativeMethods.AppSvr_RegisterRadioOffNotification(IntPtr.Zero, IntPtr.Zero);
 
                 // Uninitialize runs only after the callbacks have been cleared, reversing the
                 // constructor's order of initialize first, then register.

@@ -162,18 +162,19 @@ namespace CommApiInterop.TelriRio
         #region the native function handler
 
         /// <summary>
-        /// Runs on the native thread. Progress and abort notifications only record the latest
-        /// state; the completion notification decides the outcome from that state and then resets
-        /// it.
+        /// Runs on the native thread. Progress is reported and recorded; abort and fatal-error
+        /// notifications only record the latest state; the completion notification decides the
+        /// outcome from that state and then resets it.
         /// </summary>
         private void OnRemoteBipNotify(uint eventType, ref SafeNativeMethods.Bip_EventData data)
         {
             switch (eventType)
             {
-                case (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_FATAL_ERROR:
+                case (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_PROGRESS:
+                    _completeEvent = eventType;
                     RaiseSendFileProgressChanged(data.total, data.cur);
                     break;
-                case (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_PROGRESS:
+                case (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_FATAL_ERROR:
                     _completeEvent = eventType;
                     break;
                 case (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_COMPLETE:
