@@ -259,13 +259,19 @@ namespace Tests
                 client.UpdateMsgListAsync(new UpdateMsgListPara { plain6BluetoothAddress = Plain6, currentnodeName = "inbox" });
                 Wait(() => result != null, "listing");
                 Assert.Equal(MapCategory.MAP_MSGLIST_NORMAL, result.Result.CurStatus);
-                Assert.Contains("handle=\"20000100001\"", File.ReadAllText(result.Result.MsglistPath));
+                IntPtr listing = UtilsMethods.LoadXmlObject(result.Result.MsglistPath, "");
+                Assert.Equal("MAP-msg-listing", Marshal.PtrToStringAuto(UtilsMethods.GetXmlElementName(listing)));
+                Assert.Equal(2u, UtilsMethods.GetXmlChildernNumber(listing));
+                IntPtr first = UtilsMethods.GetXmlChildByIndex(listing, 0);
+                Assert.Equal("handle", Marshal.PtrToStringAuto(UtilsMethods.GetXmlAttributeNameByIndex(first, 0)));
+                Assert.Equal("20000100001", Marshal.PtrToStringAuto(UtilsMethods.GetXmlAttributeValueByIndex(first, 0)));
+                UtilsMethods.DestroyXmlObject(listing);
 
                 result = null;
                 client.UpdateMsgAsync(new UpdateMsgPara { plain6BluetoothAddress = Plain6, currentmsghandle = "20000100001" });
                 Wait(() => result != null, "message");
                 Assert.Equal(MapCategory.CATEGORY_INBOX_MSG, result.Result.CurStatus);
-                Assert.Contains("Hello from Ann", File.ReadAllText(result.Result.MsgPath));
+                Assert.Equal("Hello from Ann", Marshal.PtrToStringAuto(MapObjectParseLibMethods.ParseMapMessage(result.Result.MsgPath)));
                 Assert.True(Phone.Folders["inbox"][0].Read);
 
                 // The status sent is the inverse of the current one: a read message becomes unread.
