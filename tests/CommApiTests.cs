@@ -22,10 +22,15 @@ namespace Tests
         protected readonly byte[] Plain6 = { 0x00, 0x11, 0x22, 0x33, 0x44, 0x55 };
         protected readonly string Folder = Path.Combine(Path.GetTempPath(), "stack-test-" + Guid.NewGuid().ToString("N"));
 
+        static StackTest()
+        {
+            // The clients post their events to the context of the thread that makes them; a
+            // window made by another test must not leave one behind that nothing pumps.
+            System.Windows.Forms.WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
+
         protected StackTest()
         {
-            // The clients post to the context of the thread that makes them; here there is none.
-            SynchronizationContext.SetSynchronizationContext(null);
             Stack.Reset();
             Stack.StepDelay = 5;
             Phone = Stack.AddPhone(PhoneText, "Test Phone");
@@ -36,6 +41,18 @@ namespace Tests
         {
             Stack.Reset();
             try { Directory.Delete(Folder, true); } catch (IOException) { }
+        }
+
+        /// <summary>
+        /// Makes a client on a thread with no synchronization context, so that it raises its
+        /// events in order on the stack's thread.
+        /// </summary>
+        protected static T Make<T>(Func<T> create)
+        {
+            SynchronizationContext saved = SynchronizationContext.Current;
+            SynchronizationContext.SetSynchronizationContext(null);
+            try { return create(); }
+            finally { SynchronizationContext.SetSynchronizationContext(saved); }
         }
 
         protected byte[] Raw8 { get { return CommApi.ToRaw8BloothAddress(Plain6); } }
@@ -97,7 +114,7 @@ namespace Tests
         {
             List<int> progress = new List<int>();
             SendFileCompletedEventArgs done = null;
-            using (OppClient client = new OppClient())
+            using (OppClient client = Make(() => new OppClient()))
             {
                 client.SendFileProgressChanged += (s, e) => progress.Add(e.ProgressPercentage);
                 client.SendFileCompleted += (s, e) => done = e;
@@ -114,7 +131,7 @@ namespace Tests
         public void OppCancelAndPauseEndTheTransfer()
         {
             Stack.StepDelay = 50;
-            using (OppClient client = new OppClient())
+            using (OppClient client = Make(() => new OppClient()))
             {
                 SendFileCompletedEventArgs done = null;
                 client.SendFileCompleted += (s, e) => done = e;
@@ -140,7 +157,7 @@ namespace Tests
         {
             int progress = 0;
             AsyncCompletedEventArgs done = null;
-            using (BipClient client = new BipClient())
+            using (BipClient client = Make(() => new BipClient()))
             {
                 client.SendFileProgressChanged += (s, e) => progress = e.ProgressPercentage;
                 client.SendFileCompleted += (s, e) => done = e;
@@ -157,7 +174,7 @@ namespace Tests
         {
             Phone.Services.Remove(RemoteDevice.Bip);
             AsyncCompletedEventArgs done = null;
-            using (BipClient client = new BipClient())
+            using (BipClient client = Make(() => new BipClient()))
             {
                 client.SendFileCompleted += (s, e) => done = e;
                 client.SendFileAsync(NewFile("p.jpg", 10), Plain6);
@@ -173,7 +190,7 @@ namespace Tests
         public void PbapPullsThePhonebookIntoTheFolder()
         {
             PullPbapArchiveCompletedEventArgs done = null;
-            using (PbapClient client = new PbapClient())
+            using (PbapClient client = Make(() => new PbapClient()))
             {
                 client.PullArchiveCompleted += (s, e) => done = e;
                 client.PullArchiveAsync(Plain6, Folder);
@@ -194,8 +211,8 @@ namespace Tests
             Phone.RejectsPulls = true;
             PullPbapArchiveCompletedEventArgs pbap = null;
             PullSapArchiveCompletedEventArgs sap = null;
-            using (PbapClient client = new PbapClient())
-            using (SapClient sim = new SapClient())
+            using (PbapClient client = Make(() => new PbapClient()))
+            using (SapClient sim = Make(() => new SapClient()))
             {
                 client.PullArchiveCompleted += (s, e) => pbap = e;
                 sim.PullArchiveCompleted += (s, e) => sap = e;
@@ -212,7 +229,7 @@ namespace Tests
         public void SapPullsTheSimStore()
         {
             PullSapArchiveCompletedEventArgs done = null;
-            using (SapClient client = new SapClient())
+            using (SapClient client = Make(() => new SapClient()))
             {
                 client.PullArchiveCompleted += (s, e) => done = e;
                 client.PullArchiveAsync(Plain6, Folder);
@@ -240,7 +257,7 @@ namespace Tests
         {
             int connected = 0, folders = 0;
             PullMapArchiveCompletedEventArgs result = null;
-            using (MapClient client = new MapClient())
+            using (MapClient client = Make(() => new MapClient()))
             {
                 client.ConnectMapCompleted += (s, e) => connected++;
                 client.SetMapFolderCompleted += (s, e) => folders++;
@@ -296,7 +313,7 @@ namespace Tests
         public void ADialledCallIsTalkedAndHungUp()
         {
             CombineAgent.AnswerDelay = 50;
-            using (HandsfreeClient client = new HandsfreeClient(Raw8))
+            using (HandsfreeClient client = Make(() => new HandsfreeClient(Raw8)))
             {
                 List<HandsfreeStatus> states = new List<HandsfreeStatus>();
                 client.StatusChanged += (s, e) => { lock (states) states.Add(e.NewStatus); };
@@ -318,7 +335,7 @@ namespace Tests
         [Fact]
         public void AnIncomingCallRingsAndIsAnswered()
         {
-            using (HandsfreeClient client = new HandsfreeClient(Raw8))
+            using (HandsfreeClient client = Make(() => new HandsfreeClient(Raw8)))
             {
                 CombineAgent.Ring(Phone, "5550142");
                 Wait(() => client.Status == HandsfreeStatus.IncomingCall, "ringing");
@@ -335,7 +352,7 @@ namespace Tests
         {
             Phone.BatteryLevel = 3;
             Phone.NetworkOperator = "Carrier";
-            using (HandsfreeClient client = new HandsfreeClient(Raw8))
+            using (HandsfreeClient client = Make(() => new HandsfreeClient(Raw8)))
             {
                 List<HandsfreeProperty> changed = new List<HandsfreeProperty>();
                 client.PropertyChanged += (s, e) => { lock (changed) changed.Add(e.Property); };
@@ -347,7 +364,7 @@ namespace Tests
                 Assert.Contains(HandsfreeProperty.BatteryLevel, changed);
 
                 CombineAgent.Disconnect(Phone);
-                Wait(() => client.Status == HandsfreeStatus.Disconnected, "link down");
+                Wait(() => client.Status == HandsfreeStatus.Disconnected && client.NetworkOperator == null, "link down");
                 Assert.Equal(-1, client.BatteryLevel);
             }
         }
@@ -356,7 +373,7 @@ namespace Tests
         public void EventsOfAnotherPhoneAreIgnored()
         {
             RemoteDevice other = Stack.AddPhone("00:11:22:33:44:66", "Other");
-            using (HandsfreeClient client = new HandsfreeClient(Raw8))
+            using (HandsfreeClient client = Make(() => new HandsfreeClient(Raw8)))
             {
                 CombineAgent.Ring(other, "1");
                 Thread.Sleep(100);
@@ -368,7 +385,7 @@ namespace Tests
         public void TheListenerOpensForAPhoneThatAsks()
         {
             HandsfreeOpenEventArgs opened = null;
-            using (HandsfreeListener listener = new HandsfreeListener())
+            using (HandsfreeListener listener = Make(() => new HandsfreeListener()))
             {
                 listener.Open += (s, e) => opened = e;
                 CombineAgent.OpenWindow(Phone);
@@ -410,7 +427,7 @@ namespace Tests
         {
             Stack.Add(new RemoteDevice { Address = Stack.Parse("00:aa:bb:cc:dd:ee"), Name = "Mouse", ClassOfDevice = 0x2580, Services = { RemoteDevice.Hid } });
             List<int> events = new List<int>();
-            using (HidClient client = new HidClient())
+            using (HidClient client = Make(() => new HidClient()))
             {
                 client.OnHidEvent += (type, data, size) =>
                 {
@@ -429,7 +446,7 @@ namespace Tests
         [Fact]
         public void LeCommandsKeepTheirSettingsAndAlertsArrive()
         {
-            using (LeClient client = new LeClient())
+            using (LeClient client = Make(() => new LeClient()))
             {
                 uint range = 0;
                 Assert.Equal(0, client.SendLeCommand(1214, Address, 100));
@@ -451,7 +468,7 @@ namespace Tests
         [Fact]
         public void TheSignalIconFollowsTheWatchedDevice()
         {
-            IconClient client = new IconClient();
+            IconClient client = Make(() => new IconClient());
             int center = -1, rss = -1;
             client.OnIconEvent += (c, r) => { center = c; rss = r; };
             client.Initialize(Address);
@@ -466,7 +483,7 @@ namespace Tests
         {
             List<string> seen = new List<string>();
             CommApi.NotifyInfo notice = default(CommApi.NotifyInfo);
-            using (AppSvrClient client = new AppSvrClient())
+            using (AppSvrClient client = Make(() => new AppSvrClient()))
             {
                 client.OnDeviceAdded += (p, s, c) => { lock (seen) seen.Add("added"); };
                 client.OnRadioOff += (p, s, c) => { lock (seen) seen.Add("radio off"); };
@@ -485,7 +502,7 @@ namespace Tests
         [Fact]
         public void AnAudioCommandIsAnsweredWithItsState()
         {
-            using (AudioClient client = new AudioClient())
+            using (AudioClient client = Make(() => new AudioClient()))
             {
                 AudioCmd reply = default(AudioCmd);
                 bool got = false;

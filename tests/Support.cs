@@ -29,6 +29,11 @@ namespace Tests
         protected readonly FakeSource Source = new FakeSource();
         protected Service Service;
 
+        static ServiceTest()
+        {
+            WindowsFormsSynchronizationContext.AutoInstall = false;
+        }
+
         protected ServiceTest()
         {
             NetworkManager.Utilities.Settings.SetRunInitialSpeedTest(true);

@@ -10,7 +10,7 @@ using System.Timers;
 using System.Text;
 using Microsoft.Practices.Composite.Events;
 using Microsoft.Practices.Composite.Presentation.Events;
-using Microsoft.Practices.Unity;
+using Unity;
 namespace Win7UI.Modules.Operation
 {
     /// <summary>
@@ -91,9 +91,6 @@ namespace Win7UI.Modules.Operation
             // Captured here, on the UI thread, so that timer callbacks and event handlers can
             // marshal image updates back to it.
             SynchronizationContext = SynchronizationContext.Current;
-            // The view binds to its own properties, so remoteName, localName and deviceType must
-            // be set before the bindings read them.
-            DataContext = this;
 
             Pic = GetIconFromResource("png1");
             rssPic = GetIconFromResource("no_connection");
@@ -112,6 +109,9 @@ namespace Win7UI.Modules.Operation
             remoteName = ApplicationInfo.Instance.DeviceInfo.Name;
             localName = ApplicationInfo.Instance.g_LocalDevice.Name;
             deviceType = CommData.GetDeviceTypeFromBtClass(ApplicationInfo.Instance.DeviceInfo.DeviceClass);
+            // The view binds to its own properties, so remoteName, localName and deviceType are
+            // set before the bindings read them.
+            DataContext = this;
 
             // Ticks every 300 ms on a pool thread, so 14 frames make one spin of about 4.2 s.
             timer = new System.Timers.Timer(interval);
@@ -236,44 +236,49 @@ namespace Win7UI.Modules.Operation
                 timer.Enabled = false;
             }
 
-            if (centerIndex == CENTER_CONNECT)
+            // The client calls back on its own thread, so the images are set through the view's
+            // context, as the other handlers do.
+            SynchronizationContext.SendAndExecuteSecure(obj =>
             {
-                // Any value other than 1 shows as disconnected, not just 0.
-                Pic = GetIconFromResource("connected");
-            }
-            else
-            {
-                Pic = GetIconFromResource("png1");
-            }
+                if (centerIndex == CENTER_CONNECT)
+                {
+                    // Any value other than 1 shows as disconnected, not just 0.
+                    Pic = GetIconFromResource("connected");
+                }
+                else
+                {
+                    Pic = GetIconFromResource("png1");
+                }
 
-            // Values 1 to 5 map to bars; 0, 6 and anything outside that range show no connection.
-            switch (rssIndex)
-            {
-                case 0: //没信号
-                    rssPic = GetIconFromResource("no_connection");
-                    break;
-                case 1://信号1格
-                    rssPic = GetIconFromResource("rssi_1");
-                    break;
-                case 2://信号2格
-                    rssPic = GetIconFromResource("rssi_2");
-                    break;
-                case 3://信号3格
-                    rssPic = GetIconFromResource("rssi_3");
-                    break;
-                case 4://信号4格
-                    rssPic = GetIconFromResource("rssi_4");
-                    break;
-                case 5://信号5格
-                    rssPic = GetIconFromResource("rssi_5");
-                    break;
-                case 6://无法访问
-                    rssPic = GetIconFromResource("no_connection");
-                    break;
-                default:
-                    rssPic = GetIconFromResource("no_connection");
-                    break;
-            }
+                // Values 1 to 5 map to bars; 0, 6 and anything outside that range show no connection.
+                switch (rssIndex)
+                {
+                    case 0: //没信号
+                        rssPic = GetIconFromResource("no_connection");
+                        break;
+                    case 1://信号1格
+                        rssPic = GetIconFromResource("rssi_1");
+                        break;
+                    case 2://信号2格
+                        rssPic = GetIconFromResource("rssi_2");
+                        break;
+                    case 3://信号3格
+                        rssPic = GetIconFromResource("rssi_3");
+                        break;
+                    case 4://信号4格
+                        rssPic = GetIconFromResource("rssi_4");
+                        break;
+                    case 5://信号5格
+                        rssPic = GetIconFromResource("rssi_5");
+                        break;
+                    case 6://无法访问
+                        rssPic = GetIconFromResource("no_connection");
+                        break;
+                    default:
+                        rssPic = GetIconFromResource("no_connection");
+                        break;
+                }
+            }, null);
         }
 
         private void onComputerClick(object sender, MouseButtonEventArgs e)

@@ -1,7 +1,7 @@
 using System.Windows;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Regions;
-using Microsoft.Practices.Unity;
+using Unity;
 using Win7UI.Infrastructure;
 using Microsoft.Practices.Composite;
 using Microsoft.Practices.Composite.Presentation.Events;

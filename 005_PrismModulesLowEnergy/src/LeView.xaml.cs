@@ -150,7 +150,6 @@ namespace Prism.Modules.LowEnergy
 		public LeView(IEventAggregator arg)
 		{
 			InitializeComponent();
-			this.DataContext = this;
 			this.m_eventAgg = arg;
 			this.SynchronizationContext = SynchronizationContext.Current;
 
@@ -196,6 +195,8 @@ namespace Prism.Modules.LowEnergy
 				LabelStatus = DeviceConnectionStatus.STATUS_DISCONNECTED;
 			}
 
+			// The view binds to the support flags, so they are known before it does.
+			this.DataContext = this;
 		}
 		#endregion
 
@@ -421,7 +422,7 @@ namespace Prism.Modules.LowEnergy
 				if (this.labelStatus != value)
 				{
 					this.labelStatus = value;
-					RaisePropertyChanged("labelStatus");
+					RaisePropertyChanged("LabelStatus");
 				}
 			}
 		}

@@ -3,7 +3,7 @@ using System.Linq;
 using Microsoft.Practices.Composite.Modularity;
 using Microsoft.Practices.Composite.Regions;
 using Microsoft.Practices.Composite.UnityExtensions;
-using Microsoft.Practices.Unity;
+using Unity;
 using System.Windows;
 using System.IO;
 using System.Reflection;

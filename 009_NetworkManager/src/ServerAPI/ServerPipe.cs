@@ -54,8 +54,8 @@ namespace NetworkManager.ServerAPI
 		}
 		public void Stop()
 		{
-			Disconnect();
 			StopThreads();
+			Disconnect();
 			m_kInput = null;
 			m_kOutput = null;
 		}
@@ -145,14 +145,17 @@ namespace NetworkManager.ServerAPI
 		}
 		private void StopThreads()
 		{
-			// The flag is set first so a read thread that survives the abort still leaves its
-			// loops.
+			// The flag makes the read thread leave its loops within a read pass or a retry pause
+			// and release the socket itself.
 			m_bExitThreads = true;
 			if (m_kReadThread != null)
 			{
-				// Abort breaks the thread out of blocking reads or sleeps; Disconnect then
-				// releases the socket before Join waits.
-				m_kReadThread.Abort();
+				// Only a thread that does not end in time is aborted (an abort can take the Mono
+				// runtime down); Disconnect then releases the socket before Join waits.
+				if (!m_kReadThread.Join(3000))
+				{
+					m_kReadThread.Abort();
+				}
 				Disconnect();
 				m_kReadThread.Join();
 			}
@@ -193,7 +196,7 @@ namespace NetworkManager.ServerAPI
 
 					int iAliveTime = (int)500;
 
-					while (m_kConn != null && m_kConn.Connected && m_bIsConnected)
+					while (m_kConn != null && m_kConn.Connected && m_bIsConnected && !m_bExitThreads)
 					{
 						try
 						{

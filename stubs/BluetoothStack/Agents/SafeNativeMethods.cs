@@ -634,7 +634,8 @@ namespace CommApiInterop.TelriRio
             if (device == null || data == IntPtr.Zero) return FUN_RETURN_CODE.FUN_RET_FAILED;
             byte[] text = Encoding.Unicode.GetBytes("0000\0");
             Marshal.Copy(text, 0, data, text.Length);
-            return FUN_RETURN_CODE.FUN_RET_OK;
+            // The unlock request reports success as 1.
+            return (FUN_RETURN_CODE)1;
         }
 
         public static void Initialize(Win32.BLUETOOTH_ADDRESS addr) { IconAgent.Initialize(addr.rgBytes); }

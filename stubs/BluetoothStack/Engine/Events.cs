@@ -63,10 +63,10 @@ namespace BluetoothStack
             return command(new LeSettings(s)) ? Ok : Failed;
         }
 
-        /// <summary>The device sends a low-energy event: its code, then the device's plain address.</summary>
+        /// <summary>The device sends a low-energy event: its code, the device's plain address, two pad bytes.</summary>
         public static void Alert(RemoteDevice device, int code)
         {
-            byte[] record = BitConverter.GetBytes(code).Concat(device.Address).ToArray();
+            byte[] record = BitConverter.GetBytes(code).Concat(device.Address).Concat(new byte[2]).ToArray();
             Stack.Run(() => _notify?.Invoke(record));
         }
 
@@ -152,7 +152,7 @@ namespace BluetoothStack
         {
             try
             {
-                StandIn_SetRadio(Stack.LocalAddress, Stack.LocalName, true);
+                StandIn_SetRadio(Stack.LocalAddress, Stack.LocalName, Stack.RadioOn);
                 StandIn_ClearDevices();
                 foreach (RemoteDevice d in Stack.Devices)
                     StandIn_AddDevice(d.Address, d.Name, d.ClassOfDevice, d.Connected, d.Services.ToArray(), d.Services.Count);

@@ -26,7 +26,13 @@ namespace BluetoothStack
         private static readonly Dictionary<Guid, Action<PhoneEvent>> _phoneCallbacks = new Dictionary<Guid, Action<PhoneEvent>>();
         private static readonly Dictionary<Guid, Func<byte[], uint>> _uiCallbacks = new Dictionary<Guid, Func<byte[], uint>>();
         private static readonly HashSet<RemoteDevice> _connected = new HashSet<RemoteDevice>();
-        private static readonly Dictionary<RemoteDevice, string> _calls = new Dictionary<RemoteDevice, string>();
+        private sealed class Call
+        {
+            public string Number;
+            public bool Answered;
+        }
+
+        private static readonly Dictionary<RemoteDevice, Call> _calls = new Dictionary<RemoteDevice, Call>();
 
         /// <summary>How long the remote party takes to answer a dialled call.</summary>
         public static int AnswerDelay = 50;
@@ -102,11 +108,17 @@ namespace BluetoothStack
                     Raise(phone, PhoneEvent.DialError);
                     return;
                 }
-                lock (_calls) _calls[phone] = number;
+                Call call = new Call { Number = number };
+                lock (_calls) _calls[phone] = call;
                 Raise(phone, PhoneEvent.CallSetupOn);
                 Raise(phone, PhoneEvent.IncomingCallNumber, e => e.CallNumber = number);
                 Thread.Sleep(AnswerDelay);
-                lock (_calls) { if (!_calls.ContainsKey(phone)) return; }
+                lock (_calls)
+                {
+                    Call current;
+                    if (!_calls.TryGetValue(phone, out current) || current != call) return;
+                    call.Answered = true;
+                }
                 lock (Stack.Lock) phone.DialedCalls.Insert(0, new Contact(number, number));
                 Raise(phone, PhoneEvent.CallConnectOn);
                 Raise(phone, PhoneEvent.CallSetupOff);
@@ -117,7 +129,7 @@ namespace BluetoothStack
         /// <summary>The phone rings with a call from the number, until it is answered or hung up.</summary>
         public static void Ring(RemoteDevice phone, string number)
         {
-            lock (_calls) _calls[phone] = number;
+            lock (_calls) _calls[phone] = new Call { Number = number };
             Stack.Run(() =>
             {
                 EnsureConnected(phone);
@@ -137,10 +149,15 @@ namespace BluetoothStack
         {
             RemoteDevice phone = Phone(raw8);
             if (phone == null) return false;
-            lock (_calls) { if (!_calls.ContainsKey(phone)) return false; }
+            Call call;
+            lock (_calls)
+            {
+                if (!_calls.TryGetValue(phone, out call) || call.Answered) return false;
+                call.Answered = true;
+            }
             Stack.Run(() =>
             {
-                lock (Stack.Lock) phone.ReceivedCalls.Insert(0, new Contact(_calls[phone], _calls[phone]));
+                lock (Stack.Lock) phone.ReceivedCalls.Insert(0, new Contact(call.Number, call.Number));
                 Raise(phone, PhoneEvent.CallConnectOn);
                 Raise(phone, PhoneEvent.CallSetupOff);
             });
@@ -151,11 +168,18 @@ namespace BluetoothStack
         {
             RemoteDevice phone = Phone(raw8);
             if (phone == null) return false;
-            lock (_calls) { if (!_calls.Remove(phone)) return false; }
+            Call call;
+            lock (_calls)
+            {
+                if (!_calls.TryGetValue(phone, out call)) return false;
+                _calls.Remove(phone);
+            }
+            // An answered call ends; one still being set up (ringing or dialling) is dropped, which
+            // also ends its setup.
             Stack.Run(() =>
             {
                 Raise(phone, PhoneEvent.CallConnectOff);
-                Raise(phone, PhoneEvent.CallSetupOff);
+                if (!call.Answered) Raise(phone, PhoneEvent.CallSetupOff);
             });
             return true;
         }

@@ -65,6 +65,11 @@ namespace BluetoothStack
         internal static readonly object Lock = new object();
         private static readonly List<RemoteDevice> _devices = new List<RemoteDevice>();
 
+        static Stack()
+        {
+            DeviceTable.Publish();
+        }
+
         /// <summary>The local adapter's address, in text order.</summary>
         public static byte[] LocalAddress = { 0x00, 0x1A, 0x7D, 0xDA, 0x71, 0x0A };
         public static string LocalName = "Stand-in adapter";
@@ -141,6 +146,7 @@ namespace BluetoothStack
         public static void SetRadio(bool on)
         {
             RadioOn = on;
+            DeviceTable.Publish();
             AppSvrAgent.Raise(on ? AppSvrAgent.RadioOn : AppSvrAgent.RadioOff, LocalAddress);
         }
 
@@ -152,10 +158,29 @@ namespace BluetoothStack
             RadioOn = true;
         }
 
-        /// <summary>Runs work on its own thread, as the native agents call back from theirs.</summary>
+        private static readonly System.Collections.Concurrent.BlockingCollection<Action> _work = StartWorker();
+
+        private static System.Collections.Concurrent.BlockingCollection<Action> StartWorker()
+        {
+            var work = new System.Collections.Concurrent.BlockingCollection<Action>();
+            new Thread(() =>
+            {
+                foreach (Action action in work.GetConsumingEnumerable())
+                {
+                    try { action(); }
+                    catch (Exception e) { Console.Error.WriteLine("Stack stand-in: " + e); }
+                }
+            }) { IsBackground = true, Name = "stack agent" }.Start();
+            return work;
+        }
+
+        /// <summary>
+        /// Runs work on the stack's own thread, as the native agents call back from theirs; the
+        /// work runs in the order it was given.
+        /// </summary>
         internal static void Run(Action work)
         {
-            new Thread(() => work()) { IsBackground = true, Name = "stack agent" }.Start();
+            _work.Add(work);
         }
     }
 }

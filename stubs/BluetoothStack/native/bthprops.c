@@ -54,9 +54,19 @@ typedef struct {
     int32_t serviceCount;
 } DEVICE;
 
+typedef struct {
+    uint32_t dwSize;
+    uint32_t alignment;
+    uint8_t address[8];
+    uint16_t szName[248];
+    uint32_t ulClassofDevice;
+    uint16_t lmpSubversion, manufacturer;
+} RADIO_INFO;
+
 static DEVICE devices[MAX_DEVICES];
 static int deviceCount;
 static int radioOn;
+static DEVICE radio;
 static int selection = -1;
 static int propertiesShown;
 
@@ -93,7 +103,26 @@ static DEVICE *find(const uint8_t *raw8)
 }
 
 /* The control surface used by BluetoothStack.dll. */
-void StandIn_SetRadio(const uint8_t *plain6, const uint16_t *name, int32_t on) { (void)plain6; (void)name; radioOn = on; }
+void StandIn_SetRadio(const uint8_t *plain6, const uint16_t *name, int32_t on)
+{
+    memcpy(radio.plain6, plain6, 6);
+    copy_name(radio.name, name);
+    radio.cod = 0x10010C; /* a laptop computer */
+    radioOn = on;
+}
+
+uint32_t BluetoothGetRadioInfo(void *handle, RADIO_INFO *info)
+{
+    int i;
+    if (!handle || !radioOn) return ERROR_NOT_FOUND;
+    memset(info->address, 0, 8);
+    for (i = 0; i < 6; i++) info->address[i] = radio.plain6[5 - i];
+    copy_name(info->szName, radio.name);
+    info->ulClassofDevice = radio.cod;
+    info->lmpSubversion = 0;
+    info->manufacturer = 0;
+    return ERROR_SUCCESS;
+}
 void StandIn_ClearDevices(void) { deviceCount = 0; selection = -1; }
 void StandIn_SetSelection(int32_t index) { selection = index; }
 int32_t StandIn_PropertiesShown(void) { return propertiesShown; }
