@@ -182,6 +182,13 @@ namespace ValteNor
                     stackMutex = null;
                 }
 
+                // The command line reaches the running ValteNor, this one or an earlier one.
+                ConfigureCommandLineService();
+                if (args != null && args.Length > 0)
+                {
+                    this.CommandLineService.Process(args);
+                }
+
                 trayEvent = Win32.CreateEvent(IntPtr.Zero, true, false, eventName);
 
                 try

@@ -8,6 +8,7 @@ using ValteNor.Infrastructure.Events;
 using ValteNor.Services;
 using CommApiInterop;
 using CommApiInterop.TelriRio;
+using ValteNor.Communication;
 using Microsoft.Win32;
 
 namespace ValteNor

@@ -16,6 +16,12 @@ namespace ValteNor.Communication
         public const int MAX_SMS_DATA_LENGTH = 70;
         public const int MAX_PHONE_NUMBER_LENGTH = 64;
 
+        /// <summary>The SMS client of the phone with this plain 6-byte address.</summary>
+        public SppClient(byte[] plain6BluetoothAddress)
+            : this(CommApi.GetBluetoothDeviceInfo(CommApi.ToRaw8BloothAddress(plain6BluetoothAddress)))
+        {
+        }
+
         public SppClient(BluetoothDeviceInfo deviceInfo)
         {
             if (deviceInfo == null)

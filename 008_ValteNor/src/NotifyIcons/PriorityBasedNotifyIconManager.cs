@@ -41,7 +41,7 @@ namespace ValteNor.NotifyIcons
             public int m_priority;
             public SystemTrayIcon m_notifyIcon;
             public int m_trayEvent;
-            public Timer m_timer;
+            public System.Threading.Timer m_timer;
             public uint m_uuid;
             public Object extensionInfo;
 
@@ -150,7 +150,8 @@ namespace ValteNor.NotifyIcons
                 if (PermissionHelper.ReadPermission(p.locaAddr, p.addr, uuid, ref permission))
                 {
                     Logging.Info("****************Display Permission Notify Request, Success read permission**************************");
-                    ulong currenttime = (ulong)DateTime.UtcNow.Ticks;
+                    // The stored expiry is a FILETIME (PermissionHelper.GetTime), so now is one too.
+                    ulong currenttime = (ulong)DateTime.UtcNow.ToFileTimeUtc();
                     // A stored permission value later than now is treated as an unexpired timed
                     // grant: access is granted for this session without asking, and no balloon is
                     // queued.
@@ -392,20 +393,20 @@ namespace ValteNor.NotifyIcons
                             Logging.Info("****************Show Notify Request OnTimeOut = 20***************************");
                             // With PopPermission 0, a permission balloon fires after 20 ms,
                             // opening the dialog almost at once; other notices fire after 2000 ms.
-                            m_currentShowingNotify.m_timer = new Timer(OnTimeOut, null, 20, 10);
+                            m_currentShowingNotify.m_timer = new System.Threading.Timer(OnTimeOut, null, 20, 10);
                         }
                         else
                         {
                             //Wait 2 seconds (Bug 165018)
                             Logging.Info("****************Show Notify Request OnTimeOut = 2000***************************");
-                            m_currentShowingNotify.m_timer = new Timer(OnTimeOut, null, 2000, 1000);
+                            m_currentShowingNotify.m_timer = new System.Threading.Timer(OnTimeOut, null, 2000, 1000);
                         }
                     }
                     else
                     {
                         // In the other pop mode every notice stays up 20 s before the timer hides
                         // it.
-                        m_currentShowingNotify.m_timer = new Timer(OnTimeOut, null, 20000, 100 * 1000);
+                        m_currentShowingNotify.m_timer = new System.Threading.Timer(OnTimeOut, null, 20000, 100 * 1000);
                     }
                     AdjustNotifyPriority(m_currentShowingNotify);
                 }
@@ -525,8 +526,8 @@ namespace ValteNor.NotifyIcons
                                                     ulong ticks = permission.TimeChoiceInSecond * 10 * 1000 * 1000;
                                                     t += ticks;
                                                     // The expiry time is written before the grant;
-                                                    // DisplayNotifyIcon later compares it with UtcNow
-                                                    // ticks.
+                                                    // DisplayNotifyIcon later compares it with the
+                                                    // current FILETIME.
                                                     PermissionHelper.WritePermissionTime(localaddr, remoteaddr, m_currentShowingNotify.m_uuid, t);
                                                     PermissionHelper.WritePermission(localaddr, remoteaddr, m_currentShowingNotify.m_uuid,
                                                       (long)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_TRUSTED_WITHOUT_SAVE);

@@ -5,6 +5,7 @@ using System.Security.AccessControl;
 using System.Security.Principal;
 using System.Threading;
 using ValteNor.Infrastructure;
+using CommApiInterop;
 
 namespace ValteNor.Remoting
 {

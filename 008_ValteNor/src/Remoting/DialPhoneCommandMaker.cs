@@ -1,6 +1,6 @@
 using System;
 using ValteNor.Infrastructure;
-using CommApiInterop.Win32;
+using static CommApiInterop.Win32;
 using CommApiInterop;
 using ValteNor.Commands;
 

@@ -3,7 +3,7 @@ using CommApiInterop;
 using ValteNor.Commands;
 using ValteNor.Infrastructure;
 using System.Diagnostics;
-using CommApiInterop.Win32;
+using static CommApiInterop.Win32;
 using System.Windows.Forms;
 using System.Windows.Threading;
 

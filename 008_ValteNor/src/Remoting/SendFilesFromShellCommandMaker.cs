@@ -1,7 +1,7 @@
 using System;
 using ValteNor.Commands;
 using ValteNor.Infrastructure;
-using CommApiInterop.ValteNorService;
+using static CommApiInterop.ValteNorService;
 using CommApiInterop;
 
 namespace ValteNor.Remoting

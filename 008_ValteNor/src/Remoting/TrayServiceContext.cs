@@ -1,4 +1,5 @@
 using ValteNor.Infrastructure;
+using CommApiInterop;
 using System;
 using System.Collections.Generic;
 using System.Threading;

@@ -1,0 +1,37 @@
+using System;
+using System.Windows.Input;
+
+namespace ValteNor.Toolkit.Commands
+{
+    /// <summary>A command that runs a delegate, enabled while an optional test says so.</summary>
+    public class DelegateCommand<T> : ICommand
+    {
+        private readonly Action<T> _execute;
+        private readonly Func<T, bool> _canExecute;
+
+        public DelegateCommand(Action<T> execute, Func<T, bool> canExecute = null)
+        {
+            if (execute == null)
+                throw new ArgumentNullException("execute");
+            _execute = execute;
+            _canExecute = canExecute;
+        }
+
+        public event EventHandler CanExecuteChanged;
+
+        public bool CanExecute(object parameter)
+        {
+            return _canExecute == null || _canExecute(parameter == null ? default(T) : (T)parameter);
+        }
+
+        public void Execute(object parameter)
+        {
+            _execute(parameter == null ? default(T) : (T)parameter);
+        }
+
+        public void RaiseCanExecuteChanged()
+        {
+            CanExecuteChanged?.Invoke(this, EventArgs.Empty);
+        }
+    }
+}
