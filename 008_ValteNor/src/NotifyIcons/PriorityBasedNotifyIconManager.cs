@@ -239,8 +239,9 @@ namespace ValteNor.NotifyIcons
                     {
                         m_notifyList.Insert(i, notify);
                         Logging.Info("****************insert Notify m_notifyList.Insert**************************");
-                        // This early return skips m_newNotifyEvent.Set(); only a notice appended
-                        // at the tail wakes the thread.
+                        // A notice put ahead of others wakes the thread too, so that it can
+                        // pre-empt the one showing.
+                        m_newNotifyEvent.Set();
                         return;
                     }
                 }

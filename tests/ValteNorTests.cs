@@ -1,0 +1,209 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using BluetoothStack;
+using CommApiInterop;
+using Microsoft.Win32;
+using ValteNor.Commands;
+using ValteNor.Infrastructure;
+using ValteNor.NotifyIcons;
+using ValteNor.Remoting;
+using Xunit;
+using Stack = BluetoothStack.Stack;
+
+namespace Tests
+{
+    /// <summary>ValteNor's logic that runs without WPF, against the stack stand-in.</summary>
+    public class ValteNorTests : StackTest, ITrayRequestListener
+    {
+        private readonly List<IAppCommand> _commands = new List<IAppCommand>();
+        private readonly TrayRequestCommandMakerCollection _makers = new TrayRequestCommandMakerCollection
+        {
+            new SendFilesFromShellCommandMaker(), new DialPhoneCommandMaker(), new ProcessAudioCommandCommandMaker(), new RestoreCommandMaker(),
+        };
+
+        public bool CanProcessTrayRequest(Guid serviceId, string request, IntPtr data, uint dataSize)
+        {
+            return serviceId == ValteNorService.ServiceId;
+        }
+
+        /// <summary>Finds the maker by the request's name, as the tray's command factory does.</summary>
+        public void ProcessTrayRequest(Guid serviceId, string request, IntPtr data, uint dataSize)
+        {
+            lock (_commands) _commands.Add(_makers[request].Process(data, dataSize));
+        }
+
+        private static T Field<T>(object target, string name)
+        {
+            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        private static void Send(IntPtr client, string request, byte[] payload)
+        {
+            var command = new CommApiInterop.Ipc.SafeNativeMethods.IPC_COMMAND { target = ValteNorService.ServiceId, functionName = request };
+            int head = Marshal.SizeOf(command);
+            IntPtr data = Marshal.AllocHGlobal(head + payload.Length);
+            Marshal.StructureToPtr(command, data, false);
+            Marshal.Copy(payload, 0, data + head, payload.Length);
+            CommApiInterop.Ipc.SafeNativeMethods.SendIpcData(client, data, (uint)(head + payload.Length));
+            Marshal.FreeHGlobal(data);
+        }
+
+        private static byte[] ShellFile(string name)
+        {
+            byte[] record = new byte[261 * 2];
+            Encoding.Unicode.GetBytes(name).CopyTo(record, 0);
+            return record;
+        }
+
+        [Fact]
+        public void EachTrayRequestOverTcpBecomesItsCommand()
+        {
+            TrayIpcService service = new TrayIpcService();
+            service.Listeners.Add(this);
+            service.Run();
+            IntPtr client = CommApiInterop.Ipc.SafeNativeMethods.CreateIpcStub(CommApiInterop.Ipc.SafeNativeMethods.PROTOCAL_TYPE.PROTOCAL_TCP, true, (d, s, c) => { }, IntPtr.Zero, 6544);
+            try
+            {
+                Send(client, ValteNorService.COPYDATA_ID_SHELL_TRANSFER, Plain6.Concat(ShellFile("/tmp/a.txt")).Concat(ShellFile("/tmp/b.jpg")).Concat(new byte[10]).ToArray());
+                Send(client, ValteNorService.PROCESS_PHONE_COMMAND, Raw8);
+                byte[] audio = new byte[20];
+                BitConverter.GetBytes(0x100u).CopyTo(audio, 4);
+                Raw8.CopyTo(audio, 12);
+                Send(client, ValteNorService.PROCESS_AUDIO_COMMAND, audio);
+                Send(client, ValteNorService.COPYDATA_ID_RESTORE, Raw8);
+                Wait(() => _commands.Count == 4, "tray commands");
+            }
+            finally
+            {
+                CommApiInterop.Ipc.SafeNativeMethods.DestroyIpcStub(client);
+                service.Dispose();
+            }
+            SendFilesCommand send = Assert.IsType<SendFilesCommand>(_commands[0]);
+            Assert.Equal(new[] { "/tmp/a.txt", "/tmp/b.jpg" }, Field<IEnumerable<string>>(send, "_sources"));
+            Assert.Equal(Raw8, Field<byte[]>(send, "_raw8BluetoothAddress"));
+            Assert.Equal(PhoneText, Assert.IsType<DialPhoneCommand>(_commands[1]).Address);
+            Assert.Equal(0x100u, Field<AudioCmd>(Assert.IsType<AudioCommand>(_commands[2]), "_audioCmd").operation);
+            Assert.Equal(PhoneText, Assert.IsType<RestoreCommand>(_commands[3]).Address);
+        }
+
+        [Fact]
+        public void AWrongPayloadOrAnUnknownRequestMakesNoCommand()
+        {
+            IntPtr data = Marshal.AllocHGlobal(8);
+            try
+            {
+                Assert.Null(_makers[ValteNorService.PROCESS_PHONE_COMMAND].Process(data, 4));
+                Assert.Null(_makers[ValteNorService.PROCESS_AUDIO_COMMAND].Process(data, 8));
+                Assert.Null(_makers[ValteNorService.COPYDATA_ID_SHELL_TRANSFER].Process(IntPtr.Zero, 0));
+            }
+            finally
+            {
+                Marshal.FreeHGlobal(data);
+            }
+            Assert.Throws<KeyNotFoundException>(() => _makers[ValteNorService.COPYDATA_ID_EXPORT]);
+            Assert.Throws<InvalidOperationException>(() => new TrayServiceContext().GetRequest());
+        }
+
+        private sealed class FakeCommandLineContext : ICommandLineContext
+        {
+            private readonly Queue<string[]> _queue = new Queue<string[]>();
+            public readonly List<Action<object>> Posted = new List<Action<object>>();
+            public void QueueCommand(string[] args) { _queue.Enqueue(args); }
+            public string[] GetCommand() { return _queue.Dequeue(); }
+            public void Post(Action<object> callback, object state) { Posted.Add(callback); }
+        }
+
+        [Fact]
+        public void ACommandLineBecomesItsCommand()
+        {
+            FakeCommandLineContext context = new FakeCommandLineContext();
+            ServiceLocator.Register<ICommandLineContext>(context);
+            new CommandLineHandler().Process(new[] { "/shutdown" });
+            Assert.Single(context.Posted);
+            Assert.Equal("/shutdown", context.GetCommand()[0]);
+
+            Assert.IsType<ShutdownCommand>(CommandLineHandler.MakeCommand(new[] { "-shutdown" }));
+            Assert.IsType<DisplayHelpMessageCommand>(CommandLineHandler.MakeCommand(new[] { "/?" }));
+            Assert.IsType<DisplayHelpMessageCommand>(CommandLineHandler.MakeCommand(new[] { "/send" }));
+            Assert.Null(CommandLineHandler.MakeCommand(new string[0]));
+            SendFilesCommand send = Assert.IsType<SendFilesCommand>(CommandLineHandler.MakeCommand(new[] { "/send", "/tmp/x.txt", "/to", PhoneText }));
+            Assert.Equal(new[] { "/tmp/x.txt" }, Field<IEnumerable<string>>(send, "_sources"));
+            Assert.Equal(Raw8, Field<byte[]>(send, "_raw8BluetoothAddress"));
+        }
+
+        private sealed class FakeSystemEventHandler : ISystemEventHandler
+        {
+            public IntPtr Handle { get { return IntPtr.Zero; } }
+            public void RegisterEventHandler(SystemEventHandleDelegate handler) { }
+            public void DeregisterEventHandler(SystemEventHandleDelegate handler) { }
+        }
+
+        [Fact]
+        public void NoticesQueueByPriorityAndAnEarlierOneWakesTheQueue()
+        {
+            ServiceLocator.Register<ISystemEventHandler>(new FakeSystemEventHandler());
+            PriorityBasedNotifyIconManager manager = new PriorityBasedNotifyIconManager(1);
+            Type noticeType = typeof(PriorityBasedNotifyIconManager).GetNestedType("NotifyIcon", BindingFlags.NonPublic);
+            MethodInfo insert = typeof(PriorityBasedNotifyIconManager).GetMethod("InsertNotify", BindingFlags.Instance | BindingFlags.NonPublic);
+            AutoResetEvent wake = Field<AutoResetEvent>(manager, "m_newNotifyEvent");
+            foreach (int priority in new[] { 2, 2, 4, 3 })
+            {
+                object notice = Activator.CreateInstance(noticeType, true);
+                noticeType.GetField("m_priority").SetValue(notice, priority);
+                noticeType.GetField("m_uuid").SetValue(notice, (uint)priority * 10 + (uint)Field<IList>(manager, "m_notifyList").Count);
+                insert.Invoke(manager, new[] { notice });
+                Assert.True(wake.WaitOne(0));
+            }
+            IList queue = Field<IList>(manager, "m_notifyList");
+            Assert.Equal(new uint[] { 42, 33, 20, 21 }, queue.Cast<object>().Select(n => (uint)noticeType.GetField("m_uuid").GetValue(n)));
+        }
+
+        [Fact]
+        public void AGrantedPermissionIsKeptUntilItExpires()
+        {
+            ServiceLocator.Register<ISystemEventHandler>(new FakeSystemEventHandler());
+            CommApi.BD_ADDR local = new CommApi.BD_ADDR { addr = Stack.LocalAddress };
+            CommApi.BD_ADDR remote = new CommApi.BD_ADDR { addr = Plain6 };
+            const uint opp = 0x1105;
+            ulong expiry = (ulong)DateTime.UtcNow.AddMinutes(5).ToFileTimeUtc();
+            PermissionHelper.WritePermissionTime(local, remote, opp, expiry);
+            ulong stored = 0;
+            Assert.True(PermissionHelper.ReadPermission(local, remote, opp, ref stored));
+            Assert.Equal(expiry, stored);
+
+            Assert.True(StackService.Start(CommApi.DispatcherPort));
+            try
+            {
+                PriorityBasedNotifyIconManager manager = new PriorityBasedNotifyIconManager(1);
+                manager.DisplayNotifyIcon(new SystemTrayIcon(), 4, (int)NotifyInfoType.OPERATIONPOPMSGTYPE_PERMISSION, opp, new PermissionRequestExtension { locaAddr = local, addr = remote });
+                Assert.Empty(Field<IList>(manager, "m_notifyList"));
+                Wait(() => StackService.PermissionFeedback.Any(f => f.Item3 == opp), "permission answer");
+                Assert.Equal(Plain6, StackService.PermissionFeedback.Last().Item2);
+            }
+            finally
+            {
+                StackService.Stop();
+            }
+            // The grant holds for this session; once expired, the next request resets it to denied.
+            RegistryKey key = Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn\Devices\00:1a:7d:da:71:0a\" + PhoneText);
+            Assert.Equal((int)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_TRUSTED_WITHOUT_SAVE, (int)key.GetValue("1105"));
+            PermissionHelper.WritePermissionTime(local, remote, opp, (ulong)DateTime.UtcNow.AddMinutes(-1).ToFileTimeUtc());
+            PriorityBasedNotifyIconManager later = new PriorityBasedNotifyIconManager(1);
+            try
+            {
+                later.DisplayNotifyIcon(new SystemTrayIcon(), 4, (int)NotifyInfoType.OPERATIONPOPMSGTYPE_PERMISSION, opp, new PermissionRequestExtension { locaAddr = local, addr = remote });
+            }
+            catch (Exception e) when (!(e is Xunit.Sdk.XunitException))
+            {
+                // Showing the notice needs WPF's resources, which this machine lacks.
+            }
+            Assert.Equal((int)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_DENIED, (int)Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn\Devices\00:1a:7d:da:71:0a\" + PhoneText).GetValue("1105"));
+        }
+    }
+}
