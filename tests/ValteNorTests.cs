@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.InteropServices;
@@ -9,7 +10,10 @@ using System.Threading;
 using BluetoothStack;
 using CommApiInterop;
 using Microsoft.Win32;
+using Pritebex.Contacts;
+using ValteNor;
 using ValteNor.Commands;
+using ValteNor.Tasks;
 using ValteNor.Infrastructure;
 using ValteNor.NotifyIcons;
 using ValteNor.Remoting;
@@ -204,6 +208,66 @@ namespace Tests
                 // Showing the notice needs WPF's resources, which this machine lacks.
             }
             Assert.Equal((int)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_DENIED, (int)Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn\Devices\00:1a:7d:da:71:0a\" + PhoneText).GetValue("1105"));
+        }
+            private BluetoothDeviceInfo PhoneInfo { get { return new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0]); } }
+
+        [Fact]
+        public void APhonebookSyncsFromThePhoneAndKeepsItsCallHistory()
+        {
+            string folder = Folders.GetArchiveFolderForBluetooth(Raw8);
+            try
+            {
+                PhonebookProxy proxy = Make(() => new PhonebookProxy(PhoneInfo));
+                int changes = 0;
+                proxy.ContentChanged += delegate { changes++; };
+                Make(() => { proxy.Sync(); return 0; });
+                Wait(() => changes == 1 && !proxy.IsBusy, "phonebook read");
+                Assert.Contains(proxy.Contacts, c => c.FirstName + " " + c.LastName == "Ann Example" && c.MobilePhone == "+15550100");
+
+                proxy.UpdateHistory(new PhoneCallRecord { Category = PhoneCallCategory.Called, PhoneNumber = "+15550101" });
+                proxy.UpdateHistory(new PhoneCallRecord { Category = PhoneCallCategory.Called, PhoneNumber = "+15550100" });
+                proxy.UpdateHistory(new PhoneCallRecord { Category = PhoneCallCategory.Called, PhoneNumber = "+15550101" });
+                bool flushed = false;
+                Make(() => { proxy.Flush((r, e) => flushed = e == null); return 0; });
+                Wait(() => flushed, "history written");
+                Make(() => { proxy.Refresh(); return 0; });
+                Wait(() => changes == 2 && !proxy.IsBusy, "phonebook read again");
+                Assert.Equal(new[] { "+15550101", "+15550100" }, proxy.CallHistory.Where(c => c.Category == PhoneCallCategory.Called).Select(c => c.PhoneNumber).Take(2));
+            }
+            finally
+            {
+                Directory.Delete(folder, true);
+            }
+        }
+
+        [Fact]
+        public void ARejectedPullLeavesTheProxiesFreeForTheNextSync()
+        {
+            Phone.RejectsPulls = true;
+            PhonebookProxy phonebook = Make(() => new PhonebookProxy(PhoneInfo));
+            SimStoreProxy sim = Make(() => new SimStoreProxy(PhoneInfo));
+            Make(() => { phonebook.Sync(); sim.Sync(); return 0; });
+            Wait(() => !phonebook.IsBusy && !sim.IsBusy, "pulls rejected");
+            Phone.RejectsPulls = false;
+            Make(() => { phonebook.Sync(); return 0; });
+            Wait(() => phonebook.Contacts != null, "phonebook read");
+            Directory.Delete(Folders.GetArchiveFolderForBluetooth(Raw8), true);
+        }
+
+        [Fact]
+        public void ACallerIsNamedByAnyOfTheirNumbersAndVCardsComeFirst()
+        {
+            string path = Path.Combine(Folder, "pb.vcf");
+            File.WriteAllText(path, "BEGIN:VCARD\r\nVERSION:2.1\r\nN:Lin;Wei\r\nTEL;HOME:+15550200\r\nTEL;CELL:+15550201\r\nEND:VCARD\r\n"
+                + "BEGIN:VCARD\r\nVERSION:3.0\r\nN:Example;Ann\r\nTEL;TYPE=WORK,VOICE:+15550300\r\nEND:VCARD\r\n");
+            VCardContactCollection vcards = new VCardContactCollection();
+            foreach (VCardContact contact in new VCardParser(path).Read()) vcards.Add(contact);
+            SimContactCollection sim = new SimContactCollection { new SimContact { Name = "Wei SIM", Number = "+15550201" }, new SimContact { Name = "Sim Only", Number = "+15550400" } };
+
+            Assert.Equal("Wei", ((VCardContact)new SearchContactWithPhoneNumberTask("+15550201", vcards, sim).Execute()).FirstName);
+            Assert.Equal("Ann", ((VCardContact)new SearchContactWithPhoneNumberTask("+15550300", vcards, sim).Execute()).FirstName);
+            Assert.Equal("Sim Only", ((SimContact)new SearchContactWithPhoneNumberTask("+15550400", vcards, sim).Execute()).Name);
+            Assert.Null(new SearchContactWithPhoneNumberTask("+15550999", null, sim).Execute());
         }
     }
 }

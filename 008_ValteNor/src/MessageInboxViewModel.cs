@@ -428,9 +428,9 @@ namespace ValteNor
 					}
 					else
 					{
-						// Add throws if two folders share a DisplayName, because the dictionary is
-						// keyed by name and not by path.
-						_mapDictionary.Add(_currentNode.DisplayName,_mapStoreProxy.Mapfile.MsgList);					
+						// The dictionary is keyed by name, so of two folders with one name the last
+						// one read is kept.
+						_mapDictionary[_currentNode.DisplayName] = _mapStoreProxy.Mapfile.MsgList;					
 						
 						if(_mapStoreProxy.Mapfile.MsgList.Count == 0)
 						{

@@ -299,7 +299,7 @@ namespace ValteNor
             var pc = (_phonebookProxy == null) ? null : _phonebookProxy.Contacts;
             var sc = (_simStoreProxy == null) ? null : _simStoreProxy.Contacts;
 
-            var task = new SearchContactWithPhoneNumberTask(PhoneNumber, pc, sc);
+            var task = new SearchContactWithPhoneNumberTask(phoneNumber, pc, sc);
             task.Completed += new UserTaskCompletedEventArgsEventHandler<Object>(delegate(Object s, UserTaskCompletedEventArgs<Object> e)
             {
                 callback(e.Result);

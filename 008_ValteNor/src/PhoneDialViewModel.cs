@@ -514,9 +514,7 @@ namespace ValteNor
             var vcards = _phonebookProxy != null ? _phonebookProxy.Contacts : null;
             var simcards = _simStoreProxy != null ? _simStoreProxy.Contacts : null;
 
-            // The search uses InputNumber at the time of the call, not the phoneNumber argument;
-            // they match as long as nothing edits the input in between.
-            var task = new SearchContactWithPhoneNumberTask(InputNumber, 
+            var task = new SearchContactWithPhoneNumberTask(phoneNumber, 
                 vcards,
                 simcards);
 

@@ -275,9 +275,11 @@ namespace ValteNor {
 
 		#region Pull Archive Completed
 		private void OnPullPbapArchiveCompleted(object sender, PullPbapArchiveCompletedEventArgs e) {
-			// A null result leaves IsBusy set, so later Sync, Refresh, Flush and Clear calls all
-			// throw.
-			if (e.Result != null) {
+			// A rejected pull has no result: the proxy is no longer busy and keeps its archive.
+			if (e.Result == null) {
+				IsBusy = false;
+			}
+			else {
 				Archive = e.Result;
 				// Clears the field directly instead of using IsBusy, so no IsBusyChanged
 				// false/true pair fires. Refresh would throw if the flag stayed set, and it raises

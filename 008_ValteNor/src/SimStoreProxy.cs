@@ -241,9 +241,13 @@ namespace ValteNor
 
         private void OnPullSapArchiveCompleted(object sender, PullSapArchiveCompletedEventArgs e)
         {
-            // Only a non-null result replaces the archive and starts the contact read. Otherwise
-            // the archive stays as it was.
-            if (e.Result != null)
+            // Only a non-null result replaces the archive and starts the contact read. A rejected
+            // pull has none: the archive stays as it was and the proxy is no longer busy.
+            if (e.Result == null)
+            {
+                this.IsBusy = false;
+            }
+            else
             {
                 this.Archive = e.Result;
                 // Clears the field directly, without raising IsBusyChanged, so Refresh's busy

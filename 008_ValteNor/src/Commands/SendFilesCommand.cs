@@ -72,16 +72,18 @@ namespace ValteNor.Commands
                 return;
             }
 
-            // An all-zero address means no target was given, so the user is asked to choose a
-            // device; if the choice is cancelled the zero address is passed on unchanged.
+            // No address, or an all-zero one, means no target was given, so the user is asked to
+            // choose a device; if the choice is cancelled nothing is sent.
             byte[] initvalue = { 0, 0, 0, 0, 0, 0, 0, 0 };
-            if (_raw8BluetoothAddress.SequenceEqual(initvalue))
+            if (_raw8BluetoothAddress == null || _raw8BluetoothAddress.SequenceEqual(initvalue))
             {
                 Win32.BLUETOOTH_ADDRESS address = new Win32.BLUETOOTH_ADDRESS();
-                if (CommApi.SelectBluetoothDevice(ref address))
+                if (!CommApi.SelectBluetoothDevice(ref address))
                 {
-                    _raw8BluetoothAddress = address.rgBytes;
+                    Logging.Info("No device was chosen to send the files to");
+                    return;
                 }
+                _raw8BluetoothAddress = address.rgBytes;
             }
 
             // The manager is shown before files are added so the transfer appears in an open

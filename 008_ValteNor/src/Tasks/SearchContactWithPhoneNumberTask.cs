@@ -56,6 +56,7 @@ namespace ValteNor.Tasks
 				foreach (var currVCard in _vcards)
 				{
 					if (currVCard.PrimaryPhone == PhoneNumber
+						|| currVCard.MobilePhone == PhoneNumber
 						|| currVCard.BusinessPhone1 == PhoneNumber
 						|| currVCard.HomePhone1 == PhoneNumber)
 					{
