@@ -19,6 +19,13 @@ namespace ValteNor {
             else if (e.Key == Key.Delete && deleteButton.IsEnabled)
                 deleteButton.PerformClick();
         }
+
+        private void PendingOperationList_Drop(object sender, DragEventArgs e)
+        {
+            ICommand drop = ((FileTaskManagerViewModel)DataContext).DropFilesCommand;
+            if (drop.CanExecute(e.Data))
+                drop.Execute(e.Data);
+        }
         #endregion
     }
 }

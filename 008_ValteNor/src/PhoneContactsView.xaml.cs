@@ -15,11 +15,24 @@ namespace ValteNor
     public partial class PhoneContactsView : UserControl
     {
         /// <summary>
-        /// Placeholder contacts view; its XAML holds only an empty grid.
+        /// The phone's and the SIM's contacts, one tab each, with the view model's commands.
         /// </summary>
         public PhoneContactsView()
         {
             InitializeComponent();
+        }
+
+        /// <summary>Sends the selected contacts to the device chosen beside the button.</summary>
+        private void SendContacts_Click(object sender, RoutedEventArgs e)
+        {
+            BluetoothDeviceInfo device = devices.SelectedItem as BluetoothDeviceInfo;
+            ListView list = collections.SelectedContent as ListView;
+            if (device == null || list == null)
+                return;
+            SendingContactsSnap snap = new SendingContactsSnap(device, new System.Collections.ArrayList(list.SelectedItems));
+            PhoneContactsViewModel model = (PhoneContactsViewModel)DataContext;
+            if (model.SendContactsCommand.CanExecute(snap))
+                model.SendContactsCommand.Execute(snap);
         }
     }
 }
