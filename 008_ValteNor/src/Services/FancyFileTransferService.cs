@@ -550,11 +550,11 @@ namespace ValteNor.Services
                 // only Error is checked here.
                 if (e.Error != null)
                 {
-                    Operation.Status = FileTransferOperationStatus.Failed;
+                    Operation.UpdateStatus(FileTransferOperationStatus.Failed);
                 }
                 else
                 {
-                    Operation.Status = FileTransferOperationStatus.Completed;
+                    Operation.UpdateStatus(FileTransferOperationStatus.Completed);
                 }
                 IFileTransferOperationObserver observer = Observer;
                 if (observer != null)
@@ -676,7 +676,7 @@ namespace ValteNor.Services
                 }
                 if (e.Error != null)
                 {
-                    Operation.Status = FileTransferOperationStatus.Failed;
+                    Operation.UpdateStatus(FileTransferOperationStatus.Failed);
                 }
                 else if (e.Suspended)
                 {
@@ -684,7 +684,7 @@ namespace ValteNor.Services
                 }
                 else
                 {
-                    Operation.Status = FileTransferOperationStatus.Completed;
+                    Operation.UpdateStatus(FileTransferOperationStatus.Completed);
                 }
                 IFileTransferOperationObserver observer = Observer;
                 if (observer != null)

@@ -1,0 +1,87 @@
+using System;
+using System.IO;
+using System.Linq;
+using BluetoothStack;
+using CommApiInterop;
+using Pritebex.Contacts;
+using ValteNor;
+using ValteNor.Commands;
+using ValteNor.Services;
+using ValteNor.Tasks;
+using Xunit;
+using Stack = BluetoothStack.Stack;
+
+namespace Tests
+{
+    /// <summary>ValteNor's jobs through its services, tasks and proxies, against the stack stand-in.</summary>
+    public class ValteNorJobTests : StackTest
+    {
+        private string MakeFile(string name, int size)
+        {
+            string path = Path.Combine(Folder, name);
+            File.WriteAllBytes(path, Enumerable.Range(0, size).Select(i => (byte)i).ToArray());
+            return path;
+        }
+
+        [Fact]
+        public void QueuedFilesAreSentOverOppOrBipAndEndInTheHistory()
+        {
+            Stack.ChunkSize = 64;
+            string text = MakeFile("notes.txt", 640), image = MakeFile("photo.jpg", 640), paused = MakeFile("long.txt", 6400), cancelled = MakeFile("drop.txt", 6400);
+            FancyFileTransferService service = Make(() => new FancyFileTransferService());
+            try
+            {
+                Assert.True(service.Queue(text, Raw8, "Test Phone"));
+                Wait(() => service.CurrentOperation != null, "first transfer started");
+                Assert.True(service.Queue(image, Raw8, "Test Phone"));
+                Assert.False(service.Queue(image, Raw8, "Test Phone"));
+                Wait(() => service.CompletedOperations.Count == 2 && service.CurrentOperation == null, "both sent");
+                Assert.All(service.CompletedOperations, o => Assert.Equal(FileTransferOperationStatus.Completed, o.Status));
+                Assert.Equal(new[] { "OPP notes.txt", "BIP photo.jpg" }, Phone.ReceivedFiles.Select(f => f.Profile + " " + f.Name));
+
+                Assert.True(service.Queue(paused, Raw8, "Test Phone"));
+                Wait(() => service.CurrentOperation != null && service.CurrentOperation.IsPausable, "pausable");
+                Assert.True(service.PauseCurrentOperation());
+                Wait(() => service.PendingOperations.Count == 1 && service.PendingOperations[0].Status == FileTransferOperationStatus.Suspended, "paused");
+                Assert.Equal(2, service.CompletedOperations.Count);
+                Assert.True(service.Queue(paused, Raw8, "Test Phone"));
+                Wait(() => service.CompletedOperations.Count == 3, "continued and sent");
+                Assert.Equal(6400, Phone.ReceivedFiles.Last().Data.Length);
+
+                Assert.True(service.Queue(cancelled, Raw8, "Test Phone"));
+                Wait(() => service.CurrentOperation != null && service.CurrentOperation.Status == FileTransferOperationStatus.Progressing, "sending");
+                Assert.True(service.CancelCurrentOperation());
+                Wait(() => service.CompletedOperations.Count == 4, "cancelled");
+                Assert.Equal(FileTransferOperationStatus.Failed, service.CompletedOperations.Last().Status);
+                Assert.Equal(3, Phone.ReceivedFiles.Count);
+            }
+            finally
+            {
+                service.Dispose();
+                Stack.ChunkSize = 4096;
+            }
+        }
+            [Fact]
+        public void ContactsAreSavedAsVCardsReadBackAndSentAsOneFile()
+        {
+            VCardContact wei = new VCardContact { FirstName = "Wei", LastName = "Lin", PrimaryPhone = "+15550200", MobilePhone = "+15550201", BusinessPhone1 = "+15550202", HomePhone1 = "+15550200" };
+            string phonebook = Path.Combine(Folder, "phone.vcf"), sim = Path.Combine(Folder, "sim.vcf");
+            new SaveVCardContactsAsPhonebookTask(new[] { wei }, phonebook).Execute();
+            new SaveSimContactsAsPhonebookTask(new SimContactCollection { new SimContact { Name = "Sim Only", Number = "+15550400" } }, sim).Execute();
+            VCardContact read = new VCardParser(phonebook).Read().Single();
+            Assert.Equal(new[] { "Wei", "Lin", "+15550200", "+15550201", "+15550202", "+15550200" }, new[] { read.FirstName, read.LastName, read.PrimaryPhone, read.MobilePhone, read.BusinessPhone1, read.HomePhone1 });
+            Assert.Equal("Sim Only +15550400", new VCardParser(sim).Read().Select(c => c.ToString() + " " + c.PrimaryPhone).Single());
+
+            SendFilesCommand command = (SendFilesCommand)MakeSendVCardsCommandTask.FromSimContacts(new[] { new SimContact { Name = "Sim Only", Number = "+15550400" } }, Raw8).Execute();
+            Assert.True(command.DeleteFilesAfterComplete);
+            string vcards = ServiceTest.Field<System.Collections.Generic.IEnumerable<string>>(command, "_sources").Single();
+            Assert.Equal("+15550400", new VCardParser(vcards).Read().Single().PrimaryPhone);
+            FancyFileTransferService service = Make(() => new FancyFileTransferService());
+            Assert.True(service.Queue(vcards, Raw8, "Test Phone", command.DeleteFilesAfterComplete));
+            Wait(() => service.CompletedOperations.Count == 1, "vCards sent");
+            Assert.Equal("OPP Contacts.vcf", Phone.ReceivedFiles.Select(f => f.Profile + " " + f.Name).Single());
+            Assert.False(File.Exists(vcards));
+            service.Dispose();
+        }
+    }
+}
