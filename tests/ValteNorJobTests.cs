@@ -3,9 +3,12 @@ using System.IO;
 using System.Linq;
 using BluetoothStack;
 using CommApiInterop;
+using CommApiInterop.TelriRio;
 using Pritebex.Contacts;
 using ValteNor;
 using ValteNor.Commands;
+using ValteNor.Infrastructure;
+using ValteNor.Infrastructure.Events;
 using ValteNor.Services;
 using ValteNor.Tasks;
 using Xunit;
@@ -82,6 +85,53 @@ namespace Tests
             Assert.Equal("OPP Contacts.vcf", Phone.ReceivedFiles.Select(f => f.Profile + " " + f.Name).Single());
             Assert.False(File.Exists(vcards));
             service.Dispose();
+        }
+            [Fact]
+        public void AShortMessageGoesToEachRecipientThePhonePageHandsOver()
+        {
+            Assert.True(StackService.Start(CommApi.DispatcherPort));
+            try
+            {
+                EventAggregator events = new EventAggregator();
+                PhoneShortMessageViewModel model = Make(() => new PhoneShortMessageViewModel(events, new ValteNor.Communication.SppClient(Plain6), new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0])));
+                Assert.False(model.SendCommand.CanExecute(null));
+                events.GetEvent<SendShortMessageEvent>().Publish(new SendShortMessageEventArgs(PhoneText, new[] { "+15550100", "+15550101" }));
+                model.Message = "On my way";
+                Assert.True(model.SendCommand.CanExecute(null));
+                Make(() => { model.SendCommand.Execute(null); return 0; });
+                Wait(() => Phone.SentShortMessages.Count == 2 && model.StatusText == "Sent to +15550101.", "both sent");
+                Assert.Equal(new[] { "+15550100 On my way", "+15550101 On my way" }, Phone.SentShortMessages.Select(m => m.Name + " " + m.Number));
+                model.Message = new string('x', ValteNor.Communication.SppClient.MAX_SMS_DATA_LENGTH + 1);
+                Assert.False(model.SendCommand.CanExecute(null));
+            }
+            finally
+            {
+                StackService.Stop();
+            }
+        }
+            [Fact]
+        public void ACallDialledOnTheDialPageIsHungUpAndLoggedWithTheContactsName()
+        {
+            CombineAgent.AnswerDelay = 50;
+            BluetoothDeviceInfo device = new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0]);
+            string folder = Folders.GetArchiveFolderForBluetooth(Raw8);
+            PhonebookProxy phonebook = Make(() => new PhonebookProxy(device));
+            Make(() => { phonebook.Sync(); return 0; });
+            Wait(() => phonebook.Contacts != null && !phonebook.IsBusy, "phonebook read");
+            using (HandsfreeClient client = Make(() => new HandsfreeClient(Raw8)))
+            {
+                PhoneDialViewModel dial = Make(() => new PhoneDialViewModel(device, client, phonebook, null, new EventAggregator()));
+                Assert.False(dial.CallPhoneCommand.CanExecute(null));
+                dial.InputNumber = "+15550101";
+                Assert.True(dial.CallPhoneCommand.CanExecute(null));
+                Make(() => { dial.CallPhoneCommand.Execute(null); return 0; });
+                Wait(() => client.Status == HandsfreeStatus.Talking && dial.EndPhoneCallCommand.CanExecute(null), "talking");
+                Make(() => { dial.EndPhoneCallCommand.Execute(null); return 0; });
+                Wait(() => !client.IsCommunicating, "hung up");
+                Wait(() => phonebook.CallHistory.Count > 0 && phonebook.CallHistory[0].Category == PhoneCallCategory.Called, "dialled call logged");
+                Assert.Equal("+15550101 Bob", phonebook.CallHistory[0].PhoneNumber + " " + phonebook.CallHistory[0].FirstName);
+            }
+            Directory.Delete(folder, true);
         }
     }
 }
