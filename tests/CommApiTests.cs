@@ -40,6 +40,8 @@ namespace Tests
         public virtual void Dispose()
         {
             Stack.Reset();
+            // The request channel is made once for the program's life; each test starts its own service.
+            typeof(CommApi).GetField("_dispatcher", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).SetValue(null, null);
             try { Directory.Delete(Folder, true); } catch (IOException) { }
         }
 

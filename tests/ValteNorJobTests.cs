@@ -133,5 +133,39 @@ namespace Tests
             }
             Directory.Delete(folder, true);
         }
+            private static MapNodeItem FindFolder(MapNodeItem node, string name)
+        {
+            return node.DisplayName == name ? node : node.ChildNodes.Select(c => FindFolder(c, name)).FirstOrDefault(f => f != null);
+        }
+
+        [Fact]
+        public void TheMessagePageWalksTheFoldersListsReadsMarksAndDeletes()
+        {
+            // The message store lives under the user's Documents folder, a drive-qualified path.
+            Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders").SetValue("Personal", Path.Combine(Folder, "C:Documents"));
+            BluetoothDeviceInfo device = new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0]);
+            MapStoreProxy proxy = Make(() => new MapStoreProxy(device));
+            MessageInboxViewModel model = Make(() => new MessageInboxViewModel(device, new EventAggregator(), proxy));
+            Make(() => { model.SyncCommand.Execute(null); return 0; });
+            Assert.True(model.IsBusy);
+            Wait(() => !model.IsBusy, "folders walked");
+            MapNodeItem inbox = FindFolder(model.RootNode, "inbox");
+            Assert.True(inbox.IsLeafNode);
+            Assert.NotNull(FindFolder(model.RootNode, "deleted"));
+            model.CurrentNode = inbox;
+            model.UpdateMsgList();
+            Assert.Equal(new[] { "Hello", "Meeting" }, model.MapMsgListCollectionItem.Select(m => m.subject));
+
+            MapMsgListElement hello = model.MapMsgListCollectionItem[0], meeting = model.MapMsgListCollectionItem[1];
+            Assert.Equal("Hello from Ann", hello.message);
+            Assert.True(Phone.Folders["inbox"][0].Read);
+
+            Make(() => { model.SetUnreadStatusCommand.Execute(new System.Collections.ArrayList { meeting }); return 0; });
+            Wait(() => !model.IsBusy && model.MapMsgListCollectionItem.Single(m => m.subject == "Meeting").read == 0, "marked unread");
+            Make(() => { model.DeleteMsgCommand.Execute(new System.Collections.ArrayList { hello }); return 0; });
+            Wait(() => !model.IsBusy && Phone.Folders["inbox"].Count == 1, "deleted");
+            Assert.Equal("Hello", Phone.Folders["deleted"].Single().Subject);
+            Assert.Equal("Meeting", model.MapMsgListCollectionItem.Single().subject);
+        }
     }
 }
