@@ -84,6 +84,7 @@ namespace Tests
             Wait(() => service.CompletedOperations.Count == 1, "vCards sent");
             Assert.Equal("OPP Contacts.vcf", Phone.ReceivedFiles.Select(f => f.Profile + " " + f.Name).Single());
             Assert.False(File.Exists(vcards));
+            Directory.Delete(Path.GetDirectoryName(vcards));
             service.Dispose();
         }
             [Fact]
