@@ -241,7 +241,7 @@ namespace Tests
         }
 
         [Fact]
-        public void ARejectedPullLeavesTheProxiesFreeForTheNextSync()
+        public void ARejectedPullLeavesTheProxiesFreeForTheNextSyncOfPhonebookAndSim()
         {
             Phone.RejectsPulls = true;
             PhonebookProxy phonebook = Make(() => new PhonebookProxy(PhoneInfo));
@@ -249,8 +249,9 @@ namespace Tests
             Make(() => { phonebook.Sync(); sim.Sync(); return 0; });
             Wait(() => !phonebook.IsBusy && !sim.IsBusy, "pulls rejected");
             Phone.RejectsPulls = false;
-            Make(() => { phonebook.Sync(); return 0; });
-            Wait(() => phonebook.Contacts != null, "phonebook read");
+            Make(() => { phonebook.Sync(); sim.Sync(); return 0; });
+            Wait(() => phonebook.Contacts != null && sim.Contacts != null && !sim.IsBusy, "phonebook and SIM read");
+            Assert.Contains(sim.Contacts, c => c.Name == "Carol Sim");
             Directory.Delete(Folders.GetArchiveFolderForBluetooth(Raw8), true);
         }
 
