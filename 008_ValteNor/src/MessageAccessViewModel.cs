@@ -99,6 +99,9 @@ namespace ValteNor
                 this._sppClient = new SppClient(btAddress);
                 this._messageaccessFactory.Register<SppClient>(this._sppClient);
             }
+
+            // The SMS page publishes this event to switch this window to itself.
+            this._eventAggregator.GetEvent<ActivatePhoneFeatureEvent>().Subscribe(ActivatePhoneFeature);
         }
 
         public string FullDeviceName
