@@ -59,6 +59,8 @@ namespace Tests
 
         protected byte[] Raw8 { get { return CommApi.ToRaw8BloothAddress(Plain6); } }
 
+        protected BluetoothDeviceInfo PhoneInfo { get { return new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0]); } }
+
         protected Win32.BLUETOOTH_ADDRESS Address { get { return new Win32.BLUETOOTH_ADDRESS { rgBytes = Raw8 }; } }
 
         protected static void Wait(Func<bool> until, string what)

@@ -94,7 +94,7 @@ namespace Tests
             try
             {
                 EventAggregator events = new EventAggregator();
-                PhoneShortMessageViewModel model = Make(() => new PhoneShortMessageViewModel(events, new ValteNor.Communication.SppClient(Plain6), new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0])));
+                PhoneShortMessageViewModel model = Make(() => new PhoneShortMessageViewModel(events, new ValteNor.Communication.SppClient(Plain6), PhoneInfo));
                 Assert.False(model.SendCommand.CanExecute(null));
                 events.GetEvent<SendShortMessageEvent>().Publish(new SendShortMessageEventArgs(PhoneText, new[] { "+15550100", "+15550101" }));
                 model.Message = "On my way";
@@ -114,7 +114,7 @@ namespace Tests
         public void ACallDialledOnTheDialPageIsHungUpAndLoggedWithTheContactsName()
         {
             CombineAgent.AnswerDelay = 50;
-            BluetoothDeviceInfo device = new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0]);
+            BluetoothDeviceInfo device = PhoneInfo;
             string folder = Folders.GetArchiveFolderForBluetooth(Raw8);
             PhonebookProxy phonebook = Make(() => new PhonebookProxy(device));
             Make(() => { phonebook.Sync(); return 0; });
@@ -144,7 +144,7 @@ namespace Tests
         {
             // The message store lives under the user's Documents folder, a drive-qualified path.
             Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders").SetValue("Personal", Path.Combine(Folder, "C:Documents"));
-            BluetoothDeviceInfo device = new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0]);
+            BluetoothDeviceInfo device = PhoneInfo;
             MapStoreProxy proxy = Make(() => new MapStoreProxy(device));
             MessageInboxViewModel model = Make(() => new MessageInboxViewModel(device, new EventAggregator(), proxy));
             Make(() => { model.SyncCommand.Execute(null); return 0; });

@@ -19,6 +19,7 @@ using ValteNor.NotifyIcons;
 using ValteNor.Remoting;
 using Xunit;
 using Stack = BluetoothStack.Stack;
+using static Tests.ServiceTest;
 
 namespace Tests
 {
@@ -40,11 +41,6 @@ namespace Tests
         public void ProcessTrayRequest(Guid serviceId, string request, IntPtr data, uint dataSize)
         {
             lock (_commands) _commands.Add(_makers[request].Process(data, dataSize));
-        }
-
-        private static T Field<T>(object target, string name)
-        {
-            return (T)target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
         }
 
         private static void Send(IntPtr client, string request, byte[] payload)
@@ -209,7 +205,6 @@ namespace Tests
             }
             Assert.Equal((int)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_DENIED, (int)Registry.CurrentUser.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn\Devices\00:1a:7d:da:71:0a\" + PhoneText).GetValue("1105"));
         }
-            private BluetoothDeviceInfo PhoneInfo { get { return new BluetoothDeviceInfo(Raw8, "Test Phone", 0, new int[0]); } }
 
         [Fact]
         public void APhonebookSyncsFromThePhoneAndKeepsItsCallHistory()
