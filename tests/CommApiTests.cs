@@ -196,6 +196,8 @@ namespace Tests
             PullPbapArchiveCompletedEventArgs done = null;
             using (PbapClient client = Make(() => new PbapClient()))
             {
+                // A second client of the agent, made and disposed, leaves the first one heard.
+                Make(() => new PbapClient()).Dispose();
                 client.PullArchiveCompleted += (s, e) => done = e;
                 client.PullArchiveAsync(Plain6, Folder);
                 Assert.True(client.IsBusy);
@@ -235,6 +237,7 @@ namespace Tests
             PullSapArchiveCompletedEventArgs done = null;
             using (SapClient client = Make(() => new SapClient()))
             {
+                Make(() => new SapClient()).Dispose();
                 client.PullArchiveCompleted += (s, e) => done = e;
                 client.PullArchiveAsync(Plain6, Folder);
                 Wait(() => done != null, "SAP pull");
@@ -341,9 +344,12 @@ namespace Tests
         {
             using (HandsfreeClient client = Make(() => new HandsfreeClient(Raw8)))
             {
+                List<HandsfreeStatus> states = new List<HandsfreeStatus>();
+                client.StatusChanged += (s, e) => { lock (states) states.Add(e.NewStatus); };
                 CombineAgent.Ring(Phone, "5550142");
                 Wait(() => client.Status == HandsfreeStatus.IncomingCall, "ringing");
                 Wait(() => client.PhoneNumber == "5550142", "caller number");
+                lock (states) Assert.DoesNotContain(HandsfreeStatus.Calling, states);
                 client.AnswerCall();
                 Wait(() => client.Status == HandsfreeStatus.Talking, "answered");
                 client.HangUp();
@@ -408,7 +414,7 @@ namespace Tests
             Assert.Equal("Test Phone", info.Name);
             Assert.True(info.IsServiceSupported(RemoteDevice.Opp));
             Assert.True(CommApi.IsBluetoothDeviceExist());
-            Assert.Null(CommApi.GetBluetoothDeviceInfo("00:00:00:00:00:01"));
+            Assert.Throws<InvalidOperationException>(() => CommApi.GetBluetoothDeviceInfo("00:00:00:00:00:01"));
 
             Stack.Add(new RemoteDevice { Address = Stack.Parse("00:aa:bb:cc:dd:ee"), Name = "Mouse", ClassOfDevice = 0x2580, Services = { RemoteDevice.Hid } });
             Assert.Equal(new[] { "Test Phone" }, CommApi.SearchBluetoothDevice(new[] { RemoteDevice.Opp }).Select(d => d.Name));
@@ -487,20 +493,24 @@ namespace Tests
         {
             List<string> seen = new List<string>();
             CommApi.NotifyInfo notice = default(CommApi.NotifyInfo);
+            Win32.BLUETOOTH_ADDRESS removed = default(Win32.BLUETOOTH_ADDRESS);
             using (AppSvrClient client = Make(() => new AppSvrClient()))
             {
                 client.OnDeviceAdded += (p, s, c) => { lock (seen) seen.Add("added"); };
                 client.OnRadioOff += (p, s, c) => { lock (seen) seen.Add("radio off"); };
                 client.OnNotifyRequest += (ref CommApi.NotifyInfo info, IntPtr c) => { notice = info; lock (seen) seen.Add("notice"); };
-                Stack.AddPhone("00:11:22:33:44:77", "Another");
+                // Win7UI reads the removed device as a BLUETOOTH_ADDRESS.
+                client.OnDeviceRemoved += (p, s, c) => { removed = (Win32.BLUETOOTH_ADDRESS)Marshal.PtrToStructure(p, typeof(Win32.BLUETOOTH_ADDRESS)); lock (seen) seen.Add("removed"); };
+                Stack.Remove(Stack.AddPhone("00:11:22:33:44:77", "Another"));
                 Stack.SetRadio(false);
                 AppSvrAgent.RaiseNotify(0, 0x1105, Phone, "photo.jpg", "/tmp");
-                Wait(() => seen.Count == 3, "app server events");
+                Wait(() => seen.Count == 4, "app server events");
                 Assert.True(new AppSvrClient()._bDeviceDisable);
             }
             Assert.Equal(0x1105u, notice.uuid);
             Assert.Equal("photo.jpg", notice.trayInfo.fileName);
             Assert.Equal(Plain6, notice.trayInfo.addr.addr);
+            Assert.Equal(CommApi.ToRaw8BloothAddress("00:11:22:33:44:77"), removed.rgBytes);
         }
 
         [Fact]
@@ -508,13 +518,13 @@ namespace Tests
         {
             using (AudioClient client = Make(() => new AudioClient()))
             {
-                AudioCmd reply = default(AudioCmd);
-                bool got = false;
-                client.OnAudioEvent += (data, size) => { reply = CommApi.ToStructure<AudioCmd>(data, size); got = true; };
-                client.SendAudioCommand(new AudioCmd { flag = AudioUtil.AUDIO_FLAG_UI, operation = AudioUtil.AUDIO_CONNECT, audioId = AudioUtil.AUDIO_SINK, addr = Address });
-                Wait(() => got, "audio event");
-                Assert.Equal(AudioUtil.AUDIO_CONNTECTED, reply.operation);
-                Assert.Equal(Raw8, reply.addr.rgBytes);
+                List<AudioCmd> replies = new List<AudioCmd>();
+                client.OnAudioEvent += (data, size) => { lock (replies) replies.Add(CommApi.ToStructure<AudioCmd>(data, size)); };
+                foreach (uint operation in new[] { AudioUtil.AUDIO_CONNECT, AudioUtil.AUDIO_GETSTATUS, AudioUtil.AUDIO_DISCONNECT, AudioUtil.AUDIO_GETSTATUS })
+                    client.SendAudioCommand(new AudioCmd { flag = AudioUtil.AUDIO_FLAG_UI, operation = operation, audioId = AudioUtil.AUDIO_SINK, addr = Address });
+                Wait(() => replies.Count == 4, "audio events");
+                Assert.Equal(new[] { AudioUtil.AUDIO_CONNTECTED, AudioUtil.AUDIO_CONNTECTED, AudioUtil.AUDIO_DISCONNECTED, AudioUtil.AUDIO_DISCONNECTED }, replies.Select(r => r.operation));
+                Assert.Equal(Raw8, replies[0].addr.rgBytes);
             }
         }
     }

@@ -131,6 +131,19 @@ namespace Tests
                 Wait(() => !client.IsCommunicating, "hung up");
                 Wait(() => phonebook.CallHistory.Count > 0 && phonebook.CallHistory[0].Category == PhoneCallCategory.Called, "dialled call logged");
                 Assert.Equal("+15550101 Bob", phonebook.CallHistory[0].PhoneNumber + " " + phonebook.CallHistory[0].FirstName);
+
+                // A ring is answered and hung up, another declined; the talk timer waits for the answer.
+                CombineAgent.Ring(Phone, "+15550100");
+                Wait(() => dial.Status == PhoneDialViewModel.WorkingStatus.Ringing && client.PhoneNumber == "+15550100", "ringing");
+                Assert.Equal(TimeSpan.MinValue, dial.TalkingTime.ElapsedTime);
+                client.AnswerCall();
+                Wait(() => client.Status == HandsfreeStatus.Talking, "answered");
+                client.HangUp();
+                Wait(() => dial.Status == PhoneDialViewModel.WorkingStatus.Idle, "answered call ended");
+                CombineAgent.Ring(Phone, "+15550101");
+                Wait(() => client.Status == HandsfreeStatus.Ringing, "ringing again");
+                client.HangUp();
+                Wait(() => dial.Status == PhoneDialViewModel.WorkingStatus.Idle && client.Status == HandsfreeStatus.Waiting, "declined");
             }
             Directory.Delete(folder, true);
         }

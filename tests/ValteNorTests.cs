@@ -173,6 +173,8 @@ namespace Tests
             const uint opp = 0x1105;
             ulong expiry = (ulong)DateTime.UtcNow.AddMinutes(5).ToFileTimeUtc();
             PermissionHelper.WritePermissionTime(local, remote, opp, expiry);
+            // A device the adapter does not know is named by its address.
+            Assert.Equal("00:00:00:00:00:01", PermissionHelper.GetDeviceName(new CommApi.BD_ADDR { addr = new byte[] { 0, 0, 0, 0, 0, 1 } }));
             ulong stored = 0;
             Assert.True(PermissionHelper.ReadPermission(local, remote, opp, ref stored));
             Assert.Equal(expiry, stored);

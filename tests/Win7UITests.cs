@@ -76,10 +76,16 @@ namespace Tests
                 }
                 Assert.Equal(2u, profiles.count);
                 Assert.Equal(new[] { tLE_PROFILE_CODE.LE_PROFILE_FINDME, tLE_PROFILE_CODE.LE_PROFILE_PROXIMITY }, new[] { profiles.profiles[0], profiles.profiles[1] });
-                // The unlock request reports success as 1, as the view expects.
-                IntPtr password = Marshal.AllocHGlobal(64);
-                Assert.Equal(1, client.SendLeCommand(1217, Address, password));
-                Marshal.FreeHGlobal(password);
+                // The unlock request gets the window handle, reports success as 1 and turns the unlock on.
+                Assert.NotEqual(0, client.SendLeCommand(1216, Address));
+                Assert.Equal(1, client.SendLeCommand(1217, Address, new IntPtr(0x1234)));
+                Assert.Equal(0, client.SendLeCommand(1216, Address));
+
+                // A device without low energy supports none of it.
+                RemoteDevice mouse = Stack.Add(new RemoteDevice { Address = Stack.Parse("00:aa:bb:cc:dd:ee"), Name = "Mouse", ClassOfDevice = 0x2580, Services = { RemoteDevice.Hid } });
+                Win32.BLUETOOTH_ADDRESS mouseAddress = new Win32.BLUETOOTH_ADDRESS { rgBytes = Stack.ToRaw8(mouse.Address) };
+                Assert.NotEqual(0, client.SendLeCommand(1102, mouseAddress));
+                Assert.NotEqual(1, client.SendLeCommand(1217, mouseAddress, IntPtr.Zero));
             }
         }
     }

@@ -115,13 +115,13 @@ namespace CommApiInterop
             return GetBluetoothDeviceInfo(ToRaw8BloothAddress(address));
         }
 
-        /// <summary>The paired device with this address, or null when the adapter does not know it.</summary>
+        /// <summary>The paired device with this address; InvalidOperationException when the adapter does not know it.</summary>
         public static BluetoothDeviceInfo GetBluetoothDeviceInfo(byte[] raw8)
         {
             Win32.BLUETOOTH_DEVICE_INFO info = NewDeviceInfo();
             info.Address.rgBytes = ToRaw8BloothAddress(ToPlain6BluetoothAddress(raw8));
             if (Win32.BluetoothGetDeviceInfo(IntPtr.Zero, ref info) != 0)
-                return null;
+                throw new InvalidOperationException("The adapter does not know the device " + ToBloothAddress(raw8) + ".");
             return ToDeviceInfo(ref info);
         }
 

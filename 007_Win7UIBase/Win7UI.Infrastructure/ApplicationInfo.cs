@@ -53,8 +53,11 @@ namespace Win7UI.Infrastructure
                 return;
             }
             byte[] raw8 = CommApi.ToRaw8BloothAddress(address.addr);
-            DeviceInfo = CommApi.GetBluetoothDeviceInfo(raw8);
-            if (DeviceInfo == null)
+            try
+            {
+                DeviceInfo = CommApi.GetBluetoothDeviceInfo(raw8);
+            }
+            catch (InvalidOperationException)
             {
                 Status = InitializeStatus.DeviceNotFound;
                 return;

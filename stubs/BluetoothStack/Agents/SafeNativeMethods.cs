@@ -460,7 +460,7 @@ namespace CommApiInterop.TelriRio
 
         public static FUN_RETURN_CODE Pbap_RegisterNotification(PbapNotifyAction action)
         {
-            PbapAgent.Register((message, task) =>
+            PbapAgent.Register(action, (message, task) =>
             {
                 PBAP_PHONEBOOK_MSG msg = new PBAP_PHONEBOOK_MSG { message = (PHONEBOOKTASKMSG)message, guidTask = task };
                 action(ref msg);
@@ -470,7 +470,7 @@ namespace CommApiInterop.TelriRio
 
         public static FUN_RETURN_CODE Pbap_UnRegisterNotification(PbapNotifyAction action)
         {
-            PbapAgent.Register(null);
+            PbapAgent.Unregister(action);
             return FUN_RETURN_CODE.FUN_RET_OK;
         }
 
@@ -484,7 +484,7 @@ namespace CommApiInterop.TelriRio
 
         public static FUN_RETURN_CODE Sap_RegisterNotification(SapNotifyAction action)
         {
-            SapAgent.Register((message, task) =>
+            SapAgent.Register(action, (message, task) =>
             {
                 SAP_TASK_MSG msg = new SAP_TASK_MSG { message = (SAPTASKMSG)message, guidTask = task };
                 action(ref msg);
@@ -494,7 +494,7 @@ namespace CommApiInterop.TelriRio
 
         public static FUN_RETURN_CODE Sap_UnRegisterNotification(SapNotifyAction action)
         {
-            SapAgent.Register(null);
+            SapAgent.Unregister(action);
             return FUN_RETURN_CODE.FUN_RET_OK;
         }
 
@@ -611,31 +611,31 @@ namespace CommApiInterop.TelriRio
         }
 
         /// <summary>Writes { UInt32 count; UInt32[31] profiles } into the caller's buffer.</summary>
-        private static FUN_RETURN_CODE WriteProfiles(IntPtr data)
+        private static FUN_RETURN_CODE WriteProfiles(IntPtr data, uint[] profiles)
         {
             if (data == IntPtr.Zero) return FUN_RETURN_CODE.FUN_RET_FAILED;
-            Marshal.WriteInt32(data, LeAgent.Profiles.Length);
-            for (int i = 0; i < LeAgent.Profiles.Length; i++)
-                Marshal.WriteInt32(data, 4 + 4 * i, (int)LeAgent.Profiles[i]);
+            Marshal.WriteInt32(data, profiles.Length);
+            for (int i = 0; i < profiles.Length; i++)
+                Marshal.WriteInt32(data, 4 + 4 * i, (int)profiles[i]);
             return FUN_RETURN_CODE.FUN_RET_OK;
         }
 
-        public static FUN_RETURN_CODE LE_GetLocalSupportedProfiles(IntPtr data) { return WriteProfiles(data); }
+        public static FUN_RETURN_CODE LE_GetLocalSupportedProfiles(IntPtr data) { return WriteProfiles(data, LeAgent.Profiles); }
 
         public static FUN_RETURN_CODE LE_GetRemoteSupportedProfiles(Win32.BLUETOOTH_ADDRESS addr, IntPtr data)
         {
-            return Stack.FindRaw8(addr.rgBytes) == null ? FUN_RETURN_CODE.FUN_RET_FAILED : WriteProfiles(data);
+            RemoteDevice device = Stack.FindRaw8(addr.rgBytes);
+            return device == null ? FUN_RETURN_CODE.FUN_RET_FAILED : WriteProfiles(data, LeAgent.RemoteProfiles(device));
         }
 
-        /// <summary>The unlock password the user set for the device, as a null-terminated UTF-16 string.</summary>
+        /// <summary>
+        /// The unlock request: the stack asks the user for the password itself, so the handle the
+        /// caller gives is not written to. It turns the device's unlock on and reports success as
+        /// 1; a device without low energy fails.
+        /// </summary>
         public static FUN_RETURN_CODE GetUserPassword(Win32.BLUETOOTH_ADDRESS addr, IntPtr data)
         {
-            RemoteDevice device = Stack.FindRaw8(addr.rgBytes);
-            if (device == null || data == IntPtr.Zero) return FUN_RETURN_CODE.FUN_RET_FAILED;
-            byte[] text = Encoding.Unicode.GetBytes("0000\0");
-            Marshal.Copy(text, 0, data, text.Length);
-            // The unlock request reports success as 1.
-            return (FUN_RETURN_CODE)1;
+            return Le(addr, s => s.Unlock = true) == FUN_RETURN_CODE.FUN_RET_OK ? (FUN_RETURN_CODE)1 : FUN_RETURN_CODE.FUN_RET_FAILED;
         }
 
         public static void Initialize(Win32.BLUETOOTH_ADDRESS addr) { IconAgent.Initialize(addr.rgBytes); }

@@ -41,7 +41,7 @@ namespace BluetoothStack
 
         private class Settings
         {
-            public bool FindMe, Proximity, Unlock = true;
+            public bool FindMe, Proximity, Unlock;
             public uint FindMeLevel = 1, ProximityRange = 2, ProximityLevel = 1;
         }
 
@@ -50,11 +50,14 @@ namespace BluetoothStack
 
         public static void Register(Action<byte[]> notify) { _notify = notify; }
 
-        /// <summary>Runs a command on the device's settings; Failed when the device is unknown or a switch is off.</summary>
+        /// <summary>
+        /// Runs a command on the device's settings; Failed when the device is unknown, has no low
+        /// energy profile or a switch is off.
+        /// </summary>
         public static int Command(byte[] raw8, Func<LeSettings, bool> command)
         {
             RemoteDevice device = Stack.FindRaw8(raw8);
-            if (device == null) return Failed;
+            if (device == null || RemoteProfiles(device).Length == 0) return Failed;
             Settings s;
             lock (_settings)
             {
@@ -70,8 +73,14 @@ namespace BluetoothStack
             Stack.Run(() => _notify?.Invoke(record));
         }
 
-        /// <summary>The low-energy profiles a device offers: find me (6146) and proximity (6147).</summary>
-        public static uint[] Profiles = { 6146, 6147 };
+        /// <summary>The low-energy profiles the local adapter offers: find me (6146) and proximity (6147).</summary>
+        public static uint[] Profiles = { RemoteDevice.FindMe, RemoteDevice.Proximity };
+
+        /// <summary>The low-energy profiles among the device's services.</summary>
+        public static uint[] RemoteProfiles(RemoteDevice device)
+        {
+            lock (Stack.Lock) return device.Services.Where(s => s == RemoteDevice.FindMe || s == RemoteDevice.Proximity || s == RemoteDevice.Time).Select(s => (uint)s).ToArray();
+        }
 
         /// <summary>The settings one command may read and change.</summary>
         public class LeSettings

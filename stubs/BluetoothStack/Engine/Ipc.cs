@@ -142,7 +142,7 @@ namespace CommApiInterop.Ipc
                 client.Connect(IPAddress.Loopback, stub.Port);
                 Attach(stub, client.GetStream());
             }
-            catch (SocketException)
+            catch (Exception e) when (e is SocketException || e is InvalidOperationException)
             {
             }
         }
@@ -154,7 +154,11 @@ namespace CommApiInterop.Ipc
                 TcpClient client;
                 try { client = stub.Listener.AcceptTcpClient(); }
                 catch (Exception e) when (e is SocketException || e is ObjectDisposedException || e is InvalidOperationException) { return; }
-                Attach(stub, client.GetStream());
+                // A client that went away before its stream was taken ends only its own connection.
+                Stream peer;
+                try { peer = client.GetStream(); }
+                catch (Exception e) when (e is InvalidOperationException || e is ObjectDisposedException) { client.Close(); continue; }
+                Attach(stub, peer);
             }
         }
 
@@ -166,9 +170,9 @@ namespace CommApiInterop.Ipc
 
         private static void Read(Stub stub, Stream peer)
         {
-            BinaryReader reader = new BinaryReader(peer);
             try
             {
+                BinaryReader reader = new BinaryReader(peer);
                 while (!stub.Closed)
                 {
                     uint size = reader.ReadUInt32();
@@ -187,7 +191,7 @@ namespace CommApiInterop.Ipc
                     }
                 }
             }
-            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is EndOfStreamException)
+            catch (Exception e) when (e is IOException || e is ObjectDisposedException || e is ArgumentException)
             {
             }
             finally

@@ -26,6 +26,7 @@ namespace BluetoothStack
         private static readonly Dictionary<Guid, Action<PhoneEvent>> _phoneCallbacks = new Dictionary<Guid, Action<PhoneEvent>>();
         private static readonly Dictionary<Guid, Func<byte[], uint>> _uiCallbacks = new Dictionary<Guid, Func<byte[], uint>>();
         private static readonly HashSet<RemoteDevice> _connected = new HashSet<RemoteDevice>();
+        private static readonly HashSet<string> _audioLinks = new HashSet<string>();
         private sealed class Call
         {
             public string Number;
@@ -59,16 +60,25 @@ namespace BluetoothStack
         public static void DeregisterUi(Guid id) { lock (_uiCallbacks) _uiCallbacks.Remove(id); }
 
         /// <summary>
-        /// An audio command (flag, operation, audio id, address): the agent answers with the same
-        /// record whose operation is the resulting state (connected 0x10, disconnected 0x20).
+        /// An audio command (flag, operation, audio id, address): connect (0x100), disconnect (0x101)
+        /// or status; the agent answers with the same record whose operation is the link's state
+        /// after it (connected 0x10, disconnected 0x20).
         /// </summary>
         public static void OnUiCommand(byte[] command)
         {
             lock (UiCommands) UiCommands.Add(command);
             byte[] reply = (byte[])command.Clone();
             uint operation = BitConverter.ToUInt32(command, 4);
-            uint state = operation == 0x100 ? 0x10u : operation == 0x101 ? 0x20u : 0x10u;
-            BitConverter.GetBytes(state).CopyTo(reply, 4);
+            // One audio link per audio id and address; only a known device connects.
+            string link = BitConverter.ToString(command, 8);
+            bool connected;
+            lock (_audioLinks)
+            {
+                if (operation == 0x100 && Stack.FindRaw8(command.Skip(12).ToArray()) != null) _audioLinks.Add(link);
+                else if (operation == 0x101) _audioLinks.Remove(link);
+                connected = _audioLinks.Contains(link);
+            }
+            BitConverter.GetBytes(connected ? 0x10u : 0x20u).CopyTo(reply, 4);
             Stack.Run(() => RaiseUi(reply));
         }
 
@@ -133,9 +143,10 @@ namespace BluetoothStack
             Stack.Run(() =>
             {
                 EnsureConnected(phone);
-                Raise(phone, PhoneEvent.CallSetupOn);
-                Raise(phone, PhoneEvent.IncomingCallNumber, e => e.CallNumber = number);
+                // An incoming call is a ring and the caller's number, with no call setup of the
+                // computer's own.
                 Raise(phone, PhoneEvent.Ring);
+                Raise(phone, PhoneEvent.IncomingCallNumber, e => e.CallNumber = number);
             });
         }
 
@@ -158,6 +169,8 @@ namespace BluetoothStack
             Stack.Run(() =>
             {
                 lock (Stack.Lock) phone.ReceivedCalls.Insert(0, new Contact(call.Number, call.Number));
+                // The answered call is set up, connected and its setup ends: a call in progress.
+                Raise(phone, PhoneEvent.CallSetupOn);
                 Raise(phone, PhoneEvent.CallConnectOn);
                 Raise(phone, PhoneEvent.CallSetupOff);
             });

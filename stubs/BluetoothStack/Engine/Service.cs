@@ -76,25 +76,40 @@ namespace BluetoothStack
             if (service == PbapServiceId && function == "PullPhoneBook" && p.Length >= 28)
             {
                 Guid task = new Guid(Slice(p, 4, 16));
-                Guid ignored;
+                Guid pulled = Guid.Empty;
                 string folder = Path.Combine(ArchiveFolder, task.ToString());
                 byte[] raw8 = Slice(p, 20, 8);
-                PbapAgent.Register((message, id) => SendTask(PbapServiceId, message == PbapAgent.Complete ? PbapComplete : PbapRejected, task, raw8));
+                PbapAgent.Register(task, (message, id) =>
+                {
+                    if (id != pulled) return;
+                    PbapAgent.Unregister(task);
+                    SendTask(PbapServiceId, message == PbapAgent.Complete ? PbapComplete : PbapRejected, task, raw8);
+                });
                 SendTask(PbapServiceId, PbapApproved, task, raw8);
-                if (!PbapAgent.Pull(Stack.ToPlain6(raw8), folder, out ignored)) SendTask(PbapServiceId, PbapRejected, task, raw8);
+                if (!PbapAgent.Pull(Stack.ToPlain6(raw8), folder, out pulled))
+                {
+                    PbapAgent.Unregister(task);
+                    SendTask(PbapServiceId, PbapRejected, task, raw8);
+                }
             }
             else if (service == SapServiceId && function == "GetSIMContacts" && p.Length >= 28)
             {
                 Guid task = new Guid(Slice(p, 4, 16));
-                Guid ignored;
+                Guid pulled = Guid.Empty;
                 string folder = Path.Combine(ArchiveFolder, task.ToString());
                 byte[] raw8 = Slice(p, 20, 8);
-                SapAgent.Register((message, id) =>
+                SapAgent.Register(task, (message, id) =>
                 {
-                    if (message == SapAgent.Approve) SendTask(SapServiceId, SapApproved, task, raw8);
-                    else SendTask(SapServiceId, message == SapAgent.Complete ? SapCompleted : SapRejected, task, raw8);
+                    if (id != pulled) return;
+                    if (message == SapAgent.Approve) { SendTask(SapServiceId, SapApproved, task, raw8); return; }
+                    SapAgent.Unregister(task);
+                    SendTask(SapServiceId, message == SapAgent.Complete ? SapCompleted : SapRejected, task, raw8);
                 });
-                if (!SapAgent.GetSimContacts(Stack.ToPlain6(raw8), folder, out ignored)) SendTask(SapServiceId, SapRejected, task, raw8);
+                if (!SapAgent.GetSimContacts(Stack.ToPlain6(raw8), folder, out pulled))
+                {
+                    SapAgent.Unregister(task);
+                    SendTask(SapServiceId, SapRejected, task, raw8);
+                }
             }
             else if (service == OppServiceId && function == "WM_SENDFILE_OPP" && p.Length >= 528)
             {

@@ -30,7 +30,10 @@ namespace BluetoothStack
     /// <summary>One remote device: its identity, its services and the data it holds.</summary>
     public class RemoteDevice
     {
-        public const int Opp = 0x1105, Bip = 0x111B, Pbap = 0x112F, Map = 0x1134, HandsfreeGateway = 0x111F, Sap = 0x112D, Spp = 0x1101, Hid = 0x1124;
+        public const int Opp = 0x1105, Bip = 0x111B, Pbap = 0x112F, Map = 0x1132, HandsfreeGateway = 0x111F, Sap = 0x112D, Spp = 0x1101, Hid = 0x1124;
+
+        /// <summary>The low-energy profiles: find me, proximity and time.</summary>
+        public const int FindMe = 0x1802, Proximity = 0x1803, Time = 0x1805;
 
         /// <summary>The address in text order: "00:11:22:33:44:55" is { 0x00, 0x11, ... }.</summary>
         public byte[] Address;
@@ -107,7 +110,7 @@ namespace BluetoothStack
         public static RemoteDevice AddPhone(string address, string name)
         {
             RemoteDevice phone = new RemoteDevice { Address = Parse(address), Name = name, ClassOfDevice = 0x5A020C };
-            phone.Services.AddRange(new[] { RemoteDevice.Opp, RemoteDevice.Bip, RemoteDevice.Pbap, RemoteDevice.Map, RemoteDevice.HandsfreeGateway, RemoteDevice.Sap, RemoteDevice.Spp });
+            phone.Services.AddRange(new[] { RemoteDevice.Opp, RemoteDevice.Bip, RemoteDevice.Pbap, RemoteDevice.Map, RemoteDevice.HandsfreeGateway, RemoteDevice.Sap, RemoteDevice.Spp, RemoteDevice.FindMe, RemoteDevice.Proximity });
             phone.Phonebook.Add(new Contact("Ann Example", "+15550100"));
             phone.Phonebook.Add(new Contact("Bob Example", "+15550101"));
             phone.SimContacts.Add(new Contact("Carol Sim", "+15550102"));
@@ -131,7 +134,7 @@ namespace BluetoothStack
             lock (Lock) _devices.Add(device);
             DeviceTable.Publish();
             DevicesChanged?.Invoke(device, true);
-            AppSvrAgent.Raise(AppSvrAgent.AddDevice, device.Address);
+            AppSvrAgent.Raise(AppSvrAgent.AddDevice, ToRaw8(device.Address));
             return device;
         }
 
@@ -140,7 +143,7 @@ namespace BluetoothStack
             lock (Lock) _devices.Remove(device);
             DeviceTable.Publish();
             DevicesChanged?.Invoke(device, false);
-            AppSvrAgent.Raise(AppSvrAgent.RemoveDevice, device.Address);
+            AppSvrAgent.Raise(AppSvrAgent.RemoveDevice, ToRaw8(device.Address));
         }
 
         public static void SetRadio(bool on)

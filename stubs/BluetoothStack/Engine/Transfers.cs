@@ -149,14 +149,34 @@ namespace BluetoothStack
         }
     }
 
+    /// <summary>The task callbacks of the clients of one agent, each kept until it is unregistered.</summary>
+    internal sealed class Notifications
+    {
+        private readonly System.Collections.Generic.Dictionary<object, Action<int, Guid>> _callbacks = new System.Collections.Generic.Dictionary<object, Action<int, Guid>>();
+
+        public void Add(object key, Action<int, Guid> callback) { lock (_callbacks) _callbacks[key] = callback; }
+
+        public void Remove(object key) { lock (_callbacks) _callbacks.Remove(key); }
+
+        public void Invoke(int message, Guid task)
+        {
+            Action<int, Guid>[] callbacks;
+            lock (_callbacks) callbacks = _callbacks.Values.ToArray();
+            foreach (var callback in callbacks) callback(message, task);
+        }
+    }
+
     public static class PbapAgent
     {
         public const int Complete = 0, Reject = 1;
 
-        private static Action<int, Guid> _notify;
+        private static readonly Notifications _notify = new Notifications();
         private static volatile bool _busy;
 
-        public static void Register(Action<int, Guid> notify) { _notify = notify; }
+        /// <summary>Adds a client's callback under its key; every registered client hears each task.</summary>
+        public static void Register(object key, Action<int, Guid> notify) { _notify.Add(key, notify); }
+
+        public static void Unregister(object key) { _notify.Remove(key); }
 
         /// <summary>Starts the pull into the folder; false when one is running already.</summary>
         public static bool Pull(byte[] plain6, string folder, out Guid task)
@@ -174,7 +194,7 @@ namespace BluetoothStack
                     if (device == null || !device.Offers(RemoteDevice.Pbap) || device.RejectsPulls)
                     {
                         _busy = false;
-                        _notify?.Invoke(Reject, id);
+                        _notify.Invoke(Reject, id);
                         return;
                     }
                     lock (Stack.Lock)
@@ -189,7 +209,7 @@ namespace BluetoothStack
                         VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\ich.vcf"), VCard.Write(Enumerable.Empty<Contact>()));
                     }
                     _busy = false;
-                    _notify?.Invoke(Complete, id);
+                    _notify.Invoke(Complete, id);
                 }
                 finally { _busy = false; }
             });
@@ -201,10 +221,13 @@ namespace BluetoothStack
     {
         public const int Approve = 0, Complete = 1, Reject = 2;
 
-        private static Action<int, Guid> _notify;
+        private static readonly Notifications _notify = new Notifications();
         private static volatile bool _busy;
 
-        public static void Register(Action<int, Guid> notify) { _notify = notify; }
+        /// <summary>Adds a client's callback under its key; every registered client hears each task.</summary>
+        public static void Register(object key, Action<int, Guid> notify) { _notify.Add(key, notify); }
+
+        public static void Unregister(object key) { _notify.Remove(key); }
 
         /// <summary>Reads the SIM into folder\SIMStore.txt, one "name,number" line a contact.</summary>
         public static bool GetSimContacts(byte[] plain6, string folder, out Guid task)
@@ -222,14 +245,14 @@ namespace BluetoothStack
                     if (device == null || !device.Offers(RemoteDevice.Sap) || device.RejectsPulls)
                     {
                         _busy = false;
-                        _notify?.Invoke(Reject, id);
+                        _notify.Invoke(Reject, id);
                         return;
                     }
-                    _notify?.Invoke(Approve, id);
+                    _notify.Invoke(Approve, id);
                     lock (Stack.Lock)
                         VCard.WriteFile(Path.Combine(folder, "SIMStore.txt"), string.Concat(device.SimContacts.Select(c => c.Name + "," + c.Number + "\r\n")));
                     _busy = false;
-                    _notify?.Invoke(Complete, id);
+                    _notify.Invoke(Complete, id);
                 }
                 finally { _busy = false; }
             });
