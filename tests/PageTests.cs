@@ -210,8 +210,17 @@ namespace Tests
             ApplicationOrganizer.Instance.Sort(ApplicationOrganizer.SortBy.ByNameDesc);
             Assert.Equal(new[] { "Mail", "Editor", "Browser" }, Shown(kPage));
 
+            // A program that ends stays as an offline app, shown only with all apps; a row taken
+            // off the page is disposed.
+            ApplicationControl kEditor = kPage.m_kScrollControl.Controls.OfType<ApplicationControl>().Single(c => c.AppName == "Editor");
             lock (Source) Source.Processes.RemoveAll(p => p.Key == "editor");
-            Pump(() => Shown(kPage).Count == 2, "app gone");
+            Pump(() => Shown(kPage).Count == 2, "app offline");
+            Assert.True(kEditor.IsDisposed);
+            Assert.Equal(3, kPage.m_kScrollControl.Controls.OfType<ApplicationControl>().Count());
+            Field<CheckBox>(kPage, "m_kShowAll").Checked = true;
+            Pump(() => Shown(kPage).Count == 3, "offline app shown");
+            Field<CheckBox>(kPage, "m_kShowAll").Checked = false;
+            Pump(() => Shown(kPage).Count == 2, "offline app hidden");
             ApplicationOrganizer.Instance.Sort(ApplicationOrganizer.SortBy.ByNameAsc);
         }
 

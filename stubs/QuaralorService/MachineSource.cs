@@ -78,7 +78,7 @@ namespace QuaralorService
                 try
                 {
                     string sName = kProcess.ProcessName;
-                    if (string.IsNullOrEmpty(sName)) continue;
+                    if (string.IsNullOrEmpty(sName) || IsKernelThread(kProcess.Id)) continue;
                     string sKey = sName.ToLowerInvariant();
                     ProcessSnapshot kSnap;
                     if (!kByName.TryGetValue(sKey, out kSnap)) kByName[sKey] = kSnap = new ProcessSnapshot { Key = sKey, Description = sName };
@@ -123,6 +123,14 @@ namespace QuaralorService
                 }
             });
             return iSignal;
+        }
+
+        /// <summary>A kernel thread has no command line; it is no program of the machine's.</summary>
+        private static bool IsKernelThread(int _iPid)
+        {
+            bool bKernel = false;
+            Try(() => bKernel = File.Exists("/proc/" + _iPid + "/cmdline") && File.ReadAllText("/proc/" + _iPid + "/cmdline").Length == 0);
+            return bKernel;
         }
 
         private static void ReadProcessIo(int _iPid, out ulong _uRead, out ulong _uWritten)

@@ -284,6 +284,14 @@ namespace QuaralorService
                         m_kApps[kProcess.Key] = kApp = new AppState { Key = kProcess.Key, Description = kProcess.Description, LastWritten = kProcess.BytesWritten, LastRead = kProcess.BytesRead };
                         kFrames.Add(AddApp(kApp));
                     }
+                    else if (!kApp.Online)
+                    {
+                        // The program runs again: online, its counters read afresh from the new process.
+                        kApp.Online = true;
+                        kApp.LastWritten = kProcess.BytesWritten;
+                        kApp.LastRead = kProcess.BytesRead;
+                        kFrames.Add(AddApp(kApp));
+                    }
                     kApp.CurrentUp = kProcess.BytesWritten < kApp.LastWritten ? 0 : (int)Math.Min(int.MaxValue, kProcess.BytesWritten - kApp.LastWritten);
                     kApp.CurrentDown = kProcess.BytesRead < kApp.LastRead ? 0 : (int)Math.Min(int.MaxValue, kProcess.BytesRead - kApp.LastRead);
                     kApp.TotalUp += (ulong)kApp.CurrentUp;
@@ -291,10 +299,13 @@ namespace QuaralorService
                     kApp.LastWritten = kProcess.BytesWritten;
                     kApp.LastRead = kProcess.BytesRead;
                 }
-                foreach (string sGone in m_kApps.Keys.Where(k => !kProcesses.Any(p => p.Key == k)).ToList())
+                // An app whose program no longer runs is kept and reported offline.
+                var kRunning = new HashSet<string>(kProcesses.Select(p => p.Key));
+                foreach (AppState kGone in m_kApps.Values.Where(a => a.Online && !kRunning.Contains(a.Key)).ToList())
                 {
-                    m_kApps.Remove(sGone);
-                    kFrames.Add(Frame(Op.BwcDelApp, w => w.Write(sGone)));
+                    kGone.Online = false;
+                    kGone.CurrentUp = kGone.CurrentDown = 0;
+                    kFrames.Add(AddApp(kGone));
                 }
                 if (!_bPush) return;
                 kFrames.Add(Periodic());

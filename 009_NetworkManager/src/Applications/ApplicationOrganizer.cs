@@ -107,6 +107,7 @@ namespace NetworkManager.Applications
             {
                 m_kAppPage.m_kScrollControl.Controls.Remove(kControl);
                 this.m_kSortedList.Remove(kControl);
+                kControl.Dispose();
             }
             m_kApplications.Clear();
             m_kAppPage.m_kScrollControl.ResumeLayout(false);
