@@ -100,7 +100,9 @@ namespace Tests
         {
             Assert.Throws<ArgumentException>(() => CommApi.ToRaw8BloothAddress(_sText));
             Assert.Throws<ArgumentException>(() => CommApi.ToRaw8BloothAddress(new byte[5]));
-            Assert.Throws<ArgumentException>(() => new OppClient().SendFileAsync("x", new byte[8]));
+            // Disposed here: a client left to its finalizer would clear a later client's notification.
+            using (OppClient client = new OppClient())
+                Assert.Throws<ArgumentException>(() => client.SendFileAsync("x", new byte[8]));
         }
 
         [Fact]
