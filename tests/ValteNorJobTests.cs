@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using BluetoothStack;
 using CommApiInterop;
 using CommApiInterop.TelriRio;
@@ -57,6 +58,25 @@ namespace Tests
                 Wait(() => service.CompletedOperations.Count == 4, "cancelled");
                 Assert.Equal(FileTransferOperationStatus.Failed, service.CompletedOperations.Last().Status);
                 Assert.Equal(3, Phone.ReceivedFiles.Count);
+
+                // Two files queued at once while the UI thread is busy are each sent and listed once.
+                SynchronizationContext saved = SynchronizationContext.Current;
+                SynchronizationContext.SetSynchronizationContext(new System.Windows.Forms.WindowsFormsSynchronizationContext());
+                FancyFileTransferService busy = new FancyFileTransferService();
+                try
+                {
+                    Assert.True(busy.Queue(MakeFile("one.txt", 64), Raw8, "Test Phone"));
+                    Assert.True(busy.Queue(MakeFile("two.txt", 64), Raw8, "Test Phone"));
+                    Thread.Sleep(300);
+                    Wait(() => { System.Windows.Forms.Application.DoEvents(); return busy.CompletedOperations.Count == 2 && busy.CurrentOperation == null; }, "both sent once");
+                    Assert.Equal(new[] { "one.txt", "two.txt" }, busy.CompletedOperations.Select(o => Path.GetFileName(o.Path)));
+                    Assert.Equal(new[] { "one.txt", "two.txt" }, Phone.ReceivedFiles.Skip(3).Select(f => f.Name));
+                }
+                finally
+                {
+                    busy.Dispose();
+                    SynchronizationContext.SetSynchronizationContext(saved);
+                }
             }
             finally
             {

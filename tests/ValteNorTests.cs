@@ -220,6 +220,7 @@ namespace Tests
                 Make(() => { proxy.Sync(); return 0; });
                 Wait(() => changes == 1 && !proxy.IsBusy, "phonebook read");
                 Assert.Contains(proxy.Contacts, c => c.FirstName + " " + c.LastName == "Ann Example" && c.MobilePhone == "+15550100");
+                Assert.Contains(proxy.CallHistory, c => c.Category == PhoneCallCategory.Missed && c.Time == new DateTime(2026, 12, 2, 12, 5, 0));
 
                 proxy.UpdateHistory(new PhoneCallRecord { Category = PhoneCallCategory.Called, PhoneNumber = "+15550101" });
                 proxy.UpdateHistory(new PhoneCallRecord { Category = PhoneCallCategory.Called, PhoneNumber = "+15550100" });

@@ -650,11 +650,18 @@ namespace ValteNor
 
         /// <summary>
         /// The work moves to the thread pool because SendContacts1 may open a blocking device
-        /// picker.
+        /// picker. It runs with the UI thread's context, so the tasks it queues run the send
+        /// command, which shows the transfer window, back on the UI thread.
         /// </summary>
         private void SendContacts(SendingContactsSnap snap)
         {
-            WaitCallback wc = new WaitCallback(SendContacts1);
+            SynchronizationContext context = SynchronizationContext.Current;
+            WaitCallback wc = state =>
+            {
+                SynchronizationContext.SetSynchronizationContext(context);
+                try { SendContacts1(state); }
+                finally { SynchronizationContext.SetSynchronizationContext(null); }
+            };
             ThreadPool.QueueUserWorkItem(wc, snap);
         }
 

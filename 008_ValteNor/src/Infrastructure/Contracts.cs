@@ -174,6 +174,25 @@ namespace ValteNor.Remoting
             return new DisplayHelpMessageCommand();
         }
 
+        /// <summary>
+        /// The command line with /send's file names made full in the folder where it was typed,
+        /// before it goes to the running instance, whose folder may be another.
+        /// </summary>
+        internal static string[] ResolveFiles(string[] args)
+        {
+            if (args == null || args.Length == 0 || args[0].TrimStart('/', '-').ToLowerInvariant() != "send")
+                return args;
+            string[] resolved = (string[])args.Clone();
+            for (int i = 1; i < resolved.Length; i++)
+            {
+                if (resolved[i].TrimStart('/', '-').ToLowerInvariant() == "to" && i + 1 < resolved.Length)
+                    i++;
+                else
+                    resolved[i] = Path.GetFullPath(resolved[i]);
+            }
+            return resolved;
+        }
+
         public override object InitializeLifetimeService()
         {
             return null;

@@ -108,8 +108,9 @@ namespace ValteNor.NotifyIcons
             var g_systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
             g_systemEventHandler.RegisterEventHandler(SystemEventHandle);
 
-            // The thread is only created here; nothing is shown until Run starts it.
-            m_NotifyThread = new Thread(new ThreadStart(ThreadStart));
+            // The thread is only created here; nothing is shown until Run starts it. It is a
+            // background thread, so that it does not keep the process alive after shutdown.
+            m_NotifyThread = new Thread(new ThreadStart(ThreadStart)) { IsBackground = true };
             m_hM2D = Utils.M2D.Initialize();
         }
 
@@ -328,14 +329,19 @@ namespace ValteNor.NotifyIcons
                     }
                     else
                     {
+                        m_currentShowingNotify.m_timer.Dispose();
                         m_currentShowingNotify.m_notifyIcon.HideNotifyIcon();
                         m_currentShowingNotify = null;
+                        // The notice has ended: the thread shows the next queued one.
+                        m_currentNotifyEvent.Set();
                     }
                 }
                 else
                 {
+                    m_currentShowingNotify.m_timer.Dispose();
                     m_currentShowingNotify.m_notifyIcon.HideNotifyIcon();
                     m_currentShowingNotify = null;
+                    m_currentNotifyEvent.Set();
                 }                
             }
         }

@@ -76,7 +76,8 @@ namespace ValteNor.Remoting
         {
             try
             {
-                _handler.Process(args);
+                // File names are resolved here, where the command was typed.
+                _handler.Process(CommandLineHandler.ResolveFiles(args));
             }
             catch(Exception ex)
             {

@@ -29,6 +29,12 @@ namespace ValteNor.Services
         private bool _disposed;
 
         /// <summary>
+        /// 1 from the dispatch that picks the next operation while none runs until Do has started
+        /// it; a dispatch in between would pick the same operation again.
+        /// </summary>
+        private int _starting;
+
+        /// <summary>
         /// Service class ids checked against the remote device before choosing BIP or OPP.
         /// </summary>
         private readonly int BIPServiceClassID_UUID6 = 4379;
@@ -321,6 +327,10 @@ namespace ValteNor.Services
             int StatusCheckCount, i;
             if (_currentOperation == null)
             {
+                if (Interlocked.CompareExchange(ref _starting, 1, 0) != 0)
+                {
+                    return;
+                }
                 // GetOperation may give null on an empty queue; Do treats null as the end of the
                 // queue and raises Completed.
                 FileTransferOperation operation = GetOperation();
@@ -395,6 +405,7 @@ namespace ValteNor.Services
             if (CommApi.IsBluetoothDeviceExist())
             {
                 _currentOperation = operation;
+                Interlocked.Exchange(ref _starting, 0);
                 RaiseCurrentOperationChanged(FileTransferOperationChangedAction.Start);
                 if (operation != null)
                 {
@@ -428,6 +439,7 @@ namespace ValteNor.Services
                 // When the adapter has gone, the picked operation is put back at the end of the
                 // queue and the service goes idle.
                 _currentOperation = null;
+                Interlocked.Exchange(ref _starting, 0);
                 if (operation != null)
                 {
                     PendingOperations.Add(operation);

@@ -42,7 +42,7 @@ namespace ValteNor.Tasks
         {
             foreach (VCardContact call in Read(file))
             {
-                phonebook.CallHistory.Add(new PhoneCallRecord { Category = category, FirstName = call.FirstName, LastName = call.LastName, PhoneNumber = call.PrimaryPhone, Time = DateTime.MinValue });
+                phonebook.CallHistory.Add(new PhoneCallRecord { Category = category, FirstName = call.FirstName, LastName = call.LastName, PhoneNumber = call.PrimaryPhone, Time = call.CallTime });
             }
         }
     }
@@ -79,7 +79,7 @@ namespace ValteNor.Tasks
 
         private IEnumerable<VCardContact> Calls(PhoneCallCategory category)
         {
-            return _callHistory.Where(c => c.Category == category).Select(c => new VCardContact { FirstName = c.FirstName, LastName = c.LastName, PrimaryPhone = c.PhoneNumber });
+            return _callHistory.Where(c => c.Category == category).Select(c => new VCardContact { FirstName = c.FirstName, LastName = c.LastName, PrimaryPhone = c.PhoneNumber, CallTime = c.Time });
         }
 
         private void Write(PbapCategory category, IEnumerable<VCardContact> contacts)

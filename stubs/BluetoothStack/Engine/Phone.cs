@@ -129,7 +129,7 @@ namespace BluetoothStack
                     if (!_calls.TryGetValue(phone, out current) || current != call) return;
                     call.Answered = true;
                 }
-                lock (Stack.Lock) phone.DialedCalls.Insert(0, new Contact(number, number));
+                lock (Stack.Lock) phone.DialedCalls.Insert(0, new Contact(number, number, DateTime.Now));
                 Raise(phone, PhoneEvent.CallConnectOn);
                 Raise(phone, PhoneEvent.CallSetupOff);
             });
@@ -168,7 +168,7 @@ namespace BluetoothStack
             }
             Stack.Run(() =>
             {
-                lock (Stack.Lock) phone.ReceivedCalls.Insert(0, new Contact(call.Number, call.Number));
+                lock (Stack.Lock) phone.ReceivedCalls.Insert(0, new Contact(call.Number, call.Number, DateTime.Now));
                 // The answered call is set up, connected and its setup ends: a call in progress.
                 Raise(phone, PhoneEvent.CallSetupOn);
                 Raise(phone, PhoneEvent.CallConnectOn);

@@ -10,9 +10,12 @@ namespace BluetoothStack
 {
     public class Contact
     {
-        public Contact(string name, string number) { Name = name; Number = number; }
+        public Contact(string name, string number, DateTime? callTime = null) { Name = name; Number = number; CallTime = callTime; }
         public string Name { get; }
         public string Number { get; }
+
+        /// <summary>When the call was made, for an entry of a call history.</summary>
+        public DateTime? CallTime { get; }
     }
 
     public class StoredMessage
@@ -114,9 +117,9 @@ namespace BluetoothStack
             phone.Phonebook.Add(new Contact("Ann Example", "+15550100"));
             phone.Phonebook.Add(new Contact("Bob Example", "+15550101"));
             phone.SimContacts.Add(new Contact("Carol Sim", "+15550102"));
-            phone.DialedCalls.Add(new Contact("Ann Example", "+15550100"));
-            phone.MissedCalls.Add(new Contact("Bob Example", "+15550101"));
-            phone.ReceivedCalls.Add(new Contact("Carol Sim", "+15550102"));
+            phone.DialedCalls.Add(new Contact("Ann Example", "+15550100", new DateTime(2026, 12, 1, 9, 30, 0)));
+            phone.MissedCalls.Add(new Contact("Bob Example", "+15550101", new DateTime(2026, 12, 2, 12, 5, 0)));
+            phone.ReceivedCalls.Add(new Contact("Carol Sim", "+15550102", new DateTime(2026, 12, 3, 18, 45, 0)));
             phone.Folders["inbox"] = new List<StoredMessage>
             {
                 new StoredMessage { Handle = "20000100001", Subject = "Hello", Sender = "Ann Example", SenderNumber = "+15550100", Body = "Hello from Ann", DateTime = "20261201T101500" },

@@ -132,6 +132,8 @@ namespace BluetoothStack
                 text.Append("N:").Append(names.Length > 1 ? names[1] : "").Append(';').Append(names[0]).Append("\r\n");
                 text.Append("FN:").Append(contact.Name).Append("\r\n");
                 text.Append("TEL;CELL:").Append(contact.Number).Append("\r\n");
+                if (contact.CallTime.HasValue)
+                    text.Append("X-IRMC-CALL-DATETIME:").Append(contact.CallTime.Value.ToString("yyyyMMdd'T'HHmmss", System.Globalization.CultureInfo.InvariantCulture)).Append("\r\n");
                 text.Append("END:VCARD\r\n");
             }
             return text.ToString();

@@ -16,6 +16,9 @@ namespace Pritebex.Contacts
         public string BusinessPhone1 { get; set; }
         public string HomePhone1 { get; set; }
 
+        /// <summary>When the call was made, for an entry of a call history (X-IRMC-CALL-DATETIME); MinValue if not known.</summary>
+        public DateTime CallTime { get; set; }
+
         public override string ToString()
         {
             return (FirstName + " " + LastName).Trim();
@@ -78,6 +81,8 @@ namespace Pritebex.Contacts
                     current.FirstName = Unescape(value);
                 else if (name == "TEL")
                     SetPhone(current, parameters, value.Trim());
+                else if (name == "X-IRMC-CALL-DATETIME")
+                    current.CallTime = ParseCallTime(value.Trim());
             }
             return contacts;
         }
@@ -94,6 +99,16 @@ namespace Pritebex.Contacts
                 contact.HomePhone1 = number;
             if (contact.PrimaryPhone == null || types.Contains("PREF"))
                 contact.PrimaryPhone = number;
+        }
+
+        /// <summary>"20261201T101500" in local time, or with a trailing Z in UTC; MinValue when unreadable.</summary>
+        private static DateTime ParseCallTime(string value)
+        {
+            DateTime time;
+            bool utc = value.EndsWith("Z", StringComparison.OrdinalIgnoreCase);
+            if (!DateTime.TryParseExact(value.TrimEnd('Z', 'z'), "yyyyMMdd'T'HHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time))
+                return DateTime.MinValue;
+            return utc ? DateTime.SpecifyKind(time, DateTimeKind.Utc).ToLocalTime() : time;
         }
 
         /// <summary>Joins folded lines: a line that starts with a space or tab continues the one before.</summary>
@@ -170,6 +185,8 @@ namespace Pritebex.Contacts
                 Phone(text, "CELL", c.MobilePhone);
                 Phone(text, "WORK", c.BusinessPhone1);
                 Phone(text, "HOME", c.HomePhone1);
+                if (c.CallTime != DateTime.MinValue)
+                    text.Append("X-IRMC-CALL-DATETIME:").Append(c.CallTime.ToString("yyyyMMdd'T'HHmmss", System.Globalization.CultureInfo.InvariantCulture)).Append("\r\n");
                 text.Append("END:VCARD\r\n");
             }
             File.WriteAllText(_path, text.ToString(), new UTF8Encoding(false));
