@@ -149,6 +149,8 @@ namespace Tests
         {
             ServiceLocator.Register<ISystemEventHandler>(new FakeSystemEventHandler());
             PriorityBasedNotifyIconManager manager = new PriorityBasedNotifyIconManager(1);
+            // The notice thread does not keep the program alive after shutdown.
+            Assert.True(Field<Thread>(manager, "m_NotifyThread").IsBackground);
             Type noticeType = typeof(PriorityBasedNotifyIconManager).GetNestedType("NotifyIcon", BindingFlags.NonPublic);
             MethodInfo insert = typeof(PriorityBasedNotifyIconManager).GetMethod("InsertNotify", BindingFlags.Instance | BindingFlags.NonPublic);
             AutoResetEvent wake = Field<AutoResetEvent>(manager, "m_newNotifyEvent");
