@@ -29,10 +29,12 @@ namespace ValteNor.Services
         private bool _disposed;
 
         /// <summary>
-        /// 1 from the dispatch that picks the next operation while none runs until Do has started
-        /// it; a dispatch in between would pick the same operation again.
+        /// 1 from the dispatch that picks the next operation until Do has started it: a dispatch
+        /// in between would pick the same operation again. Such a dispatch sets _dispatchAgain
+        /// and runs once Do has.
         /// </summary>
         private int _starting;
+        private int _dispatchAgain;
 
         /// <summary>
         /// Service class ids checked against the remote device before choosing BIP or OPP.
@@ -321,19 +323,29 @@ namespace ValteNor.Services
 
         private void DispatchAsync(object para)
         {
+            // One dispatch at a time until Do has started what it picked; one asked for
+            // meanwhile runs after that.
+            Interlocked.Exchange(ref _dispatchAgain, 1);
+            if (Interlocked.CompareExchange(ref _starting, 1, 0) != 0)
+            {
+                return;
+            }
+            Interlocked.Exchange(ref _dispatchAgain, 0);
+
             // For BIP-type files the device is polled up to 5 times, one second apart, about 5
             // seconds at most, for BIP support; OPP is accepted only on the first pass. The result
             // only logs and delays, because Do checks BIP support again.
             int StatusCheckCount, i;
             if (_currentOperation == null)
             {
-                if (Interlocked.CompareExchange(ref _starting, 1, 0) != 0)
+                // GetOperation gives null on an empty queue, which a dispatch asked again may
+                // find; nothing is started then.
+                FileTransferOperation operation = GetOperation();
+                if (operation == null)
                 {
+                    EndStart();
                     return;
                 }
-                // GetOperation may give null on an empty queue; Do treats null as the end of the
-                // queue and raises Completed.
-                FileTransferOperation operation = GetOperation();
                 StatusCheckCount = 5;
                 if (CommApi.IsBipTypeFile(operation.Path))
                 {
@@ -384,6 +396,9 @@ namespace ValteNor.Services
                         FileTransferOperation operation0 = GetOperation();
                         _synchronizationContext.PostAndExecuteSecure(delegate { Do(operation0); }, null);
                         break;
+                    default:
+                        EndStart();
+                        break;
                 }
             }
         }
@@ -405,7 +420,7 @@ namespace ValteNor.Services
             if (CommApi.IsBluetoothDeviceExist())
             {
                 _currentOperation = operation;
-                Interlocked.Exchange(ref _starting, 0);
+                EndStart();
                 RaiseCurrentOperationChanged(FileTransferOperationChangedAction.Start);
                 if (operation != null)
                 {
@@ -439,12 +454,22 @@ namespace ValteNor.Services
                 // When the adapter has gone, the picked operation is put back at the end of the
                 // queue and the service goes idle.
                 _currentOperation = null;
-                Interlocked.Exchange(ref _starting, 0);
+                EndStart();
                 if (operation != null)
                 {
                     PendingOperations.Add(operation);
                 }
                 RaiseCurrentOperationChanged(FileTransferOperationChangedAction.Progress);
+            }
+        }
+
+        /// <summary>Ends a dispatch's start and runs the dispatch asked for meanwhile.</summary>
+        private void EndStart()
+        {
+            Interlocked.Exchange(ref _starting, 0);
+            if (Interlocked.Exchange(ref _dispatchAgain, 0) == 1)
+            {
+                Dispatch();
             }
         }
 
