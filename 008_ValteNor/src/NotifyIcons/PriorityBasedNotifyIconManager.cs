@@ -319,28 +319,18 @@ namespace ValteNor.NotifyIcons
                 // A missing value reads as 0; a missing key makes keypath null and this line
                 // throws.
                 int popmode = (int)keypath.GetValue("PopPermission", 0);
-                if (popmode == 0)
+                if (popmode == 0 && m_currentShowingNotify.m_trayEvent == (int)SystemTrayIconEvent.EVENT_PERMISSION)
                 {
-                    if (m_currentShowingNotify.m_trayEvent == (int)SystemTrayIconEvent.EVENT_PERMISSION)
-                    {
-                        var g_systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
-                        IntPtr hTrayWnd = g_systemEventHandler.Handle;
-                        Win32.SendMessage(hTrayWnd, (int)WM_NOTIFY_MESSAGE, 1, (int)BALLOON_ACTION_CLICKED);
-                    }
-                    else
-                    {
-                        m_currentShowingNotify.m_timer.Dispose();
-                        m_currentShowingNotify.m_notifyIcon.HideNotifyIcon();
-                        m_currentShowingNotify = null;
-                        // The notice has ended: the thread shows the next queued one.
-                        m_currentNotifyEvent.Set();
-                    }
+                    var g_systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
+                    IntPtr hTrayWnd = g_systemEventHandler.Handle;
+                    Win32.SendMessage(hTrayWnd, (int)WM_NOTIFY_MESSAGE, 1, (int)BALLOON_ACTION_CLICKED);
                 }
                 else
                 {
                     m_currentShowingNotify.m_timer.Dispose();
                     m_currentShowingNotify.m_notifyIcon.HideNotifyIcon();
                     m_currentShowingNotify = null;
+                    // The notice has ended: the thread shows the next queued one.
                     m_currentNotifyEvent.Set();
                 }                
             }

@@ -40,6 +40,9 @@ namespace Pritebex.Contacts
     /// <summary>Reads the names and phone numbers of a vCard 2.1 or 3.0 file.</summary>
     public class VCardParser
     {
+        /// <summary>The form of X-IRMC-CALL-DATETIME, without the Z of a time in UTC.</summary>
+        internal const string CallTimeFormat = "yyyyMMdd'T'HHmmss";
+
         private readonly string _path;
 
         public VCardParser(string path)
@@ -106,7 +109,7 @@ namespace Pritebex.Contacts
         {
             DateTime time;
             bool utc = value.EndsWith("Z", StringComparison.OrdinalIgnoreCase);
-            if (!DateTime.TryParseExact(value.TrimEnd('Z', 'z'), "yyyyMMdd'T'HHmmss", System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time))
+            if (!DateTime.TryParseExact(value.TrimEnd('Z', 'z'), CallTimeFormat, System.Globalization.CultureInfo.InvariantCulture, System.Globalization.DateTimeStyles.None, out time))
                 return DateTime.MinValue;
             return utc ? DateTime.SpecifyKind(time, DateTimeKind.Utc).ToLocalTime() : time;
         }
@@ -186,7 +189,7 @@ namespace Pritebex.Contacts
                 Phone(text, "WORK", c.BusinessPhone1);
                 Phone(text, "HOME", c.HomePhone1);
                 if (c.CallTime != DateTime.MinValue)
-                    text.Append("X-IRMC-CALL-DATETIME:").Append(c.CallTime.ToString("yyyyMMdd'T'HHmmss", System.Globalization.CultureInfo.InvariantCulture)).Append("\r\n");
+                    text.Append("X-IRMC-CALL-DATETIME:").Append(c.CallTime.ToString(VCardParser.CallTimeFormat, System.Globalization.CultureInfo.InvariantCulture)).Append("\r\n");
                 text.Append("END:VCARD\r\n");
             }
             File.WriteAllText(_path, text.ToString(), new UTF8Encoding(false));
