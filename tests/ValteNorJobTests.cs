@@ -147,6 +147,10 @@ namespace Tests
                 Assert.True(dial.CallPhoneCommand.CanExecute(null));
                 Make(() => { dial.CallPhoneCommand.Execute(null); return 0; });
                 Wait(() => client.Status == HandsfreeStatus.Talking && dial.EndPhoneCallCommand.CanExecute(null), "talking");
+                // While talking, a typed digit reaches the phone as a tone and the talk time runs.
+                dial.InputNumber = "+155501013";
+                Wait(() => Phone.Dtmf == "3", "tone sent");
+                Assert.NotEqual(TimeSpan.MinValue, dial.TalkingTime.ElapsedTime);
                 Make(() => { dial.EndPhoneCallCommand.Execute(null); return 0; });
                 Wait(() => !client.IsCommunicating, "hung up");
                 Wait(() => phonebook.CallHistory.Count > 0 && phonebook.CallHistory[0].Category == PhoneCallCategory.Called, "dialled call logged");

@@ -63,7 +63,19 @@ namespace ValteNor
             // The data context is set last so bindings see the commands and initial state already
             // in place.
             View.DataContext = this;
+            View.Closing += View_Closing;
 
+        }
+
+        /// <summary>
+        /// A close by the user only hides the window; the binding of its Visibility to IsRinging
+        /// stays, so the next ring shows it again. SetCurrentValue keeps the binding, where a local
+        /// value would replace it. CloseView detaches this handler and closes for good.
+        /// </summary>
+        void View_Closing(object sender, System.ComponentModel.CancelEventArgs e)
+        {
+            e.Cancel = true;
+            View.SetCurrentValue(UIElement.VisibilityProperty, Visibility.Hidden);
         }
 
         public Window View { get; private set; }
@@ -141,6 +153,7 @@ namespace ValteNor
         {
             if (View != null)
             {
+                View.Closing -= View_Closing;
                 View.Close();
                 View.DataContext = null;
 
@@ -212,27 +225,31 @@ namespace ValteNor
         }
         #endregion
 
+        /// <summary>The caller of a call that rang and is not logged yet.</summary>
+        string _rangNumber;
+
         /// <summary>
-        /// The call is logged before IsRinging is updated, because the check depends on the
-        /// previous ringing state: ringing then disconnected is a missed call, ringing then talking
-        /// is an answered one.
+        /// The caller is kept before IsRinging is updated, because ringing stops before the call
+        /// is settled: a call that rang and then reaches talking is an answered one, a call that
+        /// rang and ends without talking (back to connected, or disconnected) is a missed one.
         /// </summary>
         void HandsfreeClient_StatusChanged(object sender, HandsfreeStatusChangedEventArgs e)
         {
-
-            if (_handsfreeClient.Status == HandsfreeStatus.Disconnected)
+            if (IsRinging)
             {
-                if (IsRinging)
-                {
-                    RecordPhoneCallAsync(PhoneNumber, PhoneCallCategory.Missed);
-                }
+                _rangNumber = PhoneNumber;
             }
-            else if (_handsfreeClient.Status == HandsfreeStatus.Talking)
+
+            if (_rangNumber != null && _handsfreeClient.Status == HandsfreeStatus.Talking)
             {
-                if (IsRinging)
-                {
-                    RecordPhoneCallAsync(PhoneNumber, PhoneCallCategory.Answered);
-                }
+                RecordPhoneCallAsync(_rangNumber, PhoneCallCategory.Answered);
+                _rangNumber = null;
+            }
+            else if (_rangNumber != null && (_handsfreeClient.Status == HandsfreeStatus.Disconnected
+                || _handsfreeClient.Status == HandsfreeStatus.Connected))
+            {
+                RecordPhoneCallAsync(_rangNumber, PhoneCallCategory.Missed);
+                _rangNumber = null;
             }
 
 

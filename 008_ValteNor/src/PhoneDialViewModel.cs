@@ -376,9 +376,16 @@ namespace ValteNor
             switch (e.NewStatus)
             {
                 // The handsfree Calling status means the call is established, so the view model
-                // moves to Talking and starts counting the talk time.
+                // moves to Talking and starts counting the talk time; Talking follows at once and
+                // keeps the timer running.
                 case HandsfreeStatus.Calling:
+                case HandsfreeStatus.Talking:
                     Status = WorkingStatus.Talking;
+
+                    // A stopped timer's elapsed time is MinValue; a running one refuses a second
+                    // Start.
+                    if (_timer.ElapsedTime != TimeSpan.MinValue)
+                        return;
 
                     // The tick runs once a second on the dispatcher; a throw from a
                     // property-changed handler is logged so the timer keeps running.
@@ -436,7 +443,7 @@ namespace ValteNor
         /// <param name="newNumber">New phone number.</param>
         /// <remarks>
         /// The method will invoke the <see cref="CommApiInterop.TelriRio.HandsfreeClient.SendDtmf"/> to send the DTMF code 
-        /// to a phone conversation if the call is established (we are in the <see cref="HandsfreeStatus.Calling"/> Handsfree status).
+        /// to a phone conversation if the call is established (we are in the <see cref="HandsfreeStatus.Calling"/> or <see cref="HandsfreeStatus.Talking"/> Handsfree status).
         /// </remarks>
         void OnInputNumberChanged(string oldNumber, string newNumber)
         {
@@ -445,7 +452,7 @@ namespace ValteNor
 
 
             // Only in the establised communication, we send DTMF code to the Handsfree device.
-            if (_handsfreeClient.Status == HandsfreeStatus.Calling)
+            if (_handsfreeClient.Status == HandsfreeStatus.Calling || _handsfreeClient.Status == HandsfreeStatus.Talking)
             {
                 // The difference between the new and old text gives the typed characters. For
                 // example "12" to "123" yields "3"; deleting "3" yields an empty string and sends

@@ -327,11 +327,11 @@ namespace ValteNor.NotifyIcons
                 }
                 else
                 {
+                    // Deleting the icon while its balloon shows makes the shell send the tray
+                    // window NIN_BALLOONHIDE before the delete returns; SystemEventHandle then
+                    // ends the notice and signals the next, as after OnNewNotify's hide.
                     m_currentShowingNotify.m_timer.Dispose();
                     m_currentShowingNotify.m_notifyIcon.HideNotifyIcon();
-                    m_currentShowingNotify = null;
-                    // The notice has ended: the thread shows the next queued one.
-                    m_currentNotifyEvent.Set();
                 }                
             }
         }
