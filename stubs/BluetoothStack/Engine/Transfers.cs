@@ -151,10 +151,14 @@ namespace BluetoothStack
         }
     }
 
-    /// <summary>The task callbacks of the clients of one agent, each kept until it is unregistered.</summary>
+    /// <summary>
+    /// The task callbacks of the clients of one agent, each kept until it is unregistered, and the
+    /// agent's one pull at a time.
+    /// </summary>
     internal sealed class Notifications
     {
         private readonly System.Collections.Generic.Dictionary<object, Action<int, Guid>> _callbacks = new System.Collections.Generic.Dictionary<object, Action<int, Guid>>();
+        private volatile bool _busy;
 
         public void Add(object key, Action<int, Guid> callback) { lock (_callbacks) _callbacks[key] = callback; }
 
@@ -166,6 +170,37 @@ namespace BluetoothStack
             lock (_callbacks) callbacks = _callbacks.Values.ToArray();
             foreach (var callback in callbacks) callback(message, task);
         }
+
+        /// <summary>
+        /// Runs the pull on the stack's thread and answers complete after it, or reject for a
+        /// device that does not offer the service or rejects pulls; false when one is running already.
+        /// </summary>
+        public bool Pull(byte[] plain6, int service, int complete, int reject, out Guid task, Action<RemoteDevice, Guid> pull)
+        {
+            task = Guid.NewGuid();
+            if (_busy) return false;
+            _busy = true;
+            Guid id = task;
+            RemoteDevice device = Stack.Find(plain6);
+            Stack.Run(() =>
+            {
+                Thread.Sleep(Stack.StepDelay);
+                try
+                {
+                    if (device == null || !device.Offers(service) || device.RejectsPulls)
+                    {
+                        _busy = false;
+                        Invoke(reject, id);
+                        return;
+                    }
+                    pull(device, id);
+                    _busy = false;
+                    Invoke(complete, id);
+                }
+                finally { _busy = false; }
+            });
+            return true;
+        }
     }
 
     public static class PbapAgent
@@ -173,7 +208,6 @@ namespace BluetoothStack
         public const int Complete = 0, Reject = 1;
 
         private static readonly Notifications _notify = new Notifications();
-        private static volatile bool _busy;
 
         /// <summary>Adds a client's callback under its key; every registered client hears each task.</summary>
         public static void Register(object key, Action<int, Guid> notify) { _notify.Add(key, notify); }
@@ -183,39 +217,20 @@ namespace BluetoothStack
         /// <summary>Starts the pull into the folder; false when one is running already.</summary>
         public static bool Pull(byte[] plain6, string folder, out Guid task)
         {
-            task = Guid.NewGuid();
-            if (_busy) return false;
-            _busy = true;
-            Guid id = task;
-            RemoteDevice device = Stack.Find(plain6);
-            Stack.Run(() =>
+            return _notify.Pull(plain6, RemoteDevice.Pbap, Complete, Reject, out task, (device, id) =>
             {
-                Thread.Sleep(Stack.StepDelay);
-                try
+                lock (Stack.Lock)
                 {
-                    if (device == null || !device.Offers(RemoteDevice.Pbap) || device.RejectsPulls)
-                    {
-                        _busy = false;
-                        _notify.Invoke(Reject, id);
-                        return;
-                    }
-                    lock (Stack.Lock)
-                    {
-                        VCard.WriteFile(Path.Combine(folder, @"telecom\pb.vcf"), VCard.Write(device.Phonebook));
-                        VCard.WriteFile(Path.Combine(folder, @"telecom\och.vcf"), VCard.Write(device.DialedCalls));
-                        VCard.WriteFile(Path.Combine(folder, @"telecom\mch.vcf"), VCard.Write(device.MissedCalls));
-                        VCard.WriteFile(Path.Combine(folder, @"telecom\ich.vcf"), VCard.Write(device.ReceivedCalls));
-                        VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\pb.vcf"), VCard.Write(device.SimContacts));
-                        VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\och.vcf"), VCard.Write(Enumerable.Empty<Contact>()));
-                        VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\mch.vcf"), VCard.Write(Enumerable.Empty<Contact>()));
-                        VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\ich.vcf"), VCard.Write(Enumerable.Empty<Contact>()));
-                    }
-                    _busy = false;
-                    _notify.Invoke(Complete, id);
+                    VCard.WriteFile(Path.Combine(folder, @"telecom\pb.vcf"), VCard.Write(device.Phonebook));
+                    VCard.WriteFile(Path.Combine(folder, @"telecom\och.vcf"), VCard.Write(device.DialedCalls));
+                    VCard.WriteFile(Path.Combine(folder, @"telecom\mch.vcf"), VCard.Write(device.MissedCalls));
+                    VCard.WriteFile(Path.Combine(folder, @"telecom\ich.vcf"), VCard.Write(device.ReceivedCalls));
+                    VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\pb.vcf"), VCard.Write(device.SimContacts));
+                    VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\och.vcf"), VCard.Write(Enumerable.Empty<Contact>()));
+                    VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\mch.vcf"), VCard.Write(Enumerable.Empty<Contact>()));
+                    VCard.WriteFile(Path.Combine(folder, @"SIM1\telecom\ich.vcf"), VCard.Write(Enumerable.Empty<Contact>()));
                 }
-                finally { _busy = false; }
             });
-            return true;
         }
     }
 
@@ -224,7 +239,6 @@ namespace BluetoothStack
         public const int Approve = 0, Complete = 1, Reject = 2;
 
         private static readonly Notifications _notify = new Notifications();
-        private static volatile bool _busy;
 
         /// <summary>Adds a client's callback under its key; every registered client hears each task.</summary>
         public static void Register(object key, Action<int, Guid> notify) { _notify.Add(key, notify); }
@@ -234,31 +248,12 @@ namespace BluetoothStack
         /// <summary>Reads the SIM into folder\SIMStore.txt, one "name,number" line a contact.</summary>
         public static bool GetSimContacts(byte[] plain6, string folder, out Guid task)
         {
-            task = Guid.NewGuid();
-            if (_busy) return false;
-            _busy = true;
-            Guid id = task;
-            RemoteDevice device = Stack.Find(plain6);
-            Stack.Run(() =>
+            return _notify.Pull(plain6, RemoteDevice.Sap, Complete, Reject, out task, (device, id) =>
             {
-                Thread.Sleep(Stack.StepDelay);
-                try
-                {
-                    if (device == null || !device.Offers(RemoteDevice.Sap) || device.RejectsPulls)
-                    {
-                        _busy = false;
-                        _notify.Invoke(Reject, id);
-                        return;
-                    }
-                    _notify.Invoke(Approve, id);
-                    lock (Stack.Lock)
-                        VCard.WriteFile(Path.Combine(folder, "SIMStore.txt"), string.Concat(device.SimContacts.Select(c => c.Name + "," + c.Number + "\r\n")));
-                    _busy = false;
-                    _notify.Invoke(Complete, id);
-                }
-                finally { _busy = false; }
+                _notify.Invoke(Approve, id);
+                lock (Stack.Lock)
+                    VCard.WriteFile(Path.Combine(folder, "SIMStore.txt"), string.Concat(device.SimContacts.Select(c => c.Name + "," + c.Number + "\r\n")));
             });
-            return true;
         }
     }
 }
