@@ -176,6 +176,26 @@ namespace Tests
         }
 
         [Fact]
+        public void BipCancelEndsTheTransferAsCancelled()
+        {
+            Stack.StepDelay = 50;
+            int progress = 0;
+            AsyncCompletedEventArgs done = null;
+            using (BipClient client = Make(() => new BipClient()))
+            {
+                client.SendFileProgressChanged += (s, e) => progress = e.ProgressPercentage;
+                client.SendFileCompleted += (s, e) => done = e;
+                client.SendFileAsync(NewFile("q.jpg", 100000), Plain6);
+                Wait(() => progress > 0, "BIP progress");
+                client.CancelAsync();
+                Wait(() => done != null, "BIP cancelled");
+            }
+            Assert.IsType<SendFileAbortedException>(done.Error);
+            Assert.True(done.Cancelled);
+            Assert.Empty(Phone.ReceivedFiles);
+        }
+
+        [Fact]
         public void BipToADeviceWithoutImagingFails()
         {
             Phone.Services.Remove(RemoteDevice.Bip);
@@ -187,6 +207,7 @@ namespace Tests
                 Wait(() => done != null, "BIP failure");
             }
             Assert.IsType<SendFileAbortedException>(done.Error);
+            Assert.False(done.Cancelled);
         }
     }
 
@@ -282,6 +303,7 @@ namespace Tests
                 }
                 Assert.Equal("telecom/msg/inbox", MapAgent.CurrentFolder);
 
+                Phone.Folders["inbox"][1].HighPriority = true;
                 client.UpdateMsgListAsync(new UpdateMsgListPara { plain6BluetoothAddress = Plain6, currentnodeName = "inbox" });
                 Wait(() => result != null, "listing");
                 Assert.Equal(MapCategory.MAP_MSGLIST_NORMAL, result.Result.CurStatus);
@@ -338,6 +360,18 @@ namespace Tests
                 client.HangUp();
                 Wait(() => client.Status == HandsfreeStatus.Connected, "hung up");
                 Assert.Equal("", client.PhoneNumber);
+            }
+        }
+
+        [Fact]
+        public void AFailedDialLeavesTheClientFreeToDialAgain()
+        {
+            Phone.Services.Remove(RemoteDevice.HandsfreeGateway);
+            using (HandsfreeClient client = Make(() => new HandsfreeClient(Raw8)))
+            {
+                Assert.Throws<CombineAgentException>(() => client.DialPhoneNumber("5550199"));
+                Assert.Equal(HandsfreeStatus.Pending, client.Status);
+                Assert.Throws<CombineAgentException>(() => client.DialPhoneNumber("5550199"));
             }
         }
 

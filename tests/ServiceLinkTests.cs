@@ -20,9 +20,13 @@ namespace Tests
             ulong uWifi = Service.AddSimulatedDevice("wifi-test", true);
             ulong uWired = Service.DeviceId("eth-test");
             CNetworkManagerFrame kFrame = new CNetworkManagerFrame();
+            string sWorkingDirectory = Environment.CurrentDirectory;
             try
             {
+                // Started from another folder, as autostart does.
+                Environment.CurrentDirectory = System.IO.Path.GetTempPath();
                 kFrame.Show();
+                Environment.CurrentDirectory = sWorkingDirectory;
                 Hashtable kTiles = Field<Hashtable>(kFrame, "m_kTiles");
                 Pump(() => kTiles.ContainsKey("Dev" + uWired) && kTiles.ContainsKey("Dev" + uWifi), "device tiles");
                 Assert.IsType<WiredTile>(kTiles["Dev" + uWired]);
@@ -30,12 +34,16 @@ namespace Tests
                 Assert.True(QUARALORInterface.Instance.IsThereWiFi);
                 Assert.True(QUARALORInterface.Instance.HasInternetConnection);
 
+                object kWifiTile = kTiles["Dev" + uWifi];
                 Service.RemoveSimulatedDevice("wifi-test");
                 Pump(() => !kTiles.ContainsKey("Dev" + uWifi), "lost device tile");
+                // The lost tile no longer follows the access points.
+                Assert.DoesNotContain(kWifiTile, Field<EventHandler<EventArgs>>(QUARALORInterface.Instance, "AccessPointsChanged").GetInvocationList().Select(d => d.Target));
                 Assert.False(QUARALORInterface.Instance.IsThereWiFi);
             }
             finally
             {
+                Environment.CurrentDirectory = sWorkingDirectory;
                 typeof(CNetworkManagerFrame).GetField("m_bTimeToExit", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(kFrame, true);
                 kFrame.Close();
             }

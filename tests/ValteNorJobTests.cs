@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
@@ -181,6 +182,10 @@ namespace Tests
         {
             // The message store lives under the user's Documents folder, a drive-qualified path.
             Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\Shell Folders").SetValue("Personal", Path.Combine(Folder, "C:Documents"));
+            // A first folder with a folder of its own, ahead of the others.
+            Dictionary<string, List<StoredMessage>> folders = Phone.Folders;
+            Phone.Folders = new Dictionary<string, List<StoredMessage>> { { "archive/old", new List<StoredMessage>() } };
+            foreach (var folder in folders) Phone.Folders.Add(folder.Key, folder.Value);
             BluetoothDeviceInfo device = PhoneInfo;
             MapStoreProxy proxy = Make(() => new MapStoreProxy(device));
             MessageInboxViewModel model = Make(() => new MessageInboxViewModel(device, new EventAggregator(), proxy));
@@ -190,6 +195,7 @@ namespace Tests
             MapNodeItem inbox = FindFolder(model.RootNode, "inbox");
             Assert.True(inbox.IsLeafNode);
             Assert.NotNull(FindFolder(model.RootNode, "deleted"));
+            Assert.True(FindFolder(model.RootNode, "old").IsLeafNode);
             model.CurrentNode = inbox;
             model.UpdateMsgList();
             Assert.Equal(new[] { "Hello", "Meeting" }, model.MapMsgListCollectionItem.Select(m => m.subject));
@@ -204,6 +210,13 @@ namespace Tests
             Wait(() => !model.IsBusy && Phone.Folders["inbox"].Count == 1, "deleted");
             Assert.Equal("Hello", Phone.Folders["deleted"].Single().Subject);
             Assert.Equal("Meeting", model.MapMsgListCollectionItem.Single().subject);
+
+            // The selected message is read again on its own.
+            model.CurMsg = model.MapMsgListCollectionItem.Single();
+            model.CurMsg.message = null;
+            model.UpdateMsg();
+            Wait(() => !model.IsBusy, "message read");
+            Assert.Equal(Phone.Folders["inbox"].Single().Body, model.CurMsg.message);
         }
     }
 }

@@ -167,6 +167,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ACompletedNoticeShortensTheFileAndPathBesideALongDeviceName()
+        {
+            // A name that just fits leaves no room for the file and the path.
+            string name = new string('n', 128);
+            Stack.AddPhone("00:11:22:33:44:77", name);
+            CommApi.TrayInfo info = new CommApi.TrayInfo { addr = new CommApi.BD_ADDR { addr = new byte[] { 0x00, 0x11, 0x22, 0x33, 0x44, 0x77 } }, fileName = @"C:\in\photo.jpg", pathName = @"C:\Users\me\Inbox" };
+            Assert.Equal("Received the file ... from " + name + "." + Environment.NewLine + "Saved in ....", PermissionHelper.GetCompletedNotifyInfo(info, 0x1105));
+        }
+
+        [Fact]
         public void AGrantedPermissionIsKeptUntilItExpires()
         {
             ServiceLocator.Register<ISystemEventHandler>(new FakeSystemEventHandler());

@@ -184,7 +184,8 @@ namespace Win7UI.Modules.Operation
             else if (tmp.Equals("LeConnected"))
             {
                 // Once LE is up, OnIconEvent is ignored, so this full-strength state stays until
-                // "LeDisconnected" arrives.
+                // "LeDisconnected" arrives; the spin stops here, as no icon event will stop it.
+                timer.Enabled = false;
                 SynchronizationContext.SendAndExecuteSecure(obj =>
                 {
                     Pic = GetIconFromResource("connected");
@@ -223,8 +224,7 @@ namespace Win7UI.Modules.Operation
         /// <param name="rssIndex"></param>
         protected void OnIconEvent(int centerIndex, int rssIndex)
         {
-            // While LE is connected, the LE state takes priority over classic reports, which also
-            // leaves the spin timer running.
+            // While LE is connected, the LE state takes priority over classic reports.
             if (isLeConnected == true)
             {
                 return;

@@ -14,7 +14,7 @@ namespace NativeAdapter
         /// </summary>
         unsafe public static IntPtr ForwordMsg(IntPtr hwnd,int msg, IntPtr wParam,IntPtr lParam) 
         {
-            return (IntPtr)SendMessageW((int)hwnd, (uint)msg, (ulong)(int)wParam, (long)lParam);
+            return (IntPtr)SendMessageW((int)hwnd, (uint)msg, (ulong)(long)wParam, (long)lParam);
         }
     }
 }

@@ -108,7 +108,12 @@ namespace ValteNor.Toolkit
 
         private void OnIconChanged(DependencyPropertyChangedEventArgs e)
         {
+            Icon old = this._notifyIcon.Icon;
             this._notifyIcon.Icon = GetDrawingIcon((ImageSource)e.NewValue);
+            if (old != null)
+            {
+                old.Dispose();
+            }
         }
 
         private static void OnTextChanged(DependencyObject o, DependencyPropertyChangedEventArgs e)
@@ -185,8 +190,10 @@ namespace ValteNor.Toolkit
             // URI must name an application resource in icon format.
             var uri = new Uri(icon.ToString());
 
-            Stream stream = Application.GetResourceStream(uri).Stream;
-            return new Icon(stream);
+            using (Stream stream = Application.GetResourceStream(uri).Stream)
+            {
+                return new Icon(stream);
+            }
         }
 
         #region IDisposable
@@ -209,6 +216,11 @@ namespace ValteNor.Toolkit
             {
                 if (disposing)
                 {
+                    if (this._notifyIcon.Icon != null)
+                    {
+                        this._notifyIcon.Icon.Dispose();
+                    }
+
                     this._notifyIcon.Dispose();
                     this._hwndSource.Dispose();
                 }

@@ -78,7 +78,7 @@ namespace CommApiInterop
             IntPtr ptr = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.StructureToPtr(e, ptr, true);
+                Marshal.StructureToPtr(e, ptr, false);
                 IntPtr tempData;
                 if (bytes != null)
                 {
@@ -116,12 +116,19 @@ namespace CommApiInterop
             IntPtr ptr = Marshal.AllocHGlobal(size);
             try
             {
-                Marshal.StructureToPtr(e, ptr, true);
+                Marshal.StructureToPtr(e, ptr, false);
 
                 IntPtr tempData = (IntPtr)(ptr.ToInt64() + headSize);
-                Marshal.StructureToPtr(data, tempData, true);
-
-                return Ipc.SafeNativeMethods.SendIpcData(_ipc, ptr, (uint)size);
+                Marshal.StructureToPtr(data, tempData, false);
+                try
+                {
+                    return Ipc.SafeNativeMethods.SendIpcData(_ipc, ptr, (uint)size);
+                }
+                finally
+                {
+                    // Frees what the payload's reference fields were marshalled into.
+                    Marshal.DestroyStructure(tempData, typeof(T));
+                }
             }
             finally
             {

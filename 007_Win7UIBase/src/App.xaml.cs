@@ -70,11 +70,11 @@ namespace Win7UIBase
 
             if (!hasError)
             {
-                // Setup progress is read from the current user's hive; any value other than 1 ends
-                // startup here.
+                // Setup progress is read from the current user's hive; any value other than 1, or
+                // none, ends startup here.
                 RegistryKey currentUser = Registry.CurrentUser;
                 RegistryKey vistaAddOn = currentUser.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn", false);
-                int checkProfilesInitializedValue = (int)vistaAddOn.GetValue("ProfilesInitialized");
+                int checkProfilesInitializedValue = vistaAddOn == null ? 0 : (int)vistaAddOn.GetValue("ProfilesInitialized", 0);
                 if (checkProfilesInitializedValue != 1)
                 {
                     Logging.Info("TeldetraStack hasn't finished initialization, so exit Win7UI!");

@@ -78,13 +78,16 @@ namespace Win7UIBase
                 {
                     Logging.Error("The same window already exist.");
                     IntPtr handle = Win32.FindWindow(null, btName);// Find the existing window.
-                    if (!Win32.ShowWindow(handle, (int)Win32.ShowWindowCommands.Restore) ||
-                        !Win32.SetForegroundWindow(handle)) 
+                    // ShowWindow answers whether the window was visible before, not whether it
+                    // worked, so only the foreground call is checked.
+                    Win32.ShowWindow(handle, (int)Win32.ShowWindowCommands.Restore);
+                    if (!Win32.SetForegroundWindow(handle)) 
                     {
                         Logging.Error("SetForegroundWindow failed.");
                     }
-                    // Shutdown returns at once, so the rest of this method still runs.
+                    // Shutdown returns at once; this instance shows no shell of its own.
                     Application.Current.Shutdown();
+                    return shell;
                 }
 
                 Logging.Info("Create shell success.");

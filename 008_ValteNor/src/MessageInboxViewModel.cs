@@ -311,46 +311,32 @@ namespace ValteNor
 						
 						if(_currentNode.ChildNodes.Count > 0)
 						{
-							// Getting back to the root with children already loaded means the
-							// whole tree has been walked, so the sync ends here.
-							if(_currentNode.ParentNode == null)
+							// _folderCursor is the index of the child visited last (set when the
+							// walk climbs back from it), and -1 means none has been visited yet.
+							bool isAllExtended = true;
+							for(int i = 0; i < _currentNode.ChildNodes.Count;i++)
 							{
-									_currentCommand = MAPCOMMAND.MAP_NONE;
-									RaisePropertyChanged("IsBusy");
-									return;
+								if(_currentNode.ChildNodes[i].HasExtended == false)
+								{
+									isAllExtended = false;
+								}
 							}
-							
-							// _folderCursor is the index of the child visited last, and -1 means
-							// none has been visited yet.
-							if(_folderCursor < _currentNode.ChildNodes.Count - 1)
+
+							if(_folderCursor < _currentNode.ChildNodes.Count - 1 && isAllExtended == false)
 							{
-								bool isAllExtended = true;							
-								for(int i = 0; i < _currentNode.ChildNodes.Count;i++)
-								{
-									if(_currentNode.ChildNodes[i].HasExtended == false)
-									{
-										isAllExtended = false;
-									}
-								}
-								
-								if(isAllExtended == false)
-								{
-									_folderCursor++;
-									_currentNode = _currentNode.ChildNodes[_folderCursor];
-									_mapStoreProxy.SetFolder(_currentNode);
-								}
-								else
-								{
-									_folderCursor = -1;
-									
-									_currentNode = _currentNode.ParentNode;
-									_mapStoreProxy.SetFolder(_currentNode);
-								}
+								_folderCursor++;
+								_currentNode = _currentNode.ChildNodes[_folderCursor];
+								_mapStoreProxy.SetFolder(_currentNode);
+							}
+							else if(_currentNode.ParentNode == null)
+							{
+								// Back at the root with every child walked: the sync ends here.
+								_currentCommand = MAPCOMMAND.MAP_NONE;
+								RaisePropertyChanged("IsBusy");
 							}
 							else
 							{
-								_folderCursor = -1;
-									
+								_folderCursor = _currentNode.ParentNode.ChildNodes.IndexOf(_currentNode);
 								_currentNode = _currentNode.ParentNode;
 								_mapStoreProxy.SetFolder(_currentNode);
 							}
@@ -458,7 +444,15 @@ namespace ValteNor
 				/// </summary>
 				private void MapStoreProxy_MessageContentChanged(object sender, EventArgs e)
 				{
-					if(_mapStoreProxy.IsConnected == true && (_currentCommand == MAPCOMMAND.MAP_SET_MSG_READ_STATUS || _currentCommand == MAPCOMMAND.MAP_SET_MSG_UNREAD_STATUS || _currentCommand == MAPCOMMAND.MAP_DELETE_MSG))
+					if(_currentCommand == MAPCOMMAND.MAP_UPDATE_MSG)
+					{
+						// UpdateMsg read the one selected message: its body is kept and the
+						// command ends.
+						_curMsg.message = _mapStoreProxy.Mapfile.MapMsg.envelope.content.messages[0].message;
+						_currentCommand = MAPCOMMAND.MAP_NONE;
+						RaisePropertyChanged("IsBusy");
+					}
+					else if(_mapStoreProxy.IsConnected == true && (_currentCommand == MAPCOMMAND.MAP_SET_MSG_READ_STATUS || _currentCommand == MAPCOMMAND.MAP_SET_MSG_UNREAD_STATUS || _currentCommand == MAPCOMMAND.MAP_DELETE_MSG))
 					{					
 						// Only the first message in the returned envelope is used.
 						_mapDictionary[_currentNode.DisplayName][_msgCursor].message = _mapStoreProxy.Mapfile.MapMsg.envelope.content.messages[0].message;

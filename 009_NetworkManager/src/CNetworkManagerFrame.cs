@@ -405,6 +405,7 @@ namespace NetworkManager
                                 if (kWrapper != null)
                                 {
                                     m_kTiles.Remove(kKey);
+                                    (kWrapper as IDisposable)?.Dispose();
 
                                     kWrapper = null;
                                 }
@@ -506,6 +507,7 @@ namespace NetworkManager
 
                 foreach (object kDevice in m_kDeviceTiles.Keys)
                 {
+                    (m_kTiles["Dev" + kDevice.ToString()] as IDisposable)?.Dispose();
                     m_kTiles.Remove("Dev" + kDevice.ToString());
                 }
 
@@ -562,7 +564,8 @@ namespace NetworkManager
         //--------------------------------------------------------------------------------
         private void OnFormLoad(object sender, EventArgs e)
         {
-            this.Icon = new Icon("Application.ico");
+            // Beside the program, whatever the working directory of the start (autostart's differs).
+            this.Icon = new Icon(System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Application.ico"));
         }
         //--------------------------------------------------------------------------------
         private void OnActivated(object sender, EventArgs e)

@@ -266,6 +266,7 @@ namespace NetworkManager
             {
                 m_kPopup = new SpeedTestPopup();
                 m_kPopup.ShowDialog();
+                m_kPopup.Dispose();
                 m_kPopup = null;
             }
             else

@@ -675,7 +675,7 @@ namespace DCWlanProfile
     /// maxDelay and userBasedVirtualLan are written only when their Specified flags are set. type
     /// is a reference and is written whenever it is not null.
     /// </summary>
-    [Serializable, XmlType(Namespace="http://www.microsoft.com/networking/WLAN/profile/v1", AnonymousType=true), DebuggerStepThrough, GeneratedCode("xsd", "2.0.50727.42"), DesignerCategory("code")]
+    [Serializable, XmlType(AnonymousType=true), DebuggerStepThrough, GeneratedCode("xsd", "2.0.50727.42"), DesignerCategory("code")]
     public class WLANProfileMSMSecurityOneXSingleSignOn
     {
         private WLANProfileMSMSecurityOneXSingleSignOnType typeField;

@@ -22,6 +22,12 @@ namespace ValteNor.Toolkit.Behaviors
             typeof(ListBoxBehavior),
             new PropertyMetadata(false, OnAutoScrollChanged));
 
+        // The handler that IsAutoScroll added, so that turning it off removes that same handler.
+        private static readonly DependencyProperty AutoScrollHandlerProperty =
+            DependencyProperty.RegisterAttached("AutoScrollHandler",
+            typeof(NotifyCollectionChangedEventHandler),
+            typeof(ListBoxBehavior));
+
         /// <summary>
         /// Gets the Is Auto Scroll.
         /// </summary>
@@ -94,8 +100,12 @@ namespace ValteNor.Toolkit.Behaviors
             var lb = (ListBox)d;
             var items = lb.Items;
             // Only a source collection that raises change events can be followed; a plain list or
-            // array gives null here.
+            // array gives null here and is not followed.
             var notify = items.SourceCollection as INotifyCollectionChanged;
+            if (notify == null)
+            {
+                return;
+            }
 
             NotifyCollectionChangedEventHandler handle = (s1, e1) =>
             {
@@ -140,11 +150,13 @@ namespace ValteNor.Toolkit.Behaviors
 
             if (isAutoScroll)
             {
+                lb.SetValue(AutoScrollHandlerProperty, handle);
                 notify.CollectionChanged += handle;
             }
             else
             {
-                notify.CollectionChanged -= handle;
+                notify.CollectionChanged -= (NotifyCollectionChangedEventHandler)lb.GetValue(AutoScrollHandlerProperty);
+                lb.ClearValue(AutoScrollHandlerProperty);
             }
         }
 

@@ -117,28 +117,36 @@ namespace ValteNor.Toolkit.Controls
             }
 
             // Track desired and actually allocated space for each child
+            // Elastic children take no part in the shares below: they get the height left over.
             ArrangeSize[] arrangeSizes = new ArrangeSize[children.Count];
             int index = 0;
+            int elasticCount = 0;
             foreach (UIElement e in children)
             {
                 arrangeSizes[index].desiredSize = e.DesiredSize;
                 arrangeSizes[index].allocatedSize = e.DesiredSize;
-                arrangeSizes[index].allocated = false;
+                arrangeSizes[index].allocated = GetIsElastic(e);
+                if (arrangeSizes[index].allocated)
+                {
+                    elasticCount++;
+                }
+
                 index++;
             }
 
             // Working area for remaining unallocated space
             double remainingHeight = finalSize.Height;
 
-            // Working remainder item count, initially equal to ChildCollection.Count
-            int remaining = children.Count;
+            // Working remainder item count, initially the number of inelastic children
+            int remaining = children.Count - elasticCount;
 
             // Initial height is remaining height divided by item count. Since we're not setting width
             // we can use full available width from ArrangeOverride
             double currentHeight = remainingHeight / remaining;
 
             // Each pass gives every unallocated child whose desired height fits within the current
-            // share its desired height. The height left over is then split evenly among the rest.
+            // share its desired height. The height left over is then split evenly among the rest of
+            // the inelastic children.
             // Every pass that continues allocates at least one child, so the loop ends after at
             // most children.Count passes. Example: a height of 300 with desired heights 50, 200
             // and 400 gives a share of 100. The 50 child is fixed, the share becomes 250 / 2 =
@@ -189,15 +197,21 @@ namespace ValteNor.Toolkit.Controls
                 if (allocated == 0 || exceededDesiredSize == 0)
                 {
                     // We're finished, assign remaining cells currentHeight, which by now equals
-                    // remainingHeight / remainingcellcount
+                    // remainingHeight / remainingcellcount. This is reached in one of two ways.
+                    // Either no child fit the share, leaving each oversized child at the last
+                    // share and nothing for elastic children, or every child fit, and the elastic
+                    // children split the height left below them (without one it stays empty).
+                    double elasticHeight = exceededDesiredSize > 0 || elasticCount == 0 ? 0 : remainingHeight / elasticCount;
                     for (index = 0; index < children.Count; index++)
                     {
+                        if (GetIsElastic(children[index]))
+                        {
+                            arrangeSizes[index].allocatedSize.Height = elasticHeight;
+                        }
+
                         arrangeSizes[index].allocated = true;
                     }
 
-                    // This is reached in one of two ways. Either no child fit the share, leaving
-                    // each oversized child at the last share, or every child fit, so the heights
-                    // sum to less than finalSize.Height and the space below stays empty.
                     break;
                 }
 

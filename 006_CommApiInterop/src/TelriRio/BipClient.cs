@@ -35,6 +35,7 @@ namespace CommApiInterop.TelriRio
             SafeNativeMethods.FUN_RETURN_CODE retVal = SafeNativeMethods.Bip_Initialize();
             if (retVal != SafeNativeMethods.FUN_RETURN_CODE.SUCCESS)
             {
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to initialize the BIP.",
                     retVal);
             }
@@ -45,6 +46,8 @@ namespace CommApiInterop.TelriRio
             retVal = SafeNativeMethods.Bip_RegisterNotification(_action);
             if (retVal != SafeNativeMethods.FUN_RETURN_CODE.SUCCESS)
             {
+                SafeNativeMethods.Bip_Uninitialize();
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to register notification to BIP.",
                     retVal);
             }
@@ -178,8 +181,8 @@ namespace CommApiInterop.TelriRio
                     _completeEvent = eventType;
                     break;
                 case (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_COMPLETE:
-                    // A recorded progress ends in success, a recorded abort in an error that is
-                    // not marked cancelled, and anything else in an error marked cancelled.
+                    // A recorded progress ends in success, a recorded abort in an error marked
+                    // cancelled, and anything else in an error that is not marked cancelled.
                     if (_completeEvent == (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_PROGRESS)
                     {
                         _completeEvent = INVALID_EVENT;
@@ -188,12 +191,12 @@ namespace CommApiInterop.TelriRio
                     else if (_completeEvent == (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_ABORTED)
                     {
                         _completeEvent = INVALID_EVENT;
-                        RaiseSendFileCompleted(new SendFileAbortedException(), false);
+                        RaiseSendFileCompleted(new SendFileAbortedException(), true);
                     }
                     else
                     {
                         _completeEvent = INVALID_EVENT;
-                        RaiseSendFileCompleted(new SendFileAbortedException(), true);
+                        RaiseSendFileCompleted(new SendFileAbortedException(), false);
                     }
                     break;
                 case (uint)SafeNativeMethods.REMOTE_BIP_NOTIFY.RBIP_ABORTED:
@@ -235,7 +238,8 @@ namespace CommApiInterop.TelriRio
                 // The callback is unregistered first so no notification arrives while the BIP is
                 // being torn down.
                 SafeNativeMethods.FUN_RETURN_CODE retVal = SafeNativeMethods.Bip_Uninitialize();
-                if (retVal != SafeNativeMethods.FUN_RETURN_CODE.SUCCESS)
+                // The finalizer thread is never thrown on.
+                if (retVal != SafeNativeMethods.FUN_RETURN_CODE.SUCCESS && disposing)
                 {
                     throw new TelriRioException("Unexpected error received when uninitialize the BIP.",
                         retVal);

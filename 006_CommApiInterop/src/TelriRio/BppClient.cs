@@ -25,6 +25,7 @@ namespace CommApiInterop.TelriRio
         private SafeNativeMethods.EventHandlerWithParam _printDel;
 
         private bool _dispose;
+        private IntPtr _context;
 
         public BppClient()
         {
@@ -34,7 +35,7 @@ namespace CommApiInterop.TelriRio
 
             // The unmanaged block holds a copy of the struct taken before any handler pointers are
             // set, so that copy carries null handlers.
-            context.pContext = Marshal.AllocHGlobal(Marshal.SizeOf(context));
+            context.pContext = _context = Marshal.AllocHGlobal(Marshal.SizeOf(context));
             Marshal.StructureToPtr(context, context.pContext, false);
             _connectingDel = OnConnecting;
             context.ConnectingHandler = Marshal.GetFunctionPointerForDelegate(_connectingDel);
@@ -151,6 +152,7 @@ namespace CommApiInterop.TelriRio
 
                 SafeNativeMethods.Bpp_RegisterEventHandler(ref context);
                 SafeNativeMethods.Bpp_Uninitialize();
+                Marshal.FreeHGlobal(_context);
 
                 _dispose = true;
             }

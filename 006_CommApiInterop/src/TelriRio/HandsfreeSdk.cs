@@ -245,7 +245,7 @@ namespace CommApiInterop.TelriRio
 
         /// <summary>
         /// Dialling is allowed from Waiting or Pending; from Pending it first moves to Connecting
-        /// so IsConnected stays false until a connect event.
+        /// so IsConnected stays false until a connect event, and back to Pending when the dial fails.
         /// </summary>
         public void DialPhoneNumber(string phoneNumber)
         {
@@ -254,6 +254,7 @@ namespace CommApiInterop.TelriRio
                 throw new InvalidOperationException("The HandsfreeClient is too busy to perform this operation.");
             }
 
+            HandsfreeStatus previous = Status;
             if (Status == HandsfreeStatus.Pending)
             {
                 Status = HandsfreeStatus.Connecting;
@@ -262,6 +263,7 @@ namespace CommApiInterop.TelriRio
             bool bResult = SafeNativeMethods.CA_HandsfreeDialPhoneNumber(phoneNumber, Raw8Target);
             if (!bResult)
             {
+                Status = previous;
                 throw new CombineAgentException("Unable to dial phone number, please check the CommbinAgent status.");
             }
             // Recorded only after the native call accepts the dial; a failure leaves PhoneNumber
@@ -419,11 +421,15 @@ namespace CommApiInterop.TelriRio
 
                 case SafeNativeMethods.ADV_PHONE_EVENT.HF_EVENT_CALL_CONNECT_ON:
                     {
-                        // Call-connect only advances outgoing calls; incoming calls reach Talking
-                        // only through events shown here.
+                        // An outgoing call is connected and talks when its setup ends; an incoming
+                        // call that connects has been answered.
                         if (isCalling)
                         {
                             Status = HandsfreeStatus.Calling;
+                        }
+                        else
+                        {
+                            Status = HandsfreeStatus.Talking;
                         }
                     }
                     break;
@@ -544,15 +550,25 @@ namespace CommApiInterop.TelriRio
                     PropertyChanged = null;
                 }
 
-                // HangUp may throw if the native call fails, which would skip the deregister and
-                // uninitialise calls below.
-                if (IsCommunicating)
+                // The callback is deregistered and the agent uninitialised even when the hang-up
+                // fails; that failure is thrown only to an explicit Dispose, never on the
+                // finalizer thread.
+                try
                 {
-                    HangUp();
+                    if (IsCommunicating)
+                    {
+                        HangUp();
+                    }
                 }
-                SafeNativeMethods.CA_DeregisterPhoneCallCallback(_actionId);
-                SafeNativeMethods.CA_Unintialize();
-                _disposed = true;
+                catch (CombineAgentException) when (!disposing)
+                {
+                }
+                finally
+                {
+                    SafeNativeMethods.CA_DeregisterPhoneCallCallback(_actionId);
+                    SafeNativeMethods.CA_Unintialize();
+                    _disposed = true;
+                }
             }
         }
     }

@@ -68,9 +68,10 @@ namespace CommApiInterop.TelriRio
         /// </summary>
         private void OnHidAgentEvent(uint eventType, IntPtr data, uint dataLen)
         {
-            if (OnHidEvent != null)
+            var handler = OnHidEvent;
+            if (handler != null)
             {
-                OnHidEvent(eventType, data, dataLen);
+                handler(eventType, data, dataLen);
             }
         }
 

@@ -106,9 +106,10 @@ namespace CommApiInterop.TelriRio
 
         private void OnLeAgentEvent(IntPtr data)
         {
-            if (OnLeEvent != null)
+            var handler = OnLeEvent;
+            if (handler != null)
             {
-                OnLeEvent(data);
+                handler(data);
             }
         }
         #endregion

@@ -109,11 +109,12 @@ namespace CommApiInterop.TelriRio
             }
 
             // Initialization must succeed before notifications are registered; a failure here
-            // throws and leaves no registration to undo.
+            // throws and leaves nothing for the finalizer to undo.
             SafeNativeMethods.FUN_RETURN_CODE result_code = SafeNativeMethods.Map_Initialize();
 
             if (result_code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RETCODE_SUCCESS)
             {
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to initialize the MAP.", result_code);
             }
 
@@ -123,6 +124,8 @@ namespace CommApiInterop.TelriRio
 
             if (result_code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RETCODE_SUCCESS)
             {
+                SafeNativeMethods.Map_UnInitialize();
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to register notification the MAP.", result_code);
             }
         }
@@ -427,7 +430,7 @@ namespace CommApiInterop.TelriRio
             CMMap_para.nListStartOffset = 0;
             CMMap_para.nParameterMask = 0xFFFF;
             CMMap_para.readStatusFilter = SafeNativeMethods.MESSAGE_READSTATUS.MESSAGE_BOTH_STATUS;
-            CMMap_para.priorityFilter = SafeNativeMethods.MESSAGE_PRIORITY.MESSAGE_NONHIGH_PRIORITY;
+            CMMap_para.priorityFilter = SafeNativeMethods.MESSAGE_PRIORITY.MESSAGE_BOTH_PRIORITY;
             // Subject text in the listing is limited to 127 characters.
             CMMap_para.nSubjectLength = 127;
             CMMap_para.filepath = msgListPath;
@@ -757,7 +760,8 @@ namespace CommApiInterop.TelriRio
         private void Dispose(bool disposing)
         {
             // _disposed is set only after every native step succeeds, so if one throws, a later
-            // Dispose or finalizer repeats the whole sequence.
+            // Dispose or finalizer repeats the whole sequence. The finalizer thread is never
+            // thrown on.
             if (!_disposed)
             {
                 // Disconnects the last device passed to ConnectMapAsync before tearing down, even
@@ -770,7 +774,7 @@ namespace CommApiInterop.TelriRio
 
                     SafeNativeMethods.FUN_RETURN_CODE result_code = SafeNativeMethods.MAP_Disconnect(ref CMMap_para);
 
-                    if (result_code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RETCODE_SUCCESS)
+                    if (result_code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RETCODE_SUCCESS && disposing)
                     {
                         throw new TelriRioException("Unable to pull achive, only one can be sent at a time", result_code);
                     }
@@ -779,13 +783,13 @@ namespace CommApiInterop.TelriRio
                 // Notifications are unregistered before uninitialize so no callback reaches this
                 // instance after the native layer shuts down.
                 SafeNativeMethods.FUN_RETURN_CODE ret = SafeNativeMethods.Map_UnRegisterNotification(_action);
-                if (ret != SafeNativeMethods.FUN_RETURN_CODE.FUN_RETCODE_SUCCESS)
+                if (ret != SafeNativeMethods.FUN_RETURN_CODE.FUN_RETCODE_SUCCESS && disposing)
                 {
                     throw new TelriRioException("Unexpected error received when unregister notification for MAP.", ret);
                 }
 
                 ret = SafeNativeMethods.Map_UnInitialize();
-                if (ret != SafeNativeMethods.FUN_RETURN_CODE.FUN_RETCODE_SUCCESS)
+                if (ret != SafeNativeMethods.FUN_RETURN_CODE.FUN_RETCODE_SUCCESS && disposing)
                 {
                     throw new TelriRioException("Unexpected error received when uninitialize the MAP.", ret);
                 }

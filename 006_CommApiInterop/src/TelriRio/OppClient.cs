@@ -27,6 +27,7 @@ namespace CommApiInterop.TelriRio
             SafeNativeMethods.FUN_RETURN_CODE retCode = SafeNativeMethods.Opp_Initialize();
             if (retCode != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
             {
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to initialize the OPP.", retCode);
             }
 
@@ -35,6 +36,8 @@ namespace CommApiInterop.TelriRio
             retCode = SafeNativeMethods.Opp_RegisterNotification(_action);
             if (retCode != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
             {
+                SafeNativeMethods.Opp_Uninitialize();
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to register notification the OPP.", retCode);
             }
         }
@@ -243,7 +246,8 @@ namespace CommApiInterop.TelriRio
                 SafeNativeMethods.Opp_RegisterNotification(null);
                 // Unitialize OPP
                 SafeNativeMethods.FUN_RETURN_CODE retCode = SafeNativeMethods.Opp_Uninitialize();
-                if (retCode != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
+                // The finalizer thread is never thrown on.
+                if (retCode != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK && disposing)
                 {
                     throw new TelriRioException("Unexpected error received when uninitialize the OPP.", retCode);
                 }

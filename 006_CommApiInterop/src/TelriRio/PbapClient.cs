@@ -27,6 +27,8 @@ namespace CommApiInterop.TelriRio
             var code = SafeNativeMethods.Pbap_Initialize();
             if (code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
             {
+                // Nothing to release: the finalizer must not undo what never happened.
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to initialize the PBAP.", code);
             }
 
@@ -38,6 +40,8 @@ namespace CommApiInterop.TelriRio
             
             if (code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
             {
+                SafeNativeMethods.Pbap_UnInitialize();
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to register notification the PBAP.", code);
             }
         }
@@ -167,15 +171,15 @@ namespace CommApiInterop.TelriRio
                 // Release unmanaged resource.
                 var code = SafeNativeMethods.Pbap_UnRegisterNotification(_action);
 
-                if (code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
+                if (code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK && disposing)
                 {
                     // A failure here throws before _disposed is set, so a later Dispose attempts
-                    // the release again.
+                    // the release again. The finalizer thread is never thrown on.
                     throw new TelriRioException("Unexpected error received when unregister notification for PBAP.", code);
                 }
 
                 code = SafeNativeMethods.Pbap_UnInitialize();
-                if (code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
+                if (code != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK && disposing)
                 {
                     throw new TelriRioException("Unexpected error received when uninitialize the PBAP.", code);
                 }

@@ -19,6 +19,7 @@ namespace CommApiInterop.TelriRio
             SafeNativeMethods.FUN_RETURN_CODE retCode = SafeNativeMethods.Sap_Initialize();
             if (retCode != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
             {
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to initialize the OPP.", retCode);
             }
 
@@ -27,6 +28,8 @@ namespace CommApiInterop.TelriRio
             retCode = SafeNativeMethods.Sap_RegisterNotification(_action);
             if (retCode != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
             {
+                SafeNativeMethods.Sap_UnInitialize();
+                GC.SuppressFinalize(this);
                 throw new TelriRioException("Unable to register notification the OPP.", retCode);
             }
         }
@@ -154,7 +157,8 @@ namespace CommApiInterop.TelriRio
                 SafeNativeMethods.Sap_UnRegisterNotification(_action);
                 // Unitialize SAP
                 SafeNativeMethods.FUN_RETURN_CODE retCode = SafeNativeMethods.Sap_UnInitialize();
-                if (retCode != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK)
+                // The finalizer thread is never thrown on.
+                if (retCode != SafeNativeMethods.FUN_RETURN_CODE.FUN_RET_OK && disposing)
                 {
                     throw new TelriRioException("Unexpected error received when uninitialize the SAP.", retCode);
                 }

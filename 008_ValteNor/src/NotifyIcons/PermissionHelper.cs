@@ -89,10 +89,12 @@ namespace ValteNor.NotifyIcons
                 // value uses the same name with "_time" appended.
                 string key = string.Format("{0:x}", uuid);
                 RegistryKey usrKey = Registry.CurrentUser;
-                RegistryKey targetKey = usrKey.CreateSubKey(path);
-                // A DWord takes a 32-bit value, so val must fit that range or SetValue throws,
-                // which the catch turns into a console message.
-                targetKey.SetValue(key, val, RegistryValueKind.DWord);
+                using (RegistryKey targetKey = usrKey.CreateSubKey(path))
+                {
+                    // A DWord takes a 32-bit value, so val must fit that range or SetValue
+                    // throws, which the catch turns into a console message.
+                    targetKey.SetValue(key, val, RegistryValueKind.DWord);
+                }
             }
             catch (System.Exception ex)
             {
@@ -126,8 +128,10 @@ namespace ValteNor.NotifyIcons
             	string path = GetRegistryPath(localAddr, addr);
                 string key = string.Format("{0:x}_time", uuid);
                 RegistryKey usrKey = Registry.CurrentUser;
-                RegistryKey targetKey = usrKey.CreateSubKey(path);
-                targetKey.SetValue(key, time, RegistryValueKind.QWord);
+                using (RegistryKey targetKey = usrKey.CreateSubKey(path))
+                {
+                    targetKey.SetValue(key, time, RegistryValueKind.QWord);
+                }
             }
             catch(System.Exception ex)
             {
@@ -461,8 +465,8 @@ namespace ValteNor.NotifyIcons
                 if (nameNoPath.Length + path.Length > infoSize - name.Length - 2)
                 {
                     // File name and path each get half the room left after the name and two
-                    // separator characters, less three for the ellipsis.
-                    int spaceRemain = (infoSize - name.Length - 2) / 2;
+                    // separator characters, less three for the ellipsis, and none when no room is left.
+                    int spaceRemain = Math.Max(3, (infoSize - name.Length - 2) / 2);
                     var builder = new StringBuilder(nameNoPath.Substring(0, Math.Min(nameNoPath.Length, spaceRemain-3)));
                     builder.Append("...");
                     nameNoPath = builder.ToString();

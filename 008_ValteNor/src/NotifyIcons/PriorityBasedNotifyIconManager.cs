@@ -314,11 +314,7 @@ namespace ValteNor.NotifyIcons
             if (m_currentShowingNotify != null)
             {
                 Logging.Info("**************** OnTimeOut() **************************");
-                RegistryKey hKey = Registry.LocalMachine;
-                RegistryKey keypath = hKey.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn", false);
-                // A missing value reads as 0; a missing key makes keypath null and this line
-                // throws.
-                int popmode = (int)keypath.GetValue("PopPermission", 0);
+                int popmode = ReadPopPermission();
                 if (popmode == 0 && m_currentShowingNotify.m_trayEvent == (int)SystemTrayIconEvent.EVENT_PERMISSION)
                 {
                     var g_systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
@@ -336,6 +332,17 @@ namespace ValteNor.NotifyIcons
             }
         }
         
+        /// <summary>
+        /// PopPermission under the vendor key; a missing key or value reads as 0.
+        /// </summary>
+        private static int ReadPopPermission()
+        {
+            using (RegistryKey keypath = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn", false))
+            {
+                return keypath == null ? 0 : (int)keypath.GetValue("PopPermission", 0);
+            }
+        }
+
         private void ShowNextNotify()
         {            
             Logging.Info("**************** ShowNextNotify() **************************");
@@ -375,9 +382,7 @@ namespace ValteNor.NotifyIcons
                     }
                 }
 
-                RegistryKey hKey = Registry.LocalMachine;
-                RegistryKey keypath = hKey.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn", false);
-                int popmode = (int)keypath.GetValue("PopPermission", 0);
+                int popmode = ReadPopPermission();
                 Logging.Info("****************Show Notify Request PopPermission = {0}**************************", popmode);
                 bool ret = m_currentShowingNotify.m_notifyIcon.ShowNotifyIcon();
                 if (ret)
@@ -489,9 +494,7 @@ namespace ValteNor.NotifyIcons
                                     if (bmsg == BALLOON_ACTION_CLICKED)
                                     {
                                         Logging.Info("****************BALLOON ACTION CLICKED**************************");
-                                        RegistryKey hKey = Registry.LocalMachine;
-                                        RegistryKey keypath = hKey.OpenSubKey(@"SOFTWARE\Pritebex\VistaAddOn", false);
-                                        int popmode = (int)keypath.GetValue("PopPermission", 0);
+                                        int popmode = ReadPopPermission();
                                         string name = PermissionHelper.GetDeviceName(remoteaddr);
                                         IShowUiService g_showUiService = ServiceLocator.GetInstance<IShowUiService>();
                                         m_fIsPermissionDialogShowing = true;
@@ -578,10 +581,19 @@ namespace ValteNor.NotifyIcons
                     catch (Exception e)
                     {
                         Logging.Error("SystemEventHandler exception {0}", e.Message);
+                        m_fIsPermissionDialogShowing = false;
                         try
                         {
                             m_currentShowingNotify.m_notifyIcon.HideNotifyIcon();
                             m_currentShowingNotify.m_timer.Dispose();
+                            if (m_currentShowingNotify.m_trayEvent == (int)SystemTrayIconEvent.EVENT_PERMISSION)
+                            {
+                                // The waiting requester is answered with a denial.
+                                PermissionRequestExtension request = (PermissionRequestExtension)m_currentShowingNotify.extensionInfo;
+                                PermissionHelper.WritePermission(request.locaAddr, request.addr, m_currentShowingNotify.m_uuid,
+                                    (long)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_DENIED);
+                                PermissionHelper.NotifyPermissionInfoReady(request.addr, m_currentShowingNotify.m_uuid);
+                            }
                         }
                         catch (Exception e2)
                         {
@@ -589,9 +601,9 @@ namespace ValteNor.NotifyIcons
                         }
                         finally
                         {
-                            // The error path clears the current notice but does not signal the
-                            // next one, so the queue waits for a new insert.
+                            // The error path clears the current notice and signals the next one.
                             m_currentShowingNotify = null;
+                            m_currentNotifyEvent.Set();
                         }
                     }
                 }

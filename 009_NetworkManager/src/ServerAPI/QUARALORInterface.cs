@@ -41,11 +41,13 @@ namespace NetworkManager.ServerAPI
 
 		/// <summary>
 		/// Done calls Stop on the current instance, so it fails if the instance was already
-		/// cleared. The next Instance call builds a fresh object.
+		/// cleared. The instance stops following power changes; the next Instance call builds a
+		/// fresh object.
 		/// </summary>
 		public void Done()
 		{
 			m_kInstance.Stop();
+			Microsoft.Win32.SystemEvents.PowerModeChanged -= m_kInstance.OnPowerModeChange;
 			m_kInstance = null;
 		}
 
@@ -66,7 +68,7 @@ namespace NetworkManager.ServerAPI
 			m_bApListDirty = false;
 			m_bBWCDirty = false;
 
-			// This static event keeps the instance alive, and it is never unsubscribed.
+			// This static event keeps the instance alive until Done unsubscribes it.
 			Microsoft.Win32.SystemEvents.PowerModeChanged += OnPowerModeChange;
 		}
 

@@ -225,7 +225,12 @@ namespace NetworkManager.ServerAPI
 										// the connection.
 										throw new Exception("Unhandled OpCode: " + eOpCode.ToString());
 									}
-									kHandler.OnMessage(m_kInput, m_kOutput);
+									// A reply is written under the lock that the Send methods
+									// take, so frames from two threads never interleave.
+									lock (m_kWriteLock)
+									{
+										kHandler.OnMessage(m_kInput, m_kOutput);
+									}
 								}
 							}
 
@@ -239,7 +244,10 @@ namespace NetworkManager.ServerAPI
 								if (iAliveTime <= 0)
 								{
 									iAliveTime = (int)500;
-									m_kOutput.Write((Int32)0); // Just send a 0 int
+									lock (m_kWriteLock)
+									{
+										m_kOutput.Write((Int32)0); // Just send a 0 int
+									}
 								}
 							}
 						}
@@ -331,11 +339,14 @@ namespace NetworkManager.ServerAPI
 		/// <param name="_eStat"></param>
 		public void SendRegisterDeviceStat(ulong _uDeviceId, DeviceData _eStat)
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_RegisterDeviceStat);
-			// This placeholder Int32 sits between the opcode and the device id.
-			m_kOutput.Write((Int32)0);
-			m_kOutput.Write(_uDeviceId);
-			m_kOutput.Write((Int32)_eStat);
+			lock (m_kWriteLock)
+			{
+				m_kOutput.Write((UInt32)OpCode.CMsg_RegisterDeviceStat);
+				// This placeholder Int32 sits between the opcode and the device id.
+				m_kOutput.Write((Int32)0);
+				m_kOutput.Write(_uDeviceId);
+				m_kOutput.Write((Int32)_eStat);
+			}
 		}
 
 		/// <summary>
@@ -343,7 +354,10 @@ namespace NetworkManager.ServerAPI
 		/// </summary>
 		public void SendRegisterBwc()
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_RegisterBwcStats);
+			lock (m_kWriteLock)
+			{
+				m_kOutput.Write((UInt32)OpCode.CMsg_RegisterBwcStats);
+			}
 		}
 
 		/// <summary>
@@ -351,7 +365,10 @@ namespace NetworkManager.ServerAPI
 		/// </summary>
 		public void SendUnRegisterBwc()
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_UnRegisterBwcStats);
+			lock (m_kWriteLock)
+			{
+				m_kOutput.Write((UInt32)OpCode.CMsg_UnRegisterBwcStats);
+			}
 		}
 
 		/// <summary>
@@ -359,7 +376,10 @@ namespace NetworkManager.ServerAPI
 		/// </summary>
 		public void SendRegisterApps()
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_RegisterBwcApps);
+			lock (m_kWriteLock)
+			{
+				m_kOutput.Write((UInt32)OpCode.CMsg_RegisterBwcApps);
+			}
 		}
 
 		/// <summary>
@@ -367,7 +387,10 @@ namespace NetworkManager.ServerAPI
 		/// </summary>
 		public void SendUnRegisterApps()
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_UnRegisterBwcApps);
+			lock (m_kWriteLock)
+			{
+				m_kOutput.Write((UInt32)OpCode.CMsg_UnRegisterBwcApps);
+			}
 		}
 
 		/// <summary>
@@ -376,14 +399,17 @@ namespace NetworkManager.ServerAPI
 		/// <param name="_kApp"></param>
 		public void SendAppStats(BWC.App _kApp)
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcSetAppStats);
+			lock (m_kWriteLock)
+			{
+				m_kOutput.Write((UInt32)OpCode.CMsg_BwcSetAppStats);
 
-			m_kOutput.Write(_kApp.m_sKey);
-			m_kOutput.Write(_kApp.m_iPriority);
-			// Blocked is sent as an Int32, 1 or 0, not as a bool byte.
-			m_kOutput.Write(_kApp.m_bBlocked ? 1 : 0);
-			m_kOutput.Write(_kApp.m_iUp);
-			m_kOutput.Write(_kApp.m_iDown);
+				m_kOutput.Write(_kApp.m_sKey);
+				m_kOutput.Write(_kApp.m_iPriority);
+				// Blocked is sent as an Int32, 1 or 0, not as a bool byte.
+				m_kOutput.Write(_kApp.m_bBlocked ? 1 : 0);
+				m_kOutput.Write(_kApp.m_iUp);
+				m_kOutput.Write(_kApp.m_iDown);
+			}
 		}
 
 		/// <summary>
@@ -392,8 +418,11 @@ namespace NetworkManager.ServerAPI
 		/// <param name="_sAp"></param>
 		public void SendRemoveAp(string _sAp)
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_ApRemove);
-			m_kOutput.Write(_sAp);
+			lock (m_kWriteLock)
+			{
+				m_kOutput.Write((UInt32)OpCode.CMsg_ApRemove);
+				m_kOutput.Write(_sAp);
+			}
 		}
 
 		/// <summary>
@@ -402,18 +431,24 @@ namespace NetworkManager.ServerAPI
 		/// <param name="_kStats"></param>
 		public void SendGlobalStats(BWCGlobalStats _kStats)
 		{
-			m_kOutput.Write((UInt32)OpCode.CMsg_BwcSetGlobalStats);
-			m_kOutput.Write(_kStats.UpLimit);
-			m_kOutput.Write(_kStats.DownLimit);
-			m_kOutput.Write(_kStats.Enabled ? 1 : 0);
+			lock (m_kWriteLock)
+			{
+				m_kOutput.Write((UInt32)OpCode.CMsg_BwcSetGlobalStats);
+				m_kOutput.Write(_kStats.UpLimit);
+				m_kOutput.Write(_kStats.DownLimit);
+				m_kOutput.Write(_kStats.Enabled ? 1 : 0);
+			}
 		}
 
 		public void SendAppResetData()
 		{
-			// The local list is cleared before the request is sent, so it is emptied even if the
-			// write throws.
-			BWC.AppContainer.Instance.ClearApplications();
-			m_kOutput.Write((UInt32)OpCode.CMsg_ResetAppData);
+			lock (m_kWriteLock)
+			{
+				// The local list is cleared before the request is sent, so it is emptied even if the
+				// write throws.
+				BWC.AppContainer.Instance.ClearApplications();
+				m_kOutput.Write((UInt32)OpCode.CMsg_ResetAppData);
+			}
 		}
 		#endregion
 	} //class

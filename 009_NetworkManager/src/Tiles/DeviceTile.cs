@@ -10,7 +10,7 @@ using NetworkManager.Utilities;
 namespace NetworkManager.Tiles
 {
     //------------------------------------------------
-    public class DeviceTile : TileWrapper
+    public class DeviceTile : TileWrapper, IDisposable
     {
         /// <summary>
         /// Holds the adapter this tile watches; every handler dereferences it except
@@ -36,17 +36,17 @@ namespace NetworkManager.Tiles
             : base(_sName, false)
         {
             m_kDeviceInfo = _kInfo;
-            // The handler is kept in a field so the finalizer can unregister the same instance
-            // that was registered.
+            // The handler is kept in a field so Dispose can unregister the same instance that was
+            // registered.
             m_kHandler = new DeviceStatHandler(OnUpdateIpAddress);
             QUARALORInterface.Instance.RegisterDeviceStat(m_kDeviceInfo.DeviceId, DeviceData.AddressIPV4, m_kHandler);
             // Subscribing here keeps a reference from QUARALORInterface.Instance to this tile, so the
-            // finalizer cannot run while the subscription stands.
+            // frame disposes a tile it discards.
             QUARALORInterface.Instance.AccessPointsChanged += new EventHandler<EventArgs>(OnAccessPointChange);
         }
 
         //-------------------------------------------------------
-        ~DeviceTile()
+        public virtual void Dispose()
         {
             QUARALORInterface.Instance.UnRegisterDeviceStat(m_kDeviceInfo.DeviceId, DeviceData.AddressIPV4, m_kHandler);
             // A new delegate over the same target and method compares equal, so this removes the
@@ -173,6 +173,13 @@ namespace NetworkManager.Tiles
             CreateInitialElement();
             m_kSignalHandler = new DeviceStatHandler(OnUpdateSignal);
             QUARALORInterface.Instance.RegisterDeviceStat(m_kDeviceInfo.DeviceId, DeviceData.SignalStrength, m_kSignalHandler);
+        }
+
+        //-------------------------------------------------------
+        public override void Dispose()
+        {
+            QUARALORInterface.Instance.UnRegisterDeviceStat(m_kDeviceInfo.DeviceId, DeviceData.SignalStrength, m_kSignalHandler);
+            base.Dispose();
         }
 
         //-------------------------------------------------------

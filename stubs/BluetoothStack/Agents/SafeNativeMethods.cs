@@ -531,7 +531,7 @@ namespace CommApiInterop.TelriRio
         public static FUN_RETURN_CODE MAP_Connect(ref MapConnectParam p) { return Map(MapAgent.Connect(p.target)); }
         public static FUN_RETURN_CODE MAP_Disconnect(ref MapDisconnectParam p) { return Map(MapAgent.Disconnect(p.target)); }
         public static FUN_RETURN_CODE MAP_SetFolder(ref MapSetFolderParam p) { return Map(MapAgent.SetFolder((int)p.flag, p.SubFolderName)); }
-        public static FUN_RETURN_CODE MAP_GetMessageListing(ref MapGetMessageListingParam p) { return Map(MapAgent.GetMessageListing(p.filepath, p.nListStartOffset, p.nMaxListCount)); }
+        public static FUN_RETURN_CODE MAP_GetMessageListing(ref MapGetMessageListingParam p) { return Map(MapAgent.GetMessageListing(p.filepath, p.nListStartOffset, p.nMaxListCount, (int)p.priorityFilter)); }
         public static FUN_RETURN_CODE MAP_GetFolderListing(ref MapGetFolderListingParam p) { return Map(MapAgent.GetFolderListing(p.filepath, p.nListStartOffset, p.nMaxListCount)); }
         public static FUN_RETURN_CODE MAP_GetMessage(ref MapGetMessageParam p) { return Map(MapAgent.GetMessage(p.MessageName, p.filepath)); }
         public static FUN_RETURN_CODE MAP_SetMessageStatus(ref SetMessageStatusParam p) { return Map(MapAgent.SetMessageStatus(p.MessageName, p.bValue)); }

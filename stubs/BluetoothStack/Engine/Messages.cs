@@ -58,22 +58,32 @@ namespace BluetoothStack
             return true;
         }
 
-        /// <summary>The folders under the current one: telecom, telecom/msg, then the message folders.</summary>
+        /// <summary>
+        /// The folders under the current one: telecom, telecom/msg, then the message folders, whose
+        /// names in Folders are paths under telecom/msg ("inbox", "archive/old").
+        /// </summary>
         private static IEnumerable<string> Children()
         {
             switch (CurrentFolder)
             {
                 case "": return new[] { "telecom" };
                 case "telecom": return new[] { "msg" };
-                case "telecom/msg": lock (Stack.Lock) return _device.Folders.Keys.ToList();
-                default: return new string[0];
+                default:
+                    if (_path.Count < 2) return new string[0];
+                    string prefix = MessageFolder.Length == 0 ? "" : MessageFolder + "/";
+                    lock (Stack.Lock)
+                        return _device.Folders.Keys.Where(k => k.StartsWith(prefix) && k.Length > prefix.Length)
+                            .Select(k => k.Substring(prefix.Length).Split('/')[0]).Distinct().ToList();
             }
         }
+
+        /// <summary>The current folder's path under telecom/msg.</summary>
+        private static string MessageFolder { get { return string.Join("/", _path.Skip(2)); } }
 
         private static List<StoredMessage> Messages()
         {
             List<StoredMessage> messages;
-            if (_path.Count == 3 && _device.Folders.TryGetValue(_path[2], out messages)) return messages;
+            if (_path.Count > 2 && _device.Folders.TryGetValue(MessageFolder, out messages)) return messages;
             return new List<StoredMessage>();
         }
 
@@ -87,13 +97,14 @@ namespace BluetoothStack
             return Write(path, "Mapgetfolderlisting.xml", xml.ToString(), FolderListingDone);
         }
 
-        public static bool GetMessageListing(string path, int offset, int maxCount)
+        /// <summary>priority: 0 lists the messages that are not of high priority, 1 those that are, 2 all.</summary>
+        public static bool GetMessageListing(string path, int offset, int maxCount, int priority)
         {
             if (_device == null) return false;
             StringBuilder xml = new StringBuilder("<?xml version=\"1.0\"?>\r\n<MAP-msg-listing version=\"1.0\">\r\n");
             lock (Stack.Lock)
             {
-                foreach (StoredMessage m in Messages().Skip(offset).Take(maxCount))
+                foreach (StoredMessage m in Messages().Where(m => priority == 2 || m.HighPriority == (priority == 1)).Skip(offset).Take(maxCount))
                 {
                     xml.AppendFormat("  <msg handle=\"{0}\" subject=\"{1}\" datetime=\"{2}\" sender_name=\"{3}\" sender_addressing=\"{4}\" type=\"SMS_GSM\" size=\"{5}\" read=\"{6}\"/>\r\n",
                         m.Handle, SecurityElement.Escape(m.Subject), m.DateTime, SecurityElement.Escape(m.Sender), SecurityElement.Escape(m.SenderNumber), m.Body.Length, m.Read ? "yes" : "no");
@@ -141,7 +152,7 @@ namespace BluetoothStack
                 if (m == null) return false;
                 messages.Remove(m);
                 List<StoredMessage> deleted;
-                if (_path.Count == 3 && _path[2] != "deleted" && _device.Folders.TryGetValue("deleted", out deleted)) deleted.Add(m);
+                if (MessageFolder != "deleted" && _device.Folders.TryGetValue("deleted", out deleted)) deleted.Add(m);
             }
             Later(Connected, IndicatorSuccess, DeleteDone, null);
             return true;

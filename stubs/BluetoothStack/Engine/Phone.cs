@@ -169,8 +169,7 @@ namespace BluetoothStack
             Stack.Run(() =>
             {
                 lock (Stack.Lock) phone.ReceivedCalls.Insert(0, new Contact(call.Number, call.Number, DateTime.Now));
-                // The answered call is set up, connected and its setup ends: a call in progress.
-                Raise(phone, PhoneEvent.CallSetupOn);
+                // The answered call connects and the ring's setup ends: a call in progress.
                 Raise(phone, PhoneEvent.CallConnectOn);
                 Raise(phone, PhoneEvent.CallSetupOff);
             });

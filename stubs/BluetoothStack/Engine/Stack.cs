@@ -21,7 +21,7 @@ namespace BluetoothStack
     public class StoredMessage
     {
         public string Handle, Subject, Sender, SenderNumber, Body, DateTime;
-        public bool Read;
+        public bool Read, HighPriority;
     }
 
     public class ReceivedFile

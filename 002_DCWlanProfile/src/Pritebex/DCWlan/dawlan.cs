@@ -39,6 +39,7 @@ namespace Pritebex.DCWlan
       {
         try
         {
+          NativeWifi.UnregisterWlanEvents(this);
           this.DisposeComponents();
         }
         finally
@@ -140,8 +141,12 @@ internal class NativeWifi : IDisposable
    {
      m_hWlanClient = null;
      m_numOfAdapters = 0;
+     m_adapters = new DCWlanVInterface[5];
      m_mut = new Mutex();
    }
+
+   [DllImport("wlanapi.dll")]
+   private static extern unsafe uint WlanOpenHandle(uint dwClientVersion, void* pReserved, uint* pdwNegotiatedVersion, void** phClientHandle);
 
    [DllImport("wlanapi.dll")]
    private static extern unsafe uint WlanCloseHandle(void* hClientHandle, void* pReserved);
@@ -152,13 +157,19 @@ internal class NativeWifi : IDisposable
      {
        WlanCloseHandle(m_hWlanClient, null);
      }
-     // The field is cleared even when it was already null, so later GetWlanHandle calls throw
-     // instead of handing out a closed handle.
+     // The field is cleared even when it was already null, so a later GetWlanHandle call opens a
+     // new handle instead of handing out a closed one.
      m_hWlanClient = null;
    }
 
    public static unsafe void* GetWlanHandle()
    {
+     void* handle;
+     uint negotiatedVersion;
+     if (m_hWlanClient == null && WlanOpenHandle(2, null, &negotiatedVersion, &handle) == 0)
+     {
+       m_hWlanClient = handle;
+     }
      if (m_hWlanClient != null)
      {
        return m_hWlanClient;
@@ -197,6 +208,16 @@ internal class NativeWifi : IDisposable
      }
      m_mut.ReleaseMutex();
      return returnValue;
+   }
+
+   public static void UnregisterWlanEvents(DCAdaptersManager manager)
+   {
+     m_mut.WaitOne();
+     if (m_manager == manager)
+     {
+       m_manager = null;
+     }
+     m_mut.ReleaseMutex();
    }
 
    public static void RaiseDCEvent(Guid intf, DCEventType e, String desc)
