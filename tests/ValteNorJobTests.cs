@@ -85,6 +85,26 @@ namespace Tests
                 Stack.ChunkSize = 4096;
             }
         }
+        [Fact]
+        public void AFileTheClientRefusesFailsAndTheQueueGoesOn()
+        {
+            FancyFileTransferService service = Make(() => new FancyFileTransferService());
+            try
+            {
+                // The client refuses a target whose address is not a Bluetooth address.
+                Assert.True(service.Queue(MakeFile("refused.txt", 64), new byte[5], "Nobody"));
+                Wait(() => service.CompletedOperations.Count == 1 && service.CurrentOperation == null, "refused send ended");
+                Assert.Equal(FileTransferOperationStatus.Failed, service.CompletedOperations[0].Status);
+                Assert.True(service.Queue(MakeFile("next.txt", 64), Raw8, "Test Phone"));
+                Wait(() => service.CompletedOperations.Count == 2 && service.CurrentOperation == null, "next sent");
+                Assert.Equal("next.txt", Phone.ReceivedFiles.Single().Name);
+            }
+            finally
+            {
+                service.Dispose();
+            }
+        }
+
             [Fact]
         public void ContactsAreSavedAsVCardsReadBackAndSentAsOneFile()
         {

@@ -123,6 +123,7 @@ namespace ValteNor
         {
             if (nIcon != null)
             {
+                nIcon.Icon.Dispose();
                 nIcon.Dispose();
                 nIcon = null;
             }
@@ -206,7 +207,10 @@ namespace ValteNor
 
             Uri uri = new Uri(path, UriKind.RelativeOrAbsolute);
             System.Windows.Resources.StreamResourceInfo x = System.Windows.Application.GetResourceStream(uri);
-            nIcon.Icon = new System.Drawing.Icon(x.Stream);
+            using (x.Stream)
+            {
+                nIcon.Icon = new System.Drawing.Icon(x.Stream);
+            }
             for (int i = 0; i < menuTexts.Length; ++i)
             {
                 if (menuTexts[i] != null)

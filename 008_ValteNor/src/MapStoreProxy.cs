@@ -23,6 +23,9 @@ namespace ValteNor
     {
         private MapFile _mapfile;
         private MapArchive _archive;
+        // A result that arrives while the previous one is still read, and the lock that orders them.
+        private MapArchive _nextArchive;
+        private readonly object _archiveLock = new object();
         private MapClient _mapClient;
 
         public event EventHandler FldListContentChanged;
@@ -227,10 +230,12 @@ namespace ValteNor
                 const string SGfolder = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders";
                 const string value = "Personal";
                 Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.CurrentUser;
-                Microsoft.Win32.RegistryKey SG = localMachine.OpenSubKey(SGfolder);
-                // The default of 0 is boxed as an int, so the string cast throws when the value is
-                // absent; the catch below turns that into an empty path.
-                strPath = (string)SG.GetValue(value, 0);
+                using (Microsoft.Win32.RegistryKey SG = localMachine.OpenSubKey(SGfolder))
+                {
+                    // The default of 0 is boxed as an int, so the string cast throws when the
+                    // value is absent; the catch below turns that into an empty path.
+                    strPath = (string)SG.GetValue(value, 0);
+                }
 
                 Logging.Info("the value of SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders\\Personal is {0}", strPath);
             }
@@ -364,25 +369,19 @@ namespace ValteNor
                 case 3:
                     if (e.Result != null)
                     {
-                        Archive = e.Result;
-                        // Refresh throws if a previous read is still in progress, so two archive
-                        // results arriving close together make the second one throw from this
-                        // handler.
-                        Refresh();
+                        LoadArchive(e.Result);
                     }
                     break;
                 case 2:
                     if (e.Result != null)
                     {
-                        Archive = e.Result;
-                        Refresh();
+                        LoadArchive(e.Result);
                     }
                     break;
                 case 4:
                     if (e.Result != null)
                     {
-                        Archive = e.Result;
-                        Refresh();
+                        LoadArchive(e.Result);
                     }
                     break;
                 case 5:
@@ -422,6 +421,23 @@ namespace ValteNor
         /// Loads the current archive into Mapfile on the worker queue. Only one load may run at a
         /// time; IsBusy guards it and is cleared in the completion handler.
         /// </summary>
+        /// <summary>
+        /// Reads a new archive; one that arrives while the previous read runs is read after it.
+        /// </summary>
+        private void LoadArchive(MapArchive archive)
+        {
+            lock (_archiveLock)
+            {
+                if (this.IsBusy)
+                {
+                    _nextArchive = archive;
+                    return;
+                }
+                Archive = archive;
+                Refresh();
+            }
+        }
+
         public void Refresh()
         {
             if (this.IsBusy)
@@ -440,20 +456,31 @@ namespace ValteNor
                 Mapfile.MsgList = e.Result.MsgList;
                 Mapfile.MapMsg = e.Result.MapMsg;
                 // IsBusy is cleared before the content events so their handlers can start another
-                // Refresh.
-                this.IsBusy = false;
+                // Refresh. An archive that arrived during this read is read next; its result is
+                // handled only after this one (the worker runs one task at a time).
+                MapCategory status = Archive.CurStatus;
+                lock (_archiveLock)
+                {
+                    this.IsBusy = false;
+                    if (_nextArchive != null)
+                    {
+                        Archive = _nextArchive;
+                        _nextArchive = null;
+                        Refresh();
+                    }
+                }
 
                 // At most one content event is raised, chosen by the archive's status; any other
                 // status raises none.
-                if (Archive.CurStatus == MapCategory.MAP_FOLDER_NORMAL)
+                if (status == MapCategory.MAP_FOLDER_NORMAL)
                 {
                     RaiseFldListContentChanged();
                 }
-                else if(Archive.CurStatus == MapCategory.MAP_MSGLIST_NORMAL)
+                else if(status == MapCategory.MAP_MSGLIST_NORMAL)
                 {
                     RaiseMsgListContentChanged();
                 }
-                else if (Archive.CurStatus == MapCategory.MAP_MESSAGE_NORMAL)
+                else if (status == MapCategory.MAP_MESSAGE_NORMAL)
                 {
                     RaiseMessageContentChanged();
                 }                

@@ -321,14 +321,13 @@ namespace ValteNor
                 this._mapStoreProxy = null;
             }
 
-            int pending = 0;
-            // The callback runs on an arbitrary thread, so the close is posted back to the view's
+            // One count is held while the flushes are started; the callback runs on an arbitrary
+            // thread, so the count changes atomically and the close is posted back to the view's
             // dispatcher.
+            int pending = 1;
             AsyncUserCallback callback = delegate(object result, System.Exception error)
             {
-                pending--;
-
-                if (pending == 0)
+                if (System.Threading.Interlocked.Decrement(ref pending) == 0)
                 {
                     this.View.Dispatcher.BeginInvoke(new Action<object>(delegate(object state)
                     {
@@ -343,7 +342,7 @@ namespace ValteNor
             {
                 // The count goes up before Flush is called, so a flush that finishes at once
                 // cannot reach zero early.
-                pending += 1;
+                System.Threading.Interlocked.Increment(ref pending);
                 this._simStoreProxy.Flush(callback);
                 this._simStoreProxy.Dispose();
                 this._simStoreProxy = null;
@@ -351,14 +350,14 @@ namespace ValteNor
 
             if (this._phonebookProxy != null && !this._phonebookProxy.IsBusy && this._phonebookProxy.IsDirty)
             {
-                pending += 1;
+                System.Threading.Interlocked.Increment(ref pending);
                 this._phonebookProxy.Flush(callback);
                 this._phonebookProxy.Dispose();
                 this._phonebookProxy = null;
             }
 
-            //at least one flush request is sent
-            return pending <= 0;
+            // Closes now when no flush is still running; otherwise the last callback closes.
+            return System.Threading.Interlocked.Decrement(ref pending) == 0;
         }
 
         protected override void OnViewClosed()

@@ -53,9 +53,10 @@ namespace ValteNor
             AcceptCallCommand = new Toolkit.Commands.DelegateCommand<Object>(AcceptCall, CanAcceptCall);
             DeclineCallCommand = new Toolkit.Commands.DelegateCommand<Object>(DeclineCall, CanDeclineCall);
 
-            // Seeds the ringing state so a window opened while a call is already ringing shows it
-            // without waiting for the next status change.
+            // Seeds the ringing state and the caller's number so a window opened while a call is
+            // already ringing shows them without waiting for the next status change.
             IsRinging = (_handsfreeClient.Status == HandsfreeStatus.IncomingCall);
+            PhoneNumber = _handsfreeClient.PhoneNumber;
 
             Logging.Info("constructing PhoneAnswerView.");
             View = new PhoneAnswerView();
@@ -287,9 +288,16 @@ namespace ValteNor
                 return;
             }
             // The lookup result arrives through the task's completion callback; a result that is
-            // neither kind of contact leaves the name unchanged.
-            SearchContactAsync(PhoneNumber, new Action<Object>(delegate(Object c)
+            // neither kind of contact, or that comes after the number changed, leaves the name
+            // unchanged.
+            string number = PhoneNumber;
+            SearchContactAsync(number, new Action<Object>(delegate(Object c)
             {
+                if (number != PhoneNumber)
+                {
+                    return;
+                }
+
                 VCardContact vcardContact = c as VCardContact;
                 if (vcardContact != null)
                 {

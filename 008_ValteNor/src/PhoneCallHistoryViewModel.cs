@@ -84,16 +84,18 @@ namespace ValteNor
             var callHistory = this._phonebookProxy.CallHistory;
             if (callHistory != null)
             {
-                // The default view is shared per collection. Each ContentChanged adds another sort
-                // and grouping to it, so raising it again for the same collection stacks
-                // duplicates.
+                // The default view is shared per collection, so a ContentChanged raised again for
+                // the same collection finds its sort and grouping already there.
                 var dv = (CollectionView)CollectionViewSource.GetDefaultView(callHistory);
-                var groupDescription = new PropertyGroupDescription("Category");
+                if (dv.GroupDescriptions.Count == 0)
+                {
+                    var groupDescription = new PropertyGroupDescription("Category");
 
-                // The sort is added before the grouping. Within each Category group the newest
-                // calls come first.
-                dv.SortDescriptions.Add(new SortDescription("Time", ListSortDirection.Descending));
-                dv.GroupDescriptions.Add(groupDescription);
+                    // The sort is added before the grouping. Within each Category group the
+                    // newest calls come first.
+                    dv.SortDescriptions.Add(new SortDescription("Time", ListSortDirection.Descending));
+                    dv.GroupDescriptions.Add(groupDescription);
+                }
             }
 
             this.CallHistory = callHistory;

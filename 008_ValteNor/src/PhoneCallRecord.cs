@@ -17,7 +17,7 @@ namespace ValteNor
 
         /// <summary>
         /// Built from the same fields that Equals compares, so equal records give equal hashes.
-        /// Time goes in as ToBinary, so the DateTime kind counts here but not in Equals.
+        /// Time goes in as its ticks, which is all that Equals compares of it.
         /// </summary>
         public override int GetHashCode()
         {
@@ -27,7 +27,7 @@ namespace ValteNor
                 this.FirstName,
                 this.LastName,
                 this.PhoneNumber,
-                this.Time.ToBinary().ToString()).GetHashCode();
+                this.Time.Ticks.ToString()).GetHashCode();
         }
 
         public bool Equals(PhoneCallRecord other)

@@ -449,6 +449,7 @@ namespace ValteNor
         {
             CallPhoneCommand.RaiseCanExecuteChanged();
             ClearInputNumberCommand.RaiseCanExecuteChanged();
+            SendShortMessageCommand.RaiseCanExecuteChanged();
 
 
             // Only in the establised communication, we send DTMF code to the Handsfree device.
@@ -506,8 +507,12 @@ namespace ValteNor
                         record.FirstName = simContact.Name;
                 }
 
-                // Grand the shining moment of updating the history to the PhonebookProxy.
-                _phonebookProxy.UpdateHistory(record);
+                // Grand the shining moment of updating the history to the PhonebookProxy, when
+                // there is one.
+                if (_phonebookProxy != null)
+                {
+                    _phonebookProxy.UpdateHistory(record);
+                }
             });
         }
 

@@ -445,8 +445,8 @@ namespace ValteNor
         }
 
         /// <summary>
-        /// The new contact is added directly to the bound collection, which throws if that source
-        /// has not loaded contacts yet (PhoneContacts or SimContacts is null).
+        /// The new contact is added directly to the bound collection; CanAddContact waits until that
+        /// source has loaded its contacts.
         /// </summary>
         private void AddContact(object parameter)
         {
@@ -464,7 +464,7 @@ namespace ValteNor
 
         private bool CanAddContact(object parameter)
         {
-            return true;
+            return IsOnPhoneContactsView ? PhoneContacts != null : IsOnSimContactsView && SimContacts != null;
         }
 
         public DelegateCommand<IList> DeleteContactsCommand

@@ -232,12 +232,14 @@ namespace ValteNor
         {
             // The window is disabled so the user cannot edit while the flushes run.
             View.IsEnabled = false; // disable window.
-            int pending = 0;
+            // One count is held while the flushes are started, so a flush that reports back at
+            // once cannot reach zero before the other has started; callbacks may come from two
+            // threads, so the count changes atomically.
+            int pending = 1;
 
             AsyncUserCallback callback = (result, error) => // defines callback to close the view after flushing.
             {
-                pending -= 1; // update pending.
-                if (pending == 0)
+                if (System.Threading.Interlocked.Decrement(ref pending) == 0) // update pending.
                 {
                     // The callback can arrive off the UI thread, so the close is marshalled
                     // through the view's dispatcher.
@@ -249,7 +251,7 @@ namespace ValteNor
             // changes are not written here.
             if (_simStoreProxy != null && !_simStoreProxy.IsBusy && _simStoreProxy.IsDirty)
             {
-                pending += 1;
+                System.Threading.Interlocked.Increment(ref pending);
                 _simStoreProxy.Flush(callback);
                 // The field is cleared after the flush starts, so Dispose(bool) does not dispose
                 // this proxy a second time.
@@ -259,14 +261,15 @@ namespace ValteNor
 
             if (_phonebookProxy != null && !_phonebookProxy.IsBusy && _phonebookProxy.IsDirty)
             {
-                pending += 1;
+                System.Threading.Interlocked.Increment(ref pending);
                 _phonebookProxy.Flush(callback);
                 _phonebookProxy.Dispose();
                 _phonebookProxy = null;
             }
 
-            // Nothing was flushed, so the window may close immediately.
-            return pending <= 0; // Skip because nothing to flush.
+            // Nothing was flushed, or every flush has already reported back, so the window may
+            // close immediately.
+            return System.Threading.Interlocked.Decrement(ref pending) == 0; // Skip because nothing to flush.
         }
 
         protected override void OnViewClosed()

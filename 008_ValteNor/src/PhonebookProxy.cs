@@ -207,10 +207,12 @@ namespace ValteNor {
             _tmpCallHistory.Add(record);
         }
         private void MergeTmpHistory() {
-            foreach (var record in _tmpCallHistory) {
+            // Taken out first: with no call history yet, UpdateHistory holds a record again.
+            PhoneCallRecord[] records = _tmpCallHistory.ToArray();
+            _tmpCallHistory.Clear();
+            foreach (var record in records) {
                 UpdateHistory(record);
             }
-            _tmpCallHistory.Clear();
         }
         
         /// <summary>
@@ -275,8 +277,12 @@ namespace ValteNor {
 
 		#region Pull Archive Completed
 		private void OnPullPbapArchiveCompleted(object sender, PullPbapArchiveCompletedEventArgs e) {
-			// A rejected pull has no result: the proxy is no longer busy and keeps its archive.
+			// A rejected or failed pull has no result: the proxy is no longer busy and keeps its
+			// archive.
 			if (e.Result == null) {
+				if (e.Error != null) {
+					Logging.Error(e.Error.ToString());
+				}
 				IsBusy = false;
 			}
 			else {

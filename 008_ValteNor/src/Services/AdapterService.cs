@@ -74,8 +74,10 @@ namespace ValteNor.Services
                 string keyName = "SOFTWARE\\Pritebex\\VistaAddOn";
                 string ValueName = "SwitchRadio";
                 RegistryKey localMachineKey = Registry.LocalMachine;
-                RegistryKey subKey = localMachineKey.OpenSubKey(keyName);
-                val = (int)(subKey.GetValue(ValueName, 0));
+                using (RegistryKey subKey = localMachineKey.OpenSubKey(keyName))
+                {
+                    val = (int)(subKey.GetValue(ValueName, 0));
+                }
 
             }
             catch (System.Exception e)
@@ -99,8 +101,10 @@ namespace ValteNor.Services
                 string keyName = "SOFTWARE\\Pritebex\\VistaAddOn";
                 string ValueName = "DisableGrayIcon";
                 RegistryKey localMachineKey = Registry.LocalMachine;
-                RegistryKey subKey = localMachineKey.OpenSubKey(keyName);
-                val = (int)(subKey.GetValue(ValueName, 0));
+                using (RegistryKey subKey = localMachineKey.OpenSubKey(keyName))
+                {
+                    val = (int)(subKey.GetValue(ValueName, 0));
+                }
 
             }
             catch (System.Exception e)

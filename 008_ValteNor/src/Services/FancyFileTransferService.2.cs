@@ -436,9 +436,9 @@ namespace ValteNor.Services
                 case CommApi.CApi_OPP_CB_EVENT.CAPI_OPP_CB_SEND_COMPLETED:
                     return UpdateStatus(FileTransferOperationStatus.Sending);
                 case CommApi.CApi_OPP_CB_EVENT.CAPI_OPP_CB_SEND_PAUSABLE:
-                    return UpdateIsPausable(false);
-                case CommApi.CApi_OPP_CB_EVENT.CAPI_OPP_CB_SEND_NON_PAUSABLE:
                     return UpdateIsPausable(true);
+                case CommApi.CApi_OPP_CB_EVENT.CAPI_OPP_CB_SEND_NON_PAUSABLE:
+                    return UpdateIsPausable(false);
                 case CommApi.CApi_OPP_CB_EVENT.CAPI_OPP_CB_SEND_NOTIF:
                     return UpdateStatus(_pendingStatus);
                 default:

@@ -440,7 +440,11 @@ namespace ValteNor.Services
                     }
                     catch (Exception e)
                     {
+                        // A send the client refuses has failed; the queue moves on as after any
+                        // other failure.
                         Logging.Warn("Error happened in FancyFileTransferService.Do with {0}", e.Message);
+                        operation.UpdateStatus(FileTransferOperationStatus.Failed);
+                        OnOperationCompleted(operation);
                     }
                 }
                 else
@@ -484,19 +488,22 @@ namespace ValteNor.Services
         {
             FileTransferOperation operation = null;
 
-            // Picks the first entry not Suspended, so resumed or new items run before paused ones.
-            foreach (FileTransferOperation Pendingoperation in this.PendingOperations)
+            // The pick and the removal run on the sync context's thread, which owns the collection
+            // and where Queue adds to it, so no add lands in the middle of the walk.
+            _synchronizationContext.SendAndExecuteSecure(delegate
             {
-                if (Pendingoperation.Status != FileTransferOperationStatus.Suspended)
+                // Picks the first entry not Suspended, so resumed or new items run before paused ones.
+                foreach (FileTransferOperation Pendingoperation in this.PendingOperations)
                 {
-                    operation = Pendingoperation;
-                    break;
+                    if (Pendingoperation.Status != FileTransferOperationStatus.Suspended)
+                    {
+                        operation = Pendingoperation;
+                        break;
+                    }
                 }
-            }
 
-            // The removal is posted, not done here, because the collection belongs to the sync
-            // context's thread; the operation is given back before it is actually removed.
-            _synchronizationContext.PostAndExecuteSecure(delegate { this.PendingOperations.Remove(operation); }, null);
+                this.PendingOperations.Remove(operation);
+            }, null);
 
             return operation;
         }

@@ -58,12 +58,17 @@ namespace ValteNor.Services
 		}
 
 		/// <summary>
-		/// Iterates without the lock; a model removed by OnModelStatusChanged during the loop would
-		/// throw on the enumeration.
+		/// Iterates over a copy taken under the lock, since OnModelStatusChanged removes a model
+		/// whose view closes.
 		/// </summary>
 		public void CloseAll()
 		{
-			foreach (MessageAccessViewModel currModel in _messageaccessViewModels.Values)
+			List<MessageAccessViewModel> models;
+			lock (_lock)
+			{
+				models = new List<MessageAccessViewModel>(_messageaccessViewModels.Values);
+			}
+			foreach (MessageAccessViewModel currModel in models)
 			{
 				currModel.CloseView();
 			}

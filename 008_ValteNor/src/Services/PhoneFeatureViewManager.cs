@@ -101,9 +101,17 @@ namespace ValteNor.Services
         }
 
 
+        /// <summary>
+        /// Iterates over a copy taken under the lock, since a model whose view closes is removed.
+        /// </summary>
         public void CloseAll()
         {
-            foreach ( var phoneFeatureViewModel in _phonefeatureViewModels.Values )
+            List<PhoneFeatureViewModel> models;
+            lock (_lock)
+            {
+                models = new List<PhoneFeatureViewModel>(_phonefeatureViewModels.Values);
+            }
+            foreach ( var phoneFeatureViewModel in models )
             {
                 phoneFeatureViewModel.CloseView();
             }

@@ -14,8 +14,9 @@ namespace ValteNor.Sync
 		public object Convert(object value, Type targetType, 
 			object parameter, CultureInfo culture)
 		{
+			// No image for a value that names none.
 			string imageName = value as string;
-			return GetIconFromResource(imageName);
+			return imageName == null ? null : GetIconFromResource(imageName);
 		}
 
 		public object ConvertBack(object value, Type targetType, 
