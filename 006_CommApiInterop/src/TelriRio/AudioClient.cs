@@ -57,9 +57,10 @@ namespace CommApiInterop.TelriRio
         /// </summary>
         private uint OnAuidoAgentEvent(IntPtr data, uint dataLen)
         {
-            if (OnAudioEvent != null)
+            var handler = OnAudioEvent;
+            if (handler != null)
             {
-                OnAudioEvent(data, dataLen);                
+                handler(data, dataLen);
             }                
 
             return 0;

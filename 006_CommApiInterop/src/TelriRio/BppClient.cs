@@ -85,41 +85,46 @@ namespace CommApiInterop.TelriRio
         /// </summary>
         void OnConnecting(BD_ADDR addr, IntPtr pContext)
         {
-            if (OnConnectingEvent != null)
+            var handler = OnConnectingEvent;
+            if (handler != null)
             {
-                OnConnectingEvent(addr);
+                handler(addr);
             }
         }
 
         void OnConnected(BD_ADDR addr, IntPtr pContext)
         {
-            if (OnConnectedEvent != null)
+            var handler = OnConnectedEvent;
+            if (handler != null)
             {
-                OnConnectedEvent(addr);
+                handler(addr);
             }
         }
 
         void OnDisconnected(BD_ADDR addr, IntPtr pContext)
         {
-            if (OnDisconnectedEvent != null)
+            var handler = OnDisconnectedEvent;
+            if (handler != null)
             {
-                OnDisconnectedEvent(addr);
+                handler(addr);
             }
         }
 
         void OnAborted(BD_ADDR addr, IntPtr pContext)
         {
-            if (OnAbortedEvent != null)
+            var handler = OnAbortedEvent;
+            if (handler != null)
             {
-                OnAbortedEvent(addr);
+                handler(addr);
             }
         }
 
         void OnCompleted(BD_ADDR addr, IntPtr pContext)
         {
-            if (OnCompletedEvent != null)
+            var handler = OnCompletedEvent;
+            if (handler != null)
             {
-                OnCompletedEvent(addr);
+                handler(addr);
             }
         }
 
@@ -128,9 +133,10 @@ namespace CommApiInterop.TelriRio
         /// </summary>
         void OnPrintingProgress(ref APP_NOTIFY_EVENT notifyEvent, IntPtr pContext)
         {
-            if (OnPrintingProgressEvent != null)
+            var handler = OnPrintingProgressEvent;
+            if (handler != null)
             {
-                OnPrintingProgressEvent(notifyEvent.btAddr, notifyEvent.curPos, notifyEvent.maxPos);
+                handler(notifyEvent.btAddr, notifyEvent.curPos, notifyEvent.maxPos);
             }
         }
 
