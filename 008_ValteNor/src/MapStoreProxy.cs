@@ -366,18 +366,8 @@ namespace ValteNor
         {
             switch (e.Opcode)
             {
-                case 3:
-                    if (e.Result != null)
-                    {
-                        LoadArchive(e.Result);
-                    }
-                    break;
                 case 2:
-                    if (e.Result != null)
-                    {
-                        LoadArchive(e.Result);
-                    }
-                    break;
+                case 3:
                 case 4:
                     if (e.Result != null)
                     {
