@@ -24,7 +24,7 @@ namespace Win7UI.Modules.Operation
         /// </summary>
         public static readonly DependencyProperty PicProperty = DependencyProperty.Register("Pic", typeof(ImageSource), typeof(MainView), new PropertyMetadata(null));
         public static readonly DependencyProperty rssPicProperty = DependencyProperty.Register("rssPic", typeof(ImageSource), typeof(MainView), new PropertyMetadata(null));
-        public static readonly DependencyProperty typeProperty = DependencyProperty.Register("typeIcon", typeof(ImageSource), typeof(MainView), new PropertyMetadata(null));
+        public static readonly DependencyProperty typeIconProperty = DependencyProperty.Register("typeIcon", typeof(ImageSource), typeof(MainView), new PropertyMetadata(null));
         public static readonly DependencyProperty myIconProperty = DependencyProperty.Register("myIcon", typeof(ImageSource), typeof(MainView), new PropertyMetadata(null));
 
         
@@ -72,8 +72,8 @@ namespace Win7UI.Modules.Operation
 
         internal ImageSource typeIcon
         {
-            get { return (ImageSource)GetValue(typeProperty); }
-            set { SetValue(typeProperty, value); }
+            get { return (ImageSource)GetValue(typeIconProperty); }
+            set { SetValue(typeIconProperty, value); }
         }
 
         internal ImageSource myIcon
@@ -147,8 +147,7 @@ namespace Win7UI.Modules.Operation
             // context.
             SynchronizationContext.SendAndExecuteSecure(obj =>
                 {
-                    string id = "rotate" + count;
-                    Pic = GetIconFromResource(id);
+                    Pic = GetIconFromResource("rotate" + count);
 
                     // Cycles rotate0 to rotate13; resources with those names must exist.
                     count = (count + 1) % 14;
@@ -159,14 +158,14 @@ namespace Win7UI.Modules.Operation
         /// <summary>
         /// 接收连接事件. 目的是为了实现连接过程中的 旋转icon. 
         /// </summary>
-        /// <param name="tmp"></param>
-        public void connectEvent(string tmp)
+        /// <param name="message"></param>
+        public void connectEvent(string message)
         {
-            if (tmp.Equals("onConnecting"))
+            if (message.Equals("onConnecting"))
             {
                 // A repeated "onConnecting" is ignored so the frame counter is not reset in the
                 // middle of a spin.
-                if (isConnecting == true)
+                if (isConnecting)
                 {
                     return;
                 }
@@ -175,13 +174,13 @@ namespace Win7UI.Modules.Operation
                 count = 0;
                 timer.Enabled = true;
             }
-            else if (tmp.Equals("endConnecting"))
+            else if (message.Equals("endConnecting"))
             {
                 isConnecting = false;
                 // The timer keeps running here; only the next OnIconEvent turns it off.
                 count = 0;
             }
-            else if (tmp.Equals("LeConnected"))
+            else if (message.Equals("LeConnected"))
             {
                 // Once LE is up, OnIconEvent is ignored, so this full-strength state stays until
                 // "LeDisconnected" arrives; the spin stops here, as no icon event will stop it.
@@ -194,7 +193,7 @@ namespace Win7UI.Modules.Operation
 
                 isLeConnected = true;
             }
-            else if (tmp.Equals("LeDisconnected"))
+            else if (message.Equals("LeDisconnected"))
             {
                 SynchronizationContext.SendAndExecuteSecure(obj =>
                 {
@@ -225,13 +224,13 @@ namespace Win7UI.Modules.Operation
         protected void OnIconEvent(int centerIndex, int rssIndex)
         {
             // While LE is connected, the LE state takes priority over classic reports.
-            if (isLeConnected == true)
+            if (isLeConnected)
             {
                 return;
             }
 
             // The first real status report ends the connecting animation.
-            if (timer.Enabled == true)
+            if (timer.Enabled)
             {
                 timer.Enabled = false;
             }
@@ -283,9 +282,8 @@ namespace Win7UI.Modules.Operation
 
         private void onComputerClick(object sender, MouseButtonEventArgs e)
         {
-            // This shell namespace path opens the "Computer" folder; the last argument of 1 shows
-            // the window normally.
-            Win32.ShellExecute(IntPtr.Zero, "open", "::{20D04FE0-3AEA-1069-A2D8-08002B30309D}", string.Empty, string.Empty, 1);
+            // This shell namespace path opens the "Computer" folder, shown normally.
+            Win32.ShellExecute(IntPtr.Zero, "open", "::{20D04FE0-3AEA-1069-A2D8-08002B30309D}", string.Empty, string.Empty, (int)Win32.SHOW_WINDOW.ShowNormal);
         }
 
         private void onRemoteClick(object sender, MouseButtonEventArgs e)
@@ -312,7 +310,6 @@ namespace Win7UI.Modules.Operation
             ///首先准备好search的条件！
             Win32.BLUETOOTH_DEVICE_INFO device = new Win32.BLUETOOTH_DEVICE_INFO
             {
-                range = CommApi.GetSizeOf<Win32.BLUETOOTH_DEVICE_INFO>(),
                 dwSize = CommApi.GetSizeOf<Win32.BLUETOOTH_DEVICE_INFO>(),
                 Address = new Win32.BLUETOOTH_ADDRESS { rgBytes = CommApi.ToRaw8BloothAddress(ApplicationInfo.Instance.Address.addr) },
                 szName = ApplicationInfo.Instance.DeviceInfo.Name,
@@ -325,19 +322,17 @@ namespace Win7UI.Modules.Operation
             // contains the phone name.
             IntPtr hWnd = Win32.FindWindowEx(IntPtr.Zero, IntPtr.Zero, null, null);
             // The main window is excluded, since its title may also contain the device name.
-            IntPtr tempHandle = Win32.FindWindow(null, ApplicationInfo.Instance.Title);
+            IntPtr mainWindowHandle = Win32.FindWindow(null, ApplicationInfo.Instance.Title);
             while (hWnd != IntPtr.Zero)
             {
                 Win32.GetWindowThreadProcessId(hWnd, ref processId);
-                if (processId == curProcessId && hWnd != tempHandle)
+                if (processId == curProcessId && hWnd != mainWindowHandle)
                 {
                     StringBuilder wndText = new StringBuilder(300);
                     // Titles are read up to 300 characters; windows without a title are skipped.
                     if (Win32.GetWindowText(hWnd, wndText, wndText.Capacity) > 0)
                     {
-                        string tempName = ApplicationInfo.Instance.DeviceInfo.Name;
-
-                        if (wndText.ToString().Contains(tempName))
+                        if (wndText.ToString().Contains(ApplicationInfo.Instance.DeviceInfo.Name))
                         {
                             break;
                         }
