@@ -127,7 +127,7 @@ namespace Prism.Modules.LowEnergy
 		#region FlagBit
 
 		bool bLeSupport;  //device LE support or not
-		bool bFinemeSupport;  //device findme function support or not
+		bool bFindmeSupport;  //device findme function support or not
 		bool bProxSupport;  //device Proximity function support or not
 
 		#endregion
@@ -203,7 +203,7 @@ namespace Prism.Modules.LowEnergy
 		/// <summary>
 		/// The range starts at the middle value, 50.
 		/// </summary>
-		private UInt32  proxRange = 50;
+		private UInt32  proxRange = (UInt32)LE_PROX_RANGE.LE_PROX_RANGE_MID;
 
 		/// <summary>
 		/// Get LE supported profiles
@@ -227,7 +227,7 @@ namespace Prism.Modules.LowEnergy
 			{
 				if (profiles.profiles[i] == tLE_PROFILE_CODE.LE_PROFILE_FINDME)
 				{
-					this.bFinemeSupport = true;
+					this.bFindmeSupport = true;
 				}
 				else if (profiles.profiles[i] == tLE_PROFILE_CODE.LE_PROFILE_PROXIMITY)
 				{
@@ -258,7 +258,7 @@ namespace Prism.Modules.LowEnergy
 
 
             //Assignment finemeSupport and proxSupport
-			this.bFinemeSupport &= supportFindme;
+			this.bFindmeSupport &= supportFindme;
 			this.bProxSupport &= supportProx;
 		}
 
@@ -287,11 +287,11 @@ namespace Prism.Modules.LowEnergy
 			// Only values from 0 to 100 reach the slider; any other reply shows 50.
 			if (proxRange >= (UInt32)LE_PROX_RANGE.LE_PROX_RANGE_MIN && proxRange <= (UInt32)LE_PROX_RANGE.LE_PROX_RANGE_MAX)
 			{
-				this.proxDistance.Value = proxRange; ;
+				this.proxDistance.Value = proxRange;
 			}
 			else
 			{
-				this.proxDistance.Value = 50;
+				this.proxDistance.Value = (UInt32)LE_PROX_RANGE.LE_PROX_RANGE_MID;
 			}
 
 			// Levels 0, 1 and 2 select no, mild and high alert, and any other value leaves all
@@ -402,7 +402,7 @@ namespace Prism.Modules.LowEnergy
         {
             get
             {
-                if (!bFinemeSupport)
+                if (!bFindmeSupport)
                 {
                     return Visibility.Collapsed;
                 }

@@ -9,11 +9,11 @@ namespace Prism.Modules.LowEnergy
     [Module(ModuleName = "LowEnergy")]
     public class LowEnergyModule : IModule
     {
-        // A reference to the Dependency Injection contrainer
+        // A reference to the Dependency Injection container
         private readonly IUnityContainer m_Container;
 
         // The name under which the module injects the View into the region
-        private readonly string m_WorkspaceBName = "LowEnergy";
+        private readonly string m_ViewName = "LowEnergy";
 
         // Creates a new instance of the module with the specified container.
         public LowEnergyModule(IUnityContainer container)
@@ -32,7 +32,7 @@ namespace Prism.Modules.LowEnergy
 
             // The shell must already define a region named TopRegion. The view is added there
             // under the name LowEnergy.
-            regionManager.Regions["TopRegion"].Add(leview, m_WorkspaceBName);
+            regionManager.Regions["TopRegion"].Add(leview, m_ViewName);
         }
     }
 }
