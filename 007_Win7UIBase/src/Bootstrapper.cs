@@ -67,9 +67,7 @@ namespace Win7UIBase
             if (ApplicationInfo.Instance.Status == ApplicationInfo.InitializeStatus.InitializeSuccessful)
             {
                 BluetoothDeviceInfo deviceInfo = ApplicationInfo.Instance.DeviceInfo;
-                string btName = deviceInfo.Name;
-                string str1 = "(" + ToBloothAddress(CommApi.ToRaw8BloothAddress(ApplicationInfo.Instance.Address.addr)) + ")";
-                btName += str1;
+                string btName = deviceInfo.Name + "(" + ToBloothAddress(CommApi.ToRaw8BloothAddress(ApplicationInfo.Instance.Address.addr)) + ")";
 
                 // The title and the mutex name must stay identical, because FindWindow matches the
                 // exact title.
