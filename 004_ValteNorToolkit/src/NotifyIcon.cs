@@ -93,8 +93,7 @@ namespace ValteNor.Toolkit
             if (this.MouseClick != null)
             {
                 // Timestamp is 0, and handlers get only the button, not the click position.
-                var e1 = new MouseButtonEventArgs(InputManager.Current.PrimaryMouseDevice, 0, GetMouseButton(e.Button));
-                this.MouseClick(this, e1);
+                this.MouseClick(this, new MouseButtonEventArgs(InputManager.Current.PrimaryMouseDevice, 0, GetMouseButton(e.Button)));
             }
         }
 
