@@ -79,11 +79,9 @@ namespace CommApiInterop
             try
             {
                 Marshal.StructureToPtr(e, ptr, false);
-                IntPtr tempData;
                 if (bytes != null)
                 {
-                    tempData = (IntPtr)(ptr.ToInt64() + headSize);
-                    Marshal.Copy(bytes, 0, tempData, (int)dataSize);
+                    Marshal.Copy(bytes, 0, (IntPtr)(ptr.ToInt64() + headSize), (int)dataSize);
                 }
                 return Ipc.SafeNativeMethods.SendIpcData(_ipc, ptr, (uint)size);
             }
@@ -118,8 +116,8 @@ namespace CommApiInterop
             {
                 Marshal.StructureToPtr(e, ptr, false);
 
-                IntPtr tempData = (IntPtr)(ptr.ToInt64() + headSize);
-                Marshal.StructureToPtr(data, tempData, false);
+                IntPtr payload = (IntPtr)(ptr.ToInt64() + headSize);
+                Marshal.StructureToPtr(data, payload, false);
                 try
                 {
                     return Ipc.SafeNativeMethods.SendIpcData(_ipc, ptr, (uint)size);
@@ -127,7 +125,7 @@ namespace CommApiInterop
                 finally
                 {
                     // Frees what the payload's reference fields were marshalled into.
-                    Marshal.DestroyStructure(tempData, typeof(T));
+                    Marshal.DestroyStructure(payload, typeof(T));
                 }
             }
             finally

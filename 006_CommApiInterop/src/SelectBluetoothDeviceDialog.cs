@@ -32,12 +32,12 @@ namespace CommApiInterop
 
             try
             {
-                bool iResult = Win32.BluetoothSelectDevices(ref bsdp);
-                iResult = iResult && bsdp.cNumDevices > 0;
-                if (iResult)
+                bool selected = Win32.BluetoothSelectDevices(ref bsdp);
+                selected = selected && bsdp.cNumDevices > 0;
+                if (selected)
                 {
                     uint num = bsdp.cNumDevices;
-                    IntPtr IntPtrAddr = bsdp.pDevices;
+                    IntPtr devicePtr = bsdp.pDevices;
                     // The picker returns a packed native array, so each element is read at a
                     // stride of one marshalled struct size.
                     int offset = Marshal.SizeOf(typeof(Win32.BLUETOOTH_DEVICE_INFO));
@@ -45,8 +45,8 @@ namespace CommApiInterop
 
                     for (int i = 0; i < num; i++)
                     {
-                        infos[i] = (Win32.BLUETOOTH_DEVICE_INFO)Marshal.PtrToStructure(IntPtrAddr, typeof(Win32.BLUETOOTH_DEVICE_INFO));
-                        IntPtrAddr += offset;
+                        infos[i] = (Win32.BLUETOOTH_DEVICE_INFO)Marshal.PtrToStructure(devicePtr, typeof(Win32.BLUETOOTH_DEVICE_INFO));
+                        devicePtr += offset;
                     }
 
                     // Only the first selection is used; a true result with no device counts as
@@ -63,7 +63,7 @@ namespace CommApiInterop
 
                 }
 
-                return iResult;
+                return selected;
             }
             finally
             {

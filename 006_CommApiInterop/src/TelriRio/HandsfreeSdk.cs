@@ -225,10 +225,10 @@ namespace CommApiInterop.TelriRio
 
         private void RaiseHandsfreeStatusChanged(HandsfreeStatus oldStatus, HandsfreeStatus newStatus)
         {
-            HandsfreeStatusChangedEventHandler tmp = StatusChanged;
-            if (tmp != null)
+            HandsfreeStatusChangedEventHandler handler = StatusChanged;
+            if (handler != null)
             {
-                tmp(this, new HandsfreeStatusChangedEventArgs(oldStatus, newStatus));
+                handler(this, new HandsfreeStatusChangedEventArgs(oldStatus, newStatus));
             }
         }
 
@@ -236,10 +236,10 @@ namespace CommApiInterop.TelriRio
 
         private void RaiseHandsfreePropertyChanged(HandsfreeProperty category)
         {
-            HandsfreePropertyChangedEventHandler tmp = PropertyChanged;
-            if (tmp != null)
+            HandsfreePropertyChangedEventHandler handler = PropertyChanged;
+            if (handler != null)
             {
-                tmp(this, new HandsfreePropertyChangedEventArgs(category));
+                handler(this, new HandsfreePropertyChangedEventArgs(category));
             }
         }
 

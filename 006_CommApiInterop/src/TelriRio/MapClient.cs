@@ -57,33 +57,17 @@ namespace CommApiInterop.TelriRio
         private string filePath;
         private string msgPath;
         private string cursorNodeName = "Root";
-        private string curosrParentNodeName = string.Empty;
-        private string furturecursorNodeName = string.Empty;
-        private string furturecursorParentNodeName = string.Empty;
+        private string cursorParentNodeName = string.Empty;
+        private string futureCursorNodeName = string.Empty;
+        private string futureCursorParentNodeName = string.Empty;
         private ManualResetEvent waitEvent = new ManualResetEvent(false);
         private bool _disposed;
 
         private SynchronizationContext SynchronizationContext { get; set; }
 
-        /// <summary>
-        /// Handlers for the pull archive completion.
-        /// </summary>
-        private PullMapArchiveCompletedEventHandler pullMapArchiveCompletedHandler;
 
-        /// <summary>
-        /// Handlers for the map connection.
-        /// </summary>
-        private ConnectMapCompletedEventHandler connectMapCompletedHandler;
 
-        /// <summary>
-        /// Handlers for the map disconnection.
-        /// </summary>
-        private DisconnectMapCompletedEventHandler disconnectMapCompletedHandler;
 
-        /// <summary>
-        /// Handlers for the map setFolder completion.
-        /// </summary>
-        private SetMapFolderCompletedEventHandler setMapFolderCompletedHandler;
 
         /// <summary>
         /// Provides a MapClient instance.
@@ -162,128 +146,22 @@ namespace CommApiInterop.TelriRio
         /// <summary>
         /// Occurs when the remote map client pull achive from device completion.
         /// </summary>
-        public event PullMapArchiveCompletedEventHandler PullMapArchiveCompleted
-        {
-            // Lock-free add: the combined delegate is swapped in only if no other thread changed
-            // the field meanwhile, otherwise the loop retries with the newer value.
-            add
-            {
-                PullMapArchiveCompletedEventHandler h = this.pullMapArchiveCompletedHandler;
-                PullMapArchiveCompletedEventHandler b;
-                do
-                {
-                    b = h;
-                    PullMapArchiveCompletedEventHandler handler2 = (PullMapArchiveCompletedEventHandler)Delegate.Combine(b, value);
-                    h = Interlocked.CompareExchange<PullMapArchiveCompletedEventHandler>(ref this.pullMapArchiveCompletedHandler, handler2, b);
-                }
-                while (h != b);
-            }
-            remove
-            {
-                PullMapArchiveCompletedEventHandler h = this.pullMapArchiveCompletedHandler;
-                PullMapArchiveCompletedEventHandler b;
-                do
-                {
-                    b = h;
-                    PullMapArchiveCompletedEventHandler handler2 = (PullMapArchiveCompletedEventHandler)Delegate.Remove(b, value);
-                    h = Interlocked.CompareExchange<PullMapArchiveCompletedEventHandler>(ref this.pullMapArchiveCompletedHandler, handler2, b);
-                }
-                while (h != b);
-            }
-        }
+        public event PullMapArchiveCompletedEventHandler PullMapArchiveCompleted;
 
         /// <summary>
         /// Occurs when the remote map client connect to the map completion.
         /// </summary>
-        public event ConnectMapCompletedEventHandler ConnectMapCompleted
-        {
-            add
-            {
-                ConnectMapCompletedEventHandler h = this.connectMapCompletedHandler;
-                ConnectMapCompletedEventHandler b;
-                do
-                {
-                    b = h;
-                    ConnectMapCompletedEventHandler handler2 = (ConnectMapCompletedEventHandler)Delegate.Combine(b, value);
-                    h = Interlocked.CompareExchange<ConnectMapCompletedEventHandler>(ref this.connectMapCompletedHandler, handler2, b);
-                }
-                while (h != b);
-            }
-            remove
-            {
-                ConnectMapCompletedEventHandler h = this.connectMapCompletedHandler;
-                ConnectMapCompletedEventHandler b;
-                do
-                {
-                    b = h;
-                    ConnectMapCompletedEventHandler handler2 = (ConnectMapCompletedEventHandler)Delegate.Remove(b, value);
-                    h = Interlocked.CompareExchange<ConnectMapCompletedEventHandler>(ref this.connectMapCompletedHandler, handler2, b);
-                }
-                while (h != b);
-            }
-        }
+        public event ConnectMapCompletedEventHandler ConnectMapCompleted;
 
         /// <summary>
         /// Occurs when the remote map client disconnect to the map completion.
         /// </summary>
-        public event DisconnectMapCompletedEventHandler DisconnectMapCompleted
-        {
-            add
-            {
-                DisconnectMapCompletedEventHandler h = this.disconnectMapCompletedHandler;
-                DisconnectMapCompletedEventHandler b;
-                do
-                {
-                    b = h;
-                    DisconnectMapCompletedEventHandler handler2 = (DisconnectMapCompletedEventHandler)Delegate.Combine(b, value);
-                    h = Interlocked.CompareExchange<DisconnectMapCompletedEventHandler>(ref this.disconnectMapCompletedHandler, handler2, b);
-                }
-                while (h != b);
-            }
-            remove
-            {
-                DisconnectMapCompletedEventHandler h = this.disconnectMapCompletedHandler;
-                DisconnectMapCompletedEventHandler b;
-                do
-                {
-                    b = h;
-                    DisconnectMapCompletedEventHandler handler2 = (DisconnectMapCompletedEventHandler)Delegate.Remove(b, value);
-                    h = Interlocked.CompareExchange<DisconnectMapCompletedEventHandler>(ref this.disconnectMapCompletedHandler, handler2, b);
-                }
-                while (h != b);
-            }
-        }
+        public event DisconnectMapCompletedEventHandler DisconnectMapCompleted;
 
         /// <summary>
         /// Occurs when the remote map client set folder completion.
         /// </summary>
-        public event SetMapFolderCompletedEventHandler SetMapFolderCompleted
-        {
-            add
-            {
-                SetMapFolderCompletedEventHandler h = this.setMapFolderCompletedHandler;
-                SetMapFolderCompletedEventHandler b;
-                do
-                {
-                    b = h;
-                    SetMapFolderCompletedEventHandler handler2 = (SetMapFolderCompletedEventHandler)Delegate.Combine(b, value);
-                    h = Interlocked.CompareExchange<SetMapFolderCompletedEventHandler>(ref this.setMapFolderCompletedHandler, handler2, b);
-                }
-                while (h != b);
-            }
-            remove
-            {
-                SetMapFolderCompletedEventHandler h = this.setMapFolderCompletedHandler;
-                SetMapFolderCompletedEventHandler b;
-                do
-                {
-                    b = h;
-                    SetMapFolderCompletedEventHandler handler2 = (SetMapFolderCompletedEventHandler)Delegate.Remove(b, value);
-                    h = Interlocked.CompareExchange<SetMapFolderCompletedEventHandler>(ref this.setMapFolderCompletedHandler, handler2, b);
-                }
-                while (h != b);
-            }
-        }
+        public event SetMapFolderCompletedEventHandler SetMapFolderCompleted;
 
         /// <summary>
         /// Start connecting the Map to the device.
@@ -368,8 +246,8 @@ namespace CommApiInterop.TelriRio
             bool bsend = false;
             // The requested node is staged and becomes the cursor only when the native layer
             // reports the folder change succeeded, so a failed change leaves the cursor unchanged.
-            furturecursorNodeName = MyPara.currentnodeName;
-            furturecursorParentNodeName = MyPara.parentnodeName;
+            futureCursorNodeName = MyPara.currentnodeName;
+            futureCursorParentNodeName = MyPara.parentnodeName;
             SafeNativeMethods.MapSetFolderParam CMMap_para = new SafeNativeMethods.MapSetFolderParam();
             // Navigation is relative: going to the root always works, going down requires the
             // current cursor to be the requested parent, going up requires the request to name the
@@ -385,7 +263,7 @@ namespace CommApiInterop.TelriRio
                 CMMap_para.SubFolderName = MyPara.currentnodeName;
                 bsend = true;
             }
-            else if (curosrParentNodeName == MyPara.currentnodeName)
+            else if (cursorParentNodeName == MyPara.currentnodeName)
             {
                 CMMap_para.flag = SafeNativeMethods.SET_FOLDER_FLAG.FOLDER_UP;
                 bsend = true;
@@ -639,8 +517,8 @@ namespace CommApiInterop.TelriRio
                                 // Commits the staged cursor set by SetMapFolderAsync; if two
                                 // folder requests overlap, the second one's staged values are the
                                 // ones committed.
-                                cursorNodeName = furturecursorNodeName;
-                                curosrParentNodeName = furturecursorParentNodeName;
+                                cursorNodeName = futureCursorNodeName;
+                                cursorParentNodeName = futureCursorParentNodeName;
                                 RaiseMapSetFolderCompleted();
                             }
                             else if (3 == msg.opcode)
@@ -701,7 +579,7 @@ namespace CommApiInterop.TelriRio
         {
             // Copied to a local so a concurrent unsubscribe between the null check and the call
             // cannot leave a null delegate to invoke.
-            PullMapArchiveCompletedEventHandler handler = this.pullMapArchiveCompletedHandler;
+            PullMapArchiveCompletedEventHandler handler = this.PullMapArchiveCompleted;
             if (handler != null)
             {
                 handler(this, new PullMapArchiveCompletedEventArgs(opcode, result, error, cancelled, userState));
@@ -713,7 +591,7 @@ namespace CommApiInterop.TelriRio
         /// </summary>
         private void RaiseMapConnectCompleted()
         {
-            ConnectMapCompletedEventHandler handler = this.connectMapCompletedHandler;
+            ConnectMapCompletedEventHandler handler = this.ConnectMapCompleted;
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
@@ -725,7 +603,7 @@ namespace CommApiInterop.TelriRio
         /// </summary>
         private void RaiseMapDisconnectCompleted()
         {
-            DisconnectMapCompletedEventHandler handler = this.disconnectMapCompletedHandler;
+            DisconnectMapCompletedEventHandler handler = this.DisconnectMapCompleted;
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
@@ -737,7 +615,7 @@ namespace CommApiInterop.TelriRio
         /// </summary>
         private void RaiseMapSetFolderCompleted()
         {
-            SetMapFolderCompletedEventHandler handler = this.setMapFolderCompletedHandler;
+            SetMapFolderCompletedEventHandler handler = this.SetMapFolderCompleted;
             if (handler != null)
             {
                 handler(this, EventArgs.Empty);
