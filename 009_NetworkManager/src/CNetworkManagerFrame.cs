@@ -26,7 +26,7 @@ namespace NetworkManager
         private NotifyIcon m_kTrayIcon;
         private bool       m_bTimeToExit;
         private FormWindowState m_eLastWindowState;
-        private bool            m_bInitialMinize;
+        private bool            m_bInitialMinimize;
         private bool            m_bBeenActivated;
         private bool            m_bPromptedForSpeedTest;
         //--------------------------------------------------------------------------------
@@ -47,14 +47,11 @@ namespace NetworkManager
 
             InitializeComponent();
 
-            Graphics kTemp = CreateGraphics();
-
-            float fXScale = kTemp.DpiX;
-            float fYScale = kTemp.DpiY;
+            Graphics kGraphics = CreateGraphics();
 
             // The scale manager is fed the screen DPI before any ItemSize conversion below,
             // because those conversions depend on it.
-            ScaleManager.SetDpi(fXScale, fYScale);
+            ScaleManager.SetDpi(kGraphics.DpiX, kGraphics.DpiY);
 
             m_kStreamBoostLogo.Visible = false;
 
@@ -78,9 +75,6 @@ namespace NetworkManager
             this.DoubleBuffered = true;
 
             this.SuspendLayout();
-
-            int itemSize = m_kMainTilePanel.ItemSize;
-            itemSize = ScaleManager.Convert(itemSize);
 
             m_kMainTilePanel.ItemSize = ScaleManager.Convert(m_kMainTilePanel.ItemSize);
             // The designer tile is taken out of its group before it is disposed, so the tile
@@ -166,7 +160,7 @@ namespace NetworkManager
                 // program path to take effect.
                 if (cmds[1] == "-minimize")
                 {
-                    m_bInitialMinize = true;
+                    m_bInitialMinimize = true;
                     this.WindowState = FormWindowState.Minimized;
                 }
             }
@@ -396,18 +390,12 @@ namespace NetworkManager
                                 // key and does nothing. Posting with BeginInvoke defers the
                                 // removal until after this lock is released and the queue has been
                                 // walked, so the group is never changed mid-loop.
-                                object [] myObjects = new object[]{kItem};
-                                
-                                m_kMainTilePanel.BeginInvoke(new TileDelegate(RemoveTileMethod), myObjects);
-                                
-                                kItem = null;
-                                
+                                m_kMainTilePanel.BeginInvoke(new TileDelegate(RemoveTileMethod), new object[] { kItem });
+
                                 if (kWrapper != null)
                                 {
                                     m_kTiles.Remove(kKey);
                                     (kWrapper as IDisposable)?.Dispose();
-
-                                    kWrapper = null;
                                 }
                             }
 
@@ -527,13 +515,13 @@ namespace NetworkManager
         {
             if (WindowState == FormWindowState.Minimized)
             {
-                QUARALORTrace.DMsg("OnSizeChanged - m_bInitialMiniize = " + m_bInitialMinize);
+                QUARALORTrace.DMsg("OnSizeChanged - m_bInitialMinimize = " + m_bInitialMinimize);
                 // Only the first minimize that comes from the "-minimize" start hides the window
                 // to the tray. The flag is then cleared, so any later minimize keeps the window in
                 // the taskbar.
-                if (m_bInitialMinize)
+                if (m_bInitialMinimize)
                 {
-                    m_bInitialMinize = false;
+                    m_bInitialMinimize = false;
                     Visible = false;
 
                     return;
@@ -551,11 +539,9 @@ namespace NetworkManager
         {
             Point kCenter = new Point();
 
-            Rectangle clientRect = ClientRectangle;
-
             // This centers the tile panel in the client area. For example, a client width of 984
             // and a panel width of 903 give X = (984 - 903) / 2 = 40.
-            kCenter.X = (clientRect.Width - m_kMainTilePanel.Width) / 2;
+            kCenter.X = (ClientRectangle.Width - m_kMainTilePanel.Width) / 2;
 
             kCenter.Y = (ClientRectangle.Height - m_kMainTilePanel.Height) / 2;
 
@@ -581,7 +567,7 @@ namespace NetworkManager
             {
                 if (cmds[1] == "-minimize")
                 {
-                    m_bInitialMinize = true;
+                    m_bInitialMinimize = true;
                 }
             }
                 

@@ -28,7 +28,7 @@ namespace NetworkManager.ServerAPI.Handlers
 			string sName  = _kReader.ReadString();
 			// Any non-zero byte means online. Unlike the application flags, this one is a single
 			// byte.
-			bool   bOnline = (_kReader.ReadByte() == 0) ? false : true;
+			bool   bOnline = _kReader.ReadByte() != 0;
 			int    iUp =     _kReader.ReadInt32();
 			int    iDown =   _kReader.ReadInt32();
 
@@ -47,7 +47,7 @@ namespace NetworkManager.ServerAPI.Handlers
 		{
 			string sKey   = _kReader.ReadString();
 			string sName  = _kReader.ReadString();
-			bool   bOnline = (_kReader.ReadByte() == 0) ? false : true;
+			bool   bOnline = _kReader.ReadByte() != 0;
 			int    iUp =     _kReader.ReadInt32();
 			int    iDown =   _kReader.ReadInt32();
 
