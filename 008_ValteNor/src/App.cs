@@ -4,7 +4,6 @@ namespace ValteNor
     using System.Windows.Controls;
     using System.Windows.Documents;
     using ValteNor.Infrastructure;
-    using ValteNor.ViewModels;
 
     /// <summary>
     /// 应用程序类

@@ -15,7 +15,6 @@ using ValteNor.Infrastructure;
 using ValteNor.Tasks;
 using ValteNor.Services;
 using ValteNor.Toolkit.Commands;
-using ValteNor.Resources;
 
 using CommApiInterop;
 using Microsoft.Win32;

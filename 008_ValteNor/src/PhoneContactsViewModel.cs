@@ -631,7 +631,7 @@ namespace ValteNor
         /// </summary>
         private bool CanSendShortMessage(object contact)
         {
-            return contact != null && _deviceInfo.IsServiceSupported(4353);
+            return contact != null && _deviceInfo.IsServiceSupported(Service.PhoneMessaging);
         }
 
         public DelegateCommand<SendingContactsSnap> SendContactsCommand

@@ -257,7 +257,7 @@ namespace ValteNor
             // We must ensure InputNumber inputted, no phone or other bluetooth call,
             // and the serial port service supported.
             return Status == WorkingStatus.Idle && InputNumber != null && InputNumber.Length != 0
-                && _deviceInfo.IsServiceSupported(0x1101);
+                && _deviceInfo.IsServiceSupported(Service.PhoneMessaging);
         }
 
         /// <summary>

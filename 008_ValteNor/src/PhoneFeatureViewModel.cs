@@ -56,7 +56,7 @@ namespace ValteNor
             // The phonebook proxy is also created for hands-free-only phones. The call history
             // page depends on it.
             if (_deviceInfo.IsServiceSupported(Service.PhonebookAccess) ||
-                _deviceInfo.IsServiceSupported(Service.Handsfreed))
+                _deviceInfo.IsServiceSupported(Service.Handsfree))
             {
                 _phonebookProxy = new PhonebookProxy(_deviceInfo);
                 _phonebookProxy.IsBusyChanged += IsBusyEventHandler;
@@ -65,7 +65,7 @@ namespace ValteNor
                 _phonebookProxy.Refresh();
             }
 
-            if (_deviceInfo.IsServiceSupported(Service.Handsfreed))
+            if (_deviceInfo.IsServiceSupported(Service.Handsfree))
             {
                 _handsfreeClient = new HandsfreeClient(_deviceInfo.Raw8Address);
                 _featureFactory.Register<HandsfreeClient>(_handsfreeClient);

@@ -24,7 +24,6 @@ using CommApiInterop;
 using ValteNor.Infrastructure.Events;
 using CommApiInterop.TelriRio;
 using Microsoft.Win32;
-using CommApiInterop.LoggingService;
 using Pritebex.Contacts;
 
 namespace ValteNor

@@ -18,7 +18,7 @@ namespace ValteNor
     {
         public const int SimStore = 0x112D;
         public const int PhonebookAccess = 0x112F;
-        public const int Handsfreed = 0x111F;
+        public const int Handsfree = 0x111F;
         public const int PhoneMessaging = 0x1101;
     }
 

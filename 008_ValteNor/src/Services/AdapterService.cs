@@ -4,7 +4,6 @@ using System.Windows.Threading;
 using ValteNor.Infrastructure;
 using CommApiInterop;
 using CommApiInterop.TelriRio;
-using ValteNor.Views;
 using Microsoft.Win32;
 
 

@@ -3,8 +3,6 @@ using System.Windows;
 using ValteNor.Infrastructure;
 using ValteNor.Infrastructure.Events;
 using ValteNor.NotifyIcons;
-using ValteNor.Resources;
-using ValteNor.Shell;
 using ValteNor.Toolkit;
 using CommApiInterop;
 using CommApiInterop.TelriRio;
