@@ -194,7 +194,7 @@ namespace NetworkManager.ServerAPI
 
 					OpCode eOpCode = OpCode.INVALID;
 
-					int iAliveTime = (int)500;
+					int iAliveTime = 500;
 
 					while (m_kConn != null && m_kConn.Connected && m_bIsConnected && !m_bExitThreads)
 					{
@@ -243,7 +243,7 @@ namespace NetworkManager.ServerAPI
 								iAliveTime -= interval;
 								if (iAliveTime <= 0)
 								{
-									iAliveTime = (int)500;
+									iAliveTime = 500;
 									lock (m_kWriteLock)
 									{
 										m_kOutput.Write((Int32)0); // Just send a 0 int
