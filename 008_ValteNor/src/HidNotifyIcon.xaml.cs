@@ -206,10 +206,10 @@ namespace ValteNor
             path += ";component/Resources/Icons/KEYBOARD.ico";
 
             Uri uri = new Uri(path, UriKind.RelativeOrAbsolute);
-            System.Windows.Resources.StreamResourceInfo x = System.Windows.Application.GetResourceStream(uri);
-            using (x.Stream)
+            System.Windows.Resources.StreamResourceInfo iconResource = System.Windows.Application.GetResourceStream(uri);
+            using (iconResource.Stream)
             {
-                nIcon.Icon = new System.Drawing.Icon(x.Stream);
+                nIcon.Icon = new System.Drawing.Icon(iconResource.Stream);
             }
             for (int i = 0; i < menuTexts.Length; ++i)
             {
@@ -222,13 +222,13 @@ namespace ValteNor
                     cMenu.MenuItems.AddRange(new MenuItem[] { item});
                 }
             }
-            var item2 = new MenuItem();
+            var toggleItem = new MenuItem();
             // The toggle is placed right after the fixed items and must stay at position 3 for
             // updateIconMenu and menuClick.
-            item2.Index = HidNotifyIcon.menuTexts.Length;
-            item2.Text = HidNotifyIcon.localRemote[0];
-            item2.Click += menuClick;
-            cMenu.MenuItems.AddRange(new MenuItem[] { item2});
+            toggleItem.Index = HidNotifyIcon.menuTexts.Length;
+            toggleItem.Text = HidNotifyIcon.localRemote[0];
+            toggleItem.Click += menuClick;
+            cMenu.MenuItems.AddRange(new MenuItem[] { toggleItem});
             nIcon.ContextMenu = cMenu;
             nIcon.Visible = true;
         }

@@ -227,14 +227,14 @@ namespace ValteNor
             string strPath = string.Empty;
             try
             {
-                const string SGfolder = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders";
+                const string shellFoldersPath = "SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders";
                 const string value = "Personal";
-                Microsoft.Win32.RegistryKey localMachine = Microsoft.Win32.Registry.CurrentUser;
-                using (Microsoft.Win32.RegistryKey SG = localMachine.OpenSubKey(SGfolder))
+                Microsoft.Win32.RegistryKey currentUser = Microsoft.Win32.Registry.CurrentUser;
+                using (Microsoft.Win32.RegistryKey shellFolders = currentUser.OpenSubKey(shellFoldersPath))
                 {
                     // The default of 0 is boxed as an int, so the string cast throws when the
                     // value is absent; the catch below turns that into an empty path.
-                    strPath = (string)SG.GetValue(value, 0);
+                    strPath = (string)shellFolders.GetValue(value, 0);
                 }
 
                 Logging.Info("the value of SOFTWARE\\Microsoft\\Windows\\CurrentVersion\\Explorer\\Shell Folders\\Personal is {0}", strPath);
@@ -257,7 +257,7 @@ namespace ValteNor
                 plain6BluetoothAddress = CommApi.ToPlain6BluetoothAddress(this.DeviceInfo.Raw8Address)
             };
             System.Threading.WaitCallback callback = this._mapClient.ConnectMapAsync;
-            ThreadPool.QueueUserWorkItem(callback, (object)para);
+            ThreadPool.QueueUserWorkItem(callback, para);
         }
 
         public void SetFolder(MapNodeItem _currentNode)
@@ -280,7 +280,7 @@ namespace ValteNor
             }
 
             System.Threading.WaitCallback callback = this._mapClient.SetMapFolderAsync;
-            ThreadPool.QueueUserWorkItem(callback, (object)para);
+            ThreadPool.QueueUserWorkItem(callback, para);
         }
 
         public void UpdateMsgList(MapNodeItem _currentNode)
@@ -292,7 +292,7 @@ namespace ValteNor
             };
 
             System.Threading.WaitCallback callback = this._mapClient.UpdateMsgListAsync;
-            ThreadPool.QueueUserWorkItem(callback, (object)para);
+            ThreadPool.QueueUserWorkItem(callback, para);
         }
 
         public void UpdateNode(MapNodeItem _currentNode)
@@ -307,7 +307,7 @@ namespace ValteNor
             para.plain6BluetoothAddress = CommApiInterop.CommApi.ToPlain6BluetoothAddress(this.DeviceInfo.Raw8Address);
 
             System.Threading.WaitCallback callback = this._mapClient.UpdateNodeAsync;
-            ThreadPool.QueueUserWorkItem(callback, (object)para);
+            ThreadPool.QueueUserWorkItem(callback, para);
         }
 
         public void UpdateMsg(MapMsgListElement _curMsg)
@@ -319,7 +319,7 @@ namespace ValteNor
             };
 
             System.Threading.WaitCallback callback = this._mapClient.UpdateMsgAsync;
-            ThreadPool.QueueUserWorkItem(callback, (object)para);
+            ThreadPool.QueueUserWorkItem(callback, para);
         }
 
         public void SetMsgStatus(MapMsgListElement _curMsg)
@@ -332,7 +332,7 @@ namespace ValteNor
             };
 
             System.Threading.WaitCallback callback = this._mapClient.SetMsgStatusAsync;
-            ThreadPool.QueueUserWorkItem(callback, (object)para);
+            ThreadPool.QueueUserWorkItem(callback, para);
         }
 
         public void DeleteMsg(MapMsgListElement _curMsg)
@@ -345,7 +345,7 @@ namespace ValteNor
             };
 
             System.Threading.WaitCallback callback = this._mapClient.DeleteMsgAsync;
-            ThreadPool.QueueUserWorkItem(callback, (object)para);
+            ThreadPool.QueueUserWorkItem(callback, para);
         }
 
         public void DisconnectMap()

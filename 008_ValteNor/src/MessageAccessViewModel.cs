@@ -240,24 +240,24 @@ namespace ValteNor
         /// </summary>
         private int GetSMSEnableValue()
         {
-            int SMSEnable = 1;
+            int smsEnable = 1;
             try
             {
                 string registryPath = "SOFTWARE\\Pritebex\\VistaAddOn";
                 string property = "SMSEnable";
 
                 RegistryKey localMachine = Registry.LocalMachine;
-                RegistryKey currentUser = localMachine.OpenSubKey(registryPath);
+                RegistryKey addOnKey = localMachine.OpenSubKey(registryPath);
                 // Casting a missing value or a non-DWORD value throws and lands in the catch,
                 // which keeps the default.
-                SMSEnable = (int)currentUser.GetValue(property);
-                Logging.Info("the value of SMSEnable is {0}", SMSEnable);
+                smsEnable = (int)addOnKey.GetValue(property);
+                Logging.Info("the value of SMSEnable is {0}", smsEnable);
             }
             catch (Exception ex)
             {
                 Logging.Warn("Despatcher Error : PhoneFeatureViewModel.GetSMSEnableValue : {0}.", ex.Message);
             }
-            return SMSEnable;
+            return smsEnable;
         }
 
         /// <summary>

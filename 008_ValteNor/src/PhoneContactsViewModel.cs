@@ -221,7 +221,7 @@ namespace ValteNor
             get
             {
                 IList<BluetoothDeviceInfo> devices = CommApi.SearchBluetoothDevice(new int[] { 4357 });
-                // The trailing null entry stands for "Others...". SendContacts1 treats a null
+                // The trailing null entry stands for "Others...". SendContactsToDevice treats a null
                 // Target as a request to pick a device interactively.
                 devices.Add(null); // Add "Others..." choice.
 
@@ -640,7 +640,7 @@ namespace ValteNor
 
             set
             {
-                if (this._sendContactsCommand != value && this._sendContactsCommand != value)
+                if (this._sendContactsCommand != value)
                 {
                     this._sendContactsCommand = value;
                     RaisePropertyChanged("SendContactsCommand");
@@ -649,7 +649,7 @@ namespace ValteNor
         }
 
         /// <summary>
-        /// The work moves to the thread pool because SendContacts1 may open a blocking device
+        /// The work moves to the thread pool because SendContactsToDevice may open a blocking device
         /// picker. It runs with the UI thread's context, so the tasks it queues run the send
         /// command, which shows the transfer window, back on the UI thread.
         /// </summary>
@@ -659,13 +659,13 @@ namespace ValteNor
             WaitCallback wc = state =>
             {
                 SynchronizationContext.SetSynchronizationContext(context);
-                try { SendContacts1(state); }
+                try { SendContactsToDevice(state); }
                 finally { SynchronizationContext.SetSynchronizationContext(null); }
             };
             ThreadPool.QueueUserWorkItem(wc, snap);
         }
 
-        private void SendContacts1(object para)
+        private void SendContactsToDevice(object para)
         {
             // The as cast yields null for a missing snap, and the Target access below then throws
             // on the pool thread.
@@ -677,12 +677,12 @@ namespace ValteNor
                 Win32.BLUETOOTH_DEVICE_INFO deviceInfo = new Win32.BLUETOOTH_DEVICE_INFO();
                 // A cancelled picker ends the send silently. The chosen device replaces Target and
                 // the original contact list is kept.
-                if (CommApi.SelectBluetoothDevice(ref deviceInfo) == false)
+                if (!CommApi.SelectBluetoothDevice(ref deviceInfo))
                 {
                     return;
                 }
-                BluetoothDeviceInfo mydeviceInfo = new BluetoothDeviceInfo(deviceInfo.Address.rgBytes, deviceInfo.szName, deviceInfo.ulClassofDevice, null);
-                sendRec = new SendingContactsSnap(mydeviceInfo, sendRec.Contacts);
+                BluetoothDeviceInfo pickedDevice = new BluetoothDeviceInfo(deviceInfo.Address.rgBytes, deviceInfo.szName, deviceInfo.ulClassofDevice, null);
+                sendRec = new SendingContactsSnap(pickedDevice, sendRec.Contacts);
             }
             
             // The view is read on the pool thread when the work runs, so switching views after
@@ -691,8 +691,8 @@ namespace ValteNor
             {
                 // The task only builds the send command. Execute runs in Completed once the task
                 // produces a result, and an error is logged before any result is used.
-                MakeSendVCardsCommandTask _make_send = MakeSendVCardsCommandTask.FromVCardContacts(sendRec.Contacts, sendRec.Target.Raw8Address);
-                _make_send.Completed +=
+                MakeSendVCardsCommandTask makeSendTask = MakeSendVCardsCommandTask.FromVCardContacts(sendRec.Contacts, sendRec.Target.Raw8Address);
+                makeSendTask.Completed +=
                     (s, e) =>
                     {
                         if (e.Error != null)
@@ -707,12 +707,12 @@ namespace ValteNor
 
                     };
 
-                EchoWorker.QueueUserTask(_make_send);
+                EchoWorker.QueueUserTask(makeSendTask);
             }
             else if (IsOnSimContactsView)
             {
-                MakeSendVCardsCommandTask make_send = MakeSendVCardsCommandTask.FromSimContacts(sendRec.Contacts, sendRec.Target.Raw8Address);
-                make_send.Completed +=
+                MakeSendVCardsCommandTask makeSendTask = MakeSendVCardsCommandTask.FromSimContacts(sendRec.Contacts, sendRec.Target.Raw8Address);
+                makeSendTask.Completed +=
                     (s, e) =>
                     {
                         if (e.Error != null)
@@ -727,7 +727,7 @@ namespace ValteNor
 
                     };
 
-                EchoWorker.QueueUserTask(make_send);
+                EchoWorker.QueueUserTask(makeSendTask);
             }
 
         }

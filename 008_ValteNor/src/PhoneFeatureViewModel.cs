@@ -177,7 +177,7 @@ namespace ValteNor
             }
         }
 
-        #region Utiliy Methods
+        #region Utility Methods
         private int GetSMSEnableValue()
         {
             // Defaults to 1, so messaging stays on when the key or value is missing or the value
