@@ -195,7 +195,7 @@ namespace Tests
             try
             {
                 PriorityBasedNotifyIconManager manager = new PriorityBasedNotifyIconManager(1);
-                manager.DisplayNotifyIcon(new SystemTrayIcon(), 4, (int)NotifyInfoType.OPERATIONPOPMSGTYPE_PERMISSION, opp, new PermissionRequestExtension { locaAddr = local, addr = remote });
+                manager.DisplayNotifyIcon(new SystemTrayIcon(), 4, (int)NotifyInfoType.OPERATIONPOPMSGTYPE_PERMISSION, opp, new PermissionRequestExtension { localAddr = local, addr = remote });
                 Assert.Empty(Field<IList>(manager, "m_notifyList"));
                 Wait(() => StackService.PermissionFeedback.Any(f => f.Item3 == opp), "permission answer");
                 Assert.Equal(Plain6, StackService.PermissionFeedback.Last().Item2);
@@ -211,7 +211,7 @@ namespace Tests
             PriorityBasedNotifyIconManager later = new PriorityBasedNotifyIconManager(1);
             try
             {
-                later.DisplayNotifyIcon(new SystemTrayIcon(), 4, (int)NotifyInfoType.OPERATIONPOPMSGTYPE_PERMISSION, opp, new PermissionRequestExtension { locaAddr = local, addr = remote });
+                later.DisplayNotifyIcon(new SystemTrayIcon(), 4, (int)NotifyInfoType.OPERATIONPOPMSGTYPE_PERMISSION, opp, new PermissionRequestExtension { localAddr = local, addr = remote });
             }
             catch (Exception e) when (!(e is Xunit.Sdk.XunitException))
             {

@@ -36,7 +36,7 @@ namespace ValteNor
 
 				private MapNodeItem _currentNode;
         
-				private MapNodeItem _tmpNode;
+				private MapNodeItem _pathNode;
 				
 				private MapNodeItem _inboxNode;
 				
@@ -628,8 +628,8 @@ namespace ValteNor
 							// The path is stored leaf first, so index 0 is the target folder. For
 							// example, with a path Inbox, Msg, Root the cursor starts at 2 and
 							// steps through 1 and 0.
-							_tmpNode = _mapSelectedFolderPath[_msgCursor];
-							_mapStoreProxy.SetFolder(_tmpNode);
+							_pathNode = _mapSelectedFolderPath[_msgCursor];
+							_mapStoreProxy.SetFolder(_pathNode);
 						}
 						else
 						{
@@ -645,13 +645,13 @@ namespace ValteNor
 						if(_msgCursor > 0)
 						{	
 							_msgCursor--;
-							_tmpNode = _mapSelectedFolderPath[_msgCursor];
-							_mapStoreProxy.SetFolder(_tmpNode);
+							_pathNode = _mapSelectedFolderPath[_msgCursor];
+							_mapStoreProxy.SetFolder(_pathNode);
 						}
 						else
 						{
-							// After the walk, _tmpNode is the inbox node at index 0.
-							_mapStoreProxy.UpdateMsgList(_tmpNode);
+							// After the walk, _pathNode is the inbox node at index 0.
+							_mapStoreProxy.UpdateMsgList(_pathNode);
 						}
 						return;
 					}
@@ -660,8 +660,8 @@ namespace ValteNor
 						if(_msgCursor > 0)
 						{	
 							_msgCursor--;
-							_tmpNode = _mapSelectedFolderPath[_msgCursor];
-							_mapStoreProxy.SetFolder(_tmpNode);
+							_pathNode = _mapSelectedFolderPath[_msgCursor];
+							_mapStoreProxy.SetFolder(_pathNode);
 						}
 						else
 						{
@@ -795,14 +795,14 @@ namespace ValteNor
 						
 						_mapSelectedFolderPath.Clear();
 						
-            _tmpNode = _currentNode;
+            _pathNode = _currentNode;
 						while(true)
 						{
-							_mapSelectedFolderPath.Add(_tmpNode);
+							_mapSelectedFolderPath.Add(_pathNode);
 							
-							if(_tmpNode.ParentNode != null)
+							if(_pathNode.ParentNode != null)
 							{
-								_tmpNode = _tmpNode.ParentNode;
+								_pathNode = _pathNode.ParentNode;
 							}
 							else
 							{
@@ -812,9 +812,9 @@ namespace ValteNor
 						
 						// This is the root's index, which is the path length minus 1, so the walk
 						// to the target begins at the root.
-						_msgCursor = _mapSelectedFolderPath.IndexOf(_tmpNode);
+						_msgCursor = _mapSelectedFolderPath.IndexOf(_pathNode);
 						
-						_mapStoreProxy.SetFolder(_tmpNode);						
+						_mapStoreProxy.SetFolder(_pathNode);						
 					}	
 				}	
 				
@@ -861,14 +861,14 @@ namespace ValteNor
 						
 						_mapSelectedFolderPath.Clear();
 						
-            _tmpNode = _currentNode;
+            _pathNode = _currentNode;
 						while(true)
 						{
-							_mapSelectedFolderPath.Add(_tmpNode);
+							_mapSelectedFolderPath.Add(_pathNode);
 							
-							if(_tmpNode.ParentNode != null)
+							if(_pathNode.ParentNode != null)
 							{
-								_tmpNode = _tmpNode.ParentNode;
+								_pathNode = _pathNode.ParentNode;
 							}
 							else
 							{
@@ -876,9 +876,9 @@ namespace ValteNor
 							}
 						}
 						
-						_msgCursor = _mapSelectedFolderPath.IndexOf(_tmpNode);
+						_msgCursor = _mapSelectedFolderPath.IndexOf(_pathNode);
 						
-						_mapStoreProxy.SetFolder(_tmpNode);						
+						_mapStoreProxy.SetFolder(_pathNode);						
 		    	}
 		    }
 		    
@@ -924,14 +924,14 @@ namespace ValteNor
 						
 						_mapSelectedFolderPath.Clear();
 						
-            _tmpNode = _currentNode;
+            _pathNode = _currentNode;
 						while(true)
 						{
-							_mapSelectedFolderPath.Add(_tmpNode);
+							_mapSelectedFolderPath.Add(_pathNode);
 							
-							if(_tmpNode.ParentNode != null)
+							if(_pathNode.ParentNode != null)
 							{
-								_tmpNode = _tmpNode.ParentNode;
+								_pathNode = _pathNode.ParentNode;
 							}
 							else
 							{
@@ -939,9 +939,9 @@ namespace ValteNor
 							}
 						}
 						
-						_msgCursor = _mapSelectedFolderPath.IndexOf(_tmpNode);
+						_msgCursor = _mapSelectedFolderPath.IndexOf(_pathNode);
 						
-						_mapStoreProxy.SetFolder(_tmpNode);						
+						_mapStoreProxy.SetFolder(_pathNode);						
 		    	}
 		    }
 		    
@@ -976,14 +976,14 @@ namespace ValteNor
 		    	{
 						_mapSelectedFolderPath.Clear();
 						
-            _tmpNode = _inboxNode;
+            _pathNode = _inboxNode;
 						while(true)
 						{
-							_mapSelectedFolderPath.Add(_tmpNode);
+							_mapSelectedFolderPath.Add(_pathNode);
 							
-							if(_tmpNode.ParentNode != null)
+							if(_pathNode.ParentNode != null)
 							{
-								_tmpNode = _tmpNode.ParentNode;
+								_pathNode = _pathNode.ParentNode;
 							}
 							else
 							{
@@ -991,9 +991,9 @@ namespace ValteNor
 							}
 						}
 						
-						_msgCursor = _mapSelectedFolderPath.IndexOf(_tmpNode);
+						_msgCursor = _mapSelectedFolderPath.IndexOf(_pathNode);
 						
-						_mapStoreProxy.SetFolder(_tmpNode);		  				
+						_mapStoreProxy.SetFolder(_pathNode);		  				
 		    	}
 				}
 			

@@ -105,8 +105,8 @@ namespace ValteNor.NotifyIcons
             m_lastConnectedAudioHFAGAddr.addr = new byte[6];
             m_lastConnectedAudioHFAGTicks = 0;
 
-            var g_systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
-            g_systemEventHandler.RegisterEventHandler(SystemEventHandle);
+            var systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
+            systemEventHandler.RegisterEventHandler(SystemEventHandle);
 
             // The thread is only created here; nothing is shown until Run starts it. It is a
             // background thread, so that it does not keep the process alive after shutdown.
@@ -148,7 +148,7 @@ namespace ValteNor.NotifyIcons
                 Logging.Info("****************Display Permission Notify Request**************************");
                 ulong permission = 0;
                 var p = (PermissionRequestExtension)extensionInfo;
-                if (PermissionHelper.ReadPermission(p.locaAddr, p.addr, uuid, ref permission))
+                if (PermissionHelper.ReadPermission(p.localAddr, p.addr, uuid, ref permission))
                 {
                     Logging.Info("****************Display Permission Notify Request, Success read permission**************************");
                     // The stored expiry is a FILETIME (PermissionHelper.GetTime), so now is one too.
@@ -158,7 +158,7 @@ namespace ValteNor.NotifyIcons
                     // queued.
                     if (permission > currenttime)
                     {
-                        PermissionHelper.WritePermission(p.locaAddr, p.addr, uuid,
+                        PermissionHelper.WritePermission(p.localAddr, p.addr, uuid,
                             (long)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_TRUSTED_WITHOUT_SAVE);
                         PermissionHelper.NotifyPermissionInfoReady(p.addr, uuid);
                         return;
@@ -167,14 +167,14 @@ namespace ValteNor.NotifyIcons
                     {
                         // An expired timed grant is reset to denied, and the request then falls
                         // through to ask the user.
-                        PermissionHelper.WritePermission(p.locaAddr, p.addr, uuid,
+                        PermissionHelper.WritePermission(p.localAddr, p.addr, uuid,
                            (long)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_DENIED);                       
                     }                
                 }
             }
 
-            var g_systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
-            trayIcon.MessageHandler = g_systemEventHandler.Handle;
+            var systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
+            trayIcon.MessageHandler = systemEventHandler.Handle;
             trayIcon.NotifyFlags = (int)GetNotifyFlags();
             trayIcon.NotifyId = m_iconId;
             trayIcon.NotifyMessageId = (int)WM_NOTIFY_MESSAGE;
@@ -317,8 +317,8 @@ namespace ValteNor.NotifyIcons
                 int popmode = ReadPopPermission();
                 if (popmode == 0 && m_currentShowingNotify.m_trayEvent == (int)SystemTrayIconEvent.EVENT_PERMISSION)
                 {
-                    var g_systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
-                    IntPtr hTrayWnd = g_systemEventHandler.Handle;
+                    var systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
+                    IntPtr hTrayWnd = systemEventHandler.Handle;
                     Win32.SendMessage(hTrayWnd, (int)WM_NOTIFY_MESSAGE, 1, (int)BALLOON_ACTION_CLICKED);
                 }
                 else
@@ -489,14 +489,14 @@ namespace ValteNor.NotifyIcons
                                 else if (m_currentShowingNotify.m_trayEvent == (int)SystemTrayIconEvent.EVENT_PERMISSION)
                                 {
                                     Logging.Info("****************NOTIFY EVENT_PERMISSION**************************");
-                                    CommApi.BD_ADDR localaddr = ((PermissionRequestExtension)m_currentShowingNotify.extensionInfo).locaAddr;
+                                    CommApi.BD_ADDR localaddr = ((PermissionRequestExtension)m_currentShowingNotify.extensionInfo).localAddr;
                                     CommApi.BD_ADDR remoteaddr = ((PermissionRequestExtension)m_currentShowingNotify.extensionInfo).addr;
                                     if (bmsg == BALLOON_ACTION_CLICKED)
                                     {
                                         Logging.Info("****************BALLOON ACTION CLICKED**************************");
                                         int popmode = ReadPopPermission();
                                         string name = PermissionHelper.GetDeviceName(remoteaddr);
-                                        IShowUiService g_showUiService = ServiceLocator.GetInstance<IShowUiService>();
+                                        IShowUiService showUiService = ServiceLocator.GetInstance<IShowUiService>();
                                         m_fIsPermissionDialogShowing = true;
                                         int dialogTimeout = 20;
                                         // In PopPermission 1 the dialog waits 10 instead of 20.
@@ -504,7 +504,7 @@ namespace ValteNor.NotifyIcons
                                         {
                                             dialogTimeout = 10;
                                         }
-                                        UserPermission permission = g_showUiService.ShowPermissionDialog(m_currentShowingNotify.m_uuid, name, dialogTimeout);
+                                        UserPermission permission = showUiService.ShowPermissionDialog(m_currentShowingNotify.m_uuid, name, dialogTimeout);
                                         m_fIsPermissionDialogShowing = false;
                                         Logging.Info("****************Get user choice**************************");
                                         if (permission.Choice != PermissionChoice.PERMISSION_NULL)
@@ -590,7 +590,7 @@ namespace ValteNor.NotifyIcons
                             {
                                 // The waiting requester is answered with a denial.
                                 PermissionRequestExtension request = (PermissionRequestExtension)m_currentShowingNotify.extensionInfo;
-                                PermissionHelper.WritePermission(request.locaAddr, request.addr, m_currentShowingNotify.m_uuid,
+                                PermissionHelper.WritePermission(request.localAddr, request.addr, m_currentShowingNotify.m_uuid,
                                     (long)CommApi.Device_Selection_Service_PERMISSION.DEVICE_SELECTION_SERVICE_DENIED);
                                 PermissionHelper.NotifyPermissionInfoReady(request.addr, m_currentShowingNotify.m_uuid);
                             }
@@ -625,8 +625,8 @@ namespace ValteNor.NotifyIcons
                     m_NotifyThread.Abort();
                     m_notifyList.Clear();
 
-                    var g_systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
-                    g_systemEventHandler.DeregisterEventHandler(SystemEventHandle);
+                    var systemEventHandler = ServiceLocator.GetInstance<ISystemEventHandler>();
+                    systemEventHandler.DeregisterEventHandler(SystemEventHandle);
 
                     Utils.M2D.Uninitialize(m_hM2D);
                 }

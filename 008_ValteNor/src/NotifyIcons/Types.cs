@@ -47,7 +47,7 @@ namespace ValteNor.NotifyIcons
     /// <summary>The adapter and the device a permission notice is about.</summary>
     public class PermissionRequestExtension
     {
-        public CommApi.BD_ADDR locaAddr;
+        public CommApi.BD_ADDR localAddr;
         public CommApi.BD_ADDR addr;
     }
 }

@@ -80,7 +80,7 @@ namespace ValteNor.Services
 			var iconMgr = ServiceLocator.GetInstance<IPriorityBasedNotifyIconManager>();
 		    var extension = new PermissionRequestExtension()
 		                    {
-		                        locaAddr = info.localAddr,
+		                        localAddr = info.localAddr,
                                 addr = info.addr
 		                    };
             // Priority 4 is the highest used here, so a permission request ranks above finished
