@@ -31,7 +31,7 @@ namespace Pritebex.DCWlan
       }
     }
 
-    protected override void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+    protected override void Dispose(bool disposing)
     {
       // Container-owned components are disposed only on an explicit Dispose call; the base class
       // is disposed in both paths, even if DisposeComponents throws.
@@ -68,16 +68,16 @@ namespace Pritebex.DCWlan
     /// </summary>
     public DCAdaptersManager(System.ComponentModel.IContainer container)
     {
-        bool flag = false;
+        bool added = false;
         try
         {
-            container.Add((System.ComponentModel.IComponent)this);
+            container.Add(this);
             this.InitializeComponent();
-            flag = true;
+            added = true;
         }
         finally
         {
-          if (!flag)
+          if (!added)
           {
             base.Dispose(true);
           }
@@ -97,10 +97,10 @@ namespace Pritebex.DCWlan
         }
     }
 
-    public void RaiseDCEvent(Guid __unnamed000, DCEventType type, String description)
+    public void RaiseDCEvent(Guid interfaceGuid, DCEventType type, String description)
         {
             DCEventArgs args = new DCEventArgs(type, description);
-            this.raise_BroadcastEvent((object)this, args);
+            this.OnBroadcastEvent(this, args);
 
         }
     public event DCEventHandler BroadcastEvent;
@@ -116,14 +116,14 @@ namespace Pritebex.DCWlan
         }
     }
 
-    protected void raise_BroadcastEvent(object value0, DCEventArgs value1)
+    protected void OnBroadcastEvent(object sender, DCEventArgs e)
     {
         // The local copy stops a handler removed on another thread between the null check and the
         // call from turning into a null reference.
         DCEventHandler handler = this.BroadcastEvent;
         if (handler != null)
         {
-          handler((object)value0, value1);
+          handler(sender, e);
         }
     }
   }
@@ -247,7 +247,7 @@ internal class NativeWifi : IDisposable
      m_mut.ReleaseMutex();
    }
 
-   protected virtual unsafe void Dispose([System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+   protected virtual unsafe void Dispose(bool disposing)
    {
      if (disposing)
      {
