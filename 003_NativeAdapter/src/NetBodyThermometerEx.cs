@@ -54,7 +54,7 @@ namespace NativeAdapter
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
 

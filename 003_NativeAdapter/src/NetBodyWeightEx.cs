@@ -55,7 +55,7 @@ namespace NativeAdapter
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
 

@@ -47,7 +47,7 @@ namespace NativeAdapter
             set { ((ushort*)dataPtr)[0] = value; }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
 

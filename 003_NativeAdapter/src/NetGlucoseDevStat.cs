@@ -151,7 +151,7 @@ namespace NativeAdapter
         /// Both branches delete the record once and clear the pointer, so repeated calls are
         /// harmless.
         /// </summary>
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] Boolean disposing)
+        protected virtual unsafe void Dispose(Boolean disposing)
         {
             _GLUCOSE_DEV_STAT* tmp = this.valid_flag_ptr;
 

@@ -56,7 +56,7 @@ namespace NativeAdapter
         }
 
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
 

@@ -103,7 +103,7 @@ namespace NativeAdapter
             }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
@@ -191,9 +191,9 @@ namespace NativeAdapter
         /// <summary>
         /// Both branches free the block through delete.
         /// </summary>
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual unsafe void Dispose(bool disposing)
         {
-            if (!t)
+            if (!disposing)
             {
                 _Dispose();
             }

@@ -46,7 +46,7 @@ namespace NativeAdapter
             get { return netCfData;  }
         }
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
 
@@ -116,7 +116,7 @@ namespace NativeAdapter
 
 
 
-        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual void Dispose(bool disposing)
         {
         }
 

@@ -109,9 +109,9 @@ namespace NativeAdapter
         /// Both branches free the block and null the pointer, so whether disposing or not, the
         /// native memory is released exactly once.
         /// </summary>
-        protected virtual unsafe void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+        protected virtual unsafe void Dispose(bool disposing)
         {
-            if(!t)
+            if(!disposing)
             {
                 _Dispose();
             }

@@ -138,7 +138,7 @@ namespace NativeAdapter
 		/// <summary>
 		/// No unmanaged state to free, so disposing does nothing either way.
 		/// </summary>
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 		
@@ -202,7 +202,7 @@ namespace NativeAdapter
             }
 		}	// bit2
         
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 		
@@ -517,7 +517,7 @@ namespace NativeAdapter
 		
 		
         
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 		
@@ -633,7 +633,7 @@ namespace NativeAdapter
 		
 		
 		        
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 		
@@ -773,7 +773,7 @@ namespace NativeAdapter
             }
 		}
         
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 		
@@ -823,7 +823,7 @@ namespace NativeAdapter
             }
 		}
         
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 		

@@ -44,7 +44,7 @@ namespace NativeAdapter
 			return pRecord;
 		}
 		
-		protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool t)
+		protected virtual void Dispose(bool disposing)
 		{
 		}
 		
