@@ -23,11 +23,11 @@ namespace ValteNor.Commands
         public void Execute()
         {
             string hidSettingWndTitle = "Hot key setting";
-            System.IntPtr _hWnd = Win32.FindWindow(null, hidSettingWndTitle);
-            if (_hWnd.ToInt32() != 0)
+            IntPtr hWnd = Win32.FindWindow(null, hidSettingWndTitle);
+            if (hWnd != IntPtr.Zero)
             {
-                Win32.SetForegroundWindow(_hWnd);
-                Win32.SetActiveWindow(_hWnd);
+                Win32.SetForegroundWindow(hWnd);
+                Win32.SetActiveWindow(hWnd);
             }
             else
             {

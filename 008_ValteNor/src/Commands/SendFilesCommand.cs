@@ -59,14 +59,7 @@ namespace ValteNor.Commands
 
             // Only checks whether the sequence has any element, so an empty list returns without
             // opening the manager.
-            bool is_null = true;
-            foreach (string file in _sources)
-            {
-                is_null = false;
-                break;
-            }
-
-            if (is_null)
+            if (!_sources.Any())
             {
                 Logging.Info("There is no files need to send");
                 return;
@@ -74,8 +67,8 @@ namespace ValteNor.Commands
 
             // No address, or an all-zero one, means no target was given, so the user is asked to
             // choose a device; if the choice is cancelled nothing is sent.
-            byte[] initvalue = { 0, 0, 0, 0, 0, 0, 0, 0 };
-            if (_raw8BluetoothAddress == null || _raw8BluetoothAddress.SequenceEqual(initvalue))
+            byte[] emptyAddress = { 0, 0, 0, 0, 0, 0, 0, 0 };
+            if (_raw8BluetoothAddress == null || _raw8BluetoothAddress.SequenceEqual(emptyAddress))
             {
                 Win32.BLUETOOTH_ADDRESS address = new Win32.BLUETOOTH_ADDRESS();
                 if (!CommApi.SelectBluetoothDevice(ref address))

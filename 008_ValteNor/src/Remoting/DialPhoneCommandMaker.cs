@@ -24,12 +24,12 @@ namespace ValteNor.Remoting
             BLUETOOTH_ADDRESS addr = CommApi.ToStructure<BLUETOOTH_ADDRESS>(pdata);
             return new DialPhoneCommand(ToString(addr,":"));
         }
-        static string ToString(BLUETOOTH_ADDRESS addr, string flag)
+        static string ToString(BLUETOOTH_ADDRESS addr, string separator)
         {
-            // Prints the six bytes in reverse order, as two-digit lowercase hex joined by flag;
+            // Prints the six bytes in reverse order, as two-digit lowercase hex joined by separator;
             // bytes 01..06 at index 0..5 give "06:05:04:03:02:01".
-            string format = "{0:x2}" + flag + "{1:x2}" + flag + "{2:x2}" + flag +
-            "{3:x2}" + flag + "{4:x2}" + flag + "{5:x2}";
+            string format = "{0:x2}" + separator + "{1:x2}" + separator + "{2:x2}" + separator +
+            "{3:x2}" + separator + "{4:x2}" + separator + "{5:x2}";
             return String.Format(format, addr.rgBytes[5], addr.rgBytes[4],
                 addr.rgBytes[3], addr.rgBytes[2], addr.rgBytes[1], addr.rgBytes[0]);
         
