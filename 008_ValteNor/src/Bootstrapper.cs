@@ -116,12 +116,12 @@ namespace ValteNor
             int switchRadioValue = 0;
             try
             {
-                string _keyPath = @"SOFTWARE\Pritebex\VistaAddOn";
-                string _valueName = "SwitchRadio";
+                string keyPath = @"SOFTWARE\Pritebex\VistaAddOn";
+                string valueName = "SwitchRadio";
 
                 RegistryKey rootKey = Microsoft.Win32.Registry.LocalMachine;
-                RegistryKey key = rootKey.OpenSubKey(_keyPath);
-                switchRadioValue = (int)key.GetValue(_valueName, 0);
+                RegistryKey key = rootKey.OpenSubKey(keyPath);
+                switchRadioValue = (int)key.GetValue(valueName, 0);
                 Logging.Info("the value of SwitchRadio is {0}", switchRadioValue);
             }
             catch (Exception ex)
@@ -136,12 +136,12 @@ namespace ValteNor
             int replaceTrayIconDisabled = 0;
             try
             {
-                string _keyPath = @"SOFTWARE\Pritebex\VistaAddOn";
-                string _valueName = "ReplaceTrayIconDisabled";
+                string keyPath = @"SOFTWARE\Pritebex\VistaAddOn";
+                string valueName = "ReplaceTrayIconDisabled";
 
                 RegistryKey rootKey = Microsoft.Win32.Registry.LocalMachine;
-                RegistryKey key = rootKey.OpenSubKey(_keyPath);
-                replaceTrayIconDisabled = (int)key.GetValue(_valueName, 0);
+                RegistryKey key = rootKey.OpenSubKey(keyPath);
+                replaceTrayIconDisabled = (int)key.GetValue(valueName, 0);
                 Logging.Info("the value of ReplaceTrayIconDisabled is {0}", replaceTrayIconDisabled);
             }
             catch (Exception ex)
@@ -154,7 +154,7 @@ namespace ValteNor
         [System.Security.Permissions.SecurityPermission(System.Security.Permissions.SecurityAction.Demand, Flags = System.Security.Permissions.SecurityPermissionFlag.RemotingConfiguration)]
         public void Run(string[] args)
         {
-            var isStackRunning = false;
+            var isStackMissing = false;
             try
             {
                 stackMutex = Mutex.OpenExisting(mutexName, System.Security.AccessControl.MutexRights.Synchronize);
@@ -162,7 +162,7 @@ namespace ValteNor
             catch (WaitHandleCannotBeOpenedException)
             {
                 Logging.Info("There's no TeldetraStack.exe running, so exit!");
-                isStackRunning = true;
+                isStackMissing = true;
                 System.Windows.Application.Current.Shutdown();
             }
             catch (UnauthorizedAccessException e)
@@ -174,7 +174,7 @@ namespace ValteNor
                 Logging.Warn("Run ValteNor Error when checking Btvstack info : Bootstrapper.Run : {0}.", ex.Message);
             }
 
-            if (isStackRunning == false)
+            if (!isStackMissing)
             {
                 if (stackMutex != null)
                 {
@@ -215,17 +215,17 @@ namespace ValteNor
                             ConfigureAppServices();
                             
                             int switchRadio = GetSwitchRadioValue();
-                            int TrayIconDisabled = GetReplacedTrayIconDisabledValue();
+                            int trayIconDisabled = GetReplacedTrayIconDisabledValue();
 
-                            if (switchRadio == 2 && TrayIconDisabled == 0)
+                            if (switchRadio == 2 && trayIconDisabled == 0)
                             {
                                 Logging.Info("Begin to hide the bluetooth tray icon!");
                                 adapterIcon.Instance.OnSwitchRadio(false);
                             }
 
-                            long flag = Win32.SetEvent(trayEvent);
+                            int setResult = Win32.SetEvent(trayEvent);
 
-                            if (flag == 0)
+                            if (setResult == 0)
                             {
                                 Logging.Info("Fail to set trayEvent to signal");
                             }
