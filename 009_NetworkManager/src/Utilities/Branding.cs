@@ -6,7 +6,7 @@ namespace NetworkManager.Utilities
     internal class Branding
     {
         /// <summary>
-        /// These fields are never assigned in the code shown, so they stay null.
+        /// These fields are never assigned, so they stay null.
         /// </summary>
         private Bitmap m_kPrimaryIcon;
         private Bitmap m_kCompanyLogo;

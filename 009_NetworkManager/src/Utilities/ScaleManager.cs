@@ -24,8 +24,7 @@ namespace NetworkManager.Utilities
         public static float Convert(float _fSize)
         {
             // Multiplies by the ratio, shrinking sizes on high DPI: 12 at 144 DPI gives 8.
-            float fSize = _fSize * m_fRatioX;
-            return fSize;
+            return _fSize * m_fRatioX;
         }
 
         //-------------------------------------------------------
@@ -33,8 +32,7 @@ namespace NetworkManager.Utilities
         {
             // Divides instead, enlarging sizes on high DPI: 100 at 144 DPI gives 150, truncated
             // toward zero. Only the X ratio is used; the Y ratio is never read.
-            int iSize = (int)(_iSize / m_fRatioX);
-            return iSize;
+            return (int)(_iSize / m_fRatioX);
         }
 
         public ScaleManager()

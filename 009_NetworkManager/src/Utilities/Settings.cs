@@ -19,14 +19,7 @@ namespace NetworkManager.Utilities
                 // GetValue returns the default 0 when the value is missing, but null when the key
                 // itself is missing, and the cast then throws into the catch.
                 int iValue = (int)Registry.GetValue(sKey, "RunSpeedTest", 0);
-                if (iValue != 0)
-                {
-                    bRun = true;
-                }
-                else
-                {
-                    bRun = false;
-                }
+                bRun = iValue != 0;
             }
             catch (Exception)
             {
